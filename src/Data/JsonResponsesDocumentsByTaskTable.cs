@@ -1,0 +1,9 @@
+namespace zenvevan.Data
+{
+    /// <summary>
+    /// No properties, so SQLite would map no columns from it.
+    /// </summary>
+    class JsonResponsesDocumentsByTaskTable
+    {
+    }
+}

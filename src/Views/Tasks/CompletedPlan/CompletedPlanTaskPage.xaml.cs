@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using zenvevan.Core.ApiModels.Response;
+using zenvevan.Core.ApiServices;
+using zenvevan.Core.Helpers;
+using zenvevan.ExtensionPackage.Views;
+using zenvevan.Core.Interfaces;
+using zenvevan.Resources;
+using zenvevan.ViewModels;
+using zenvevan.Views.Base;
+using zenvevan.Views.Contacts;
+using zenvevan.Views.ManageTaskUsers;
+using Rg.Plugins.Popup.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Maps;
+using Xamarin.Forms.Xaml;
+
+namespace zenvevan.Views.Tasks.CompletedPlan
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class CompletedPlanTaskPage : BaseContentPage
+	{
+        string _taskName;
+        int _idTask;
+        int _idPlan;
+
+        double latitude;
+        double longitude;
+
+        TaskServices taskService = new TaskServices();
+
+        CompletedOrCancelledTaskViewModel activeTaskViewModel;
+
+        Pin pin;
+
+        DateTime planEndTime;
+
+        MainPage RootPage => Application.Current.MainPage as MainPage;
+        string TaskName
+        {
+            get { return _taskName; }
+            set
+            {
+                if (string.Equals(_taskName, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+
+                _taskName = value;
+                OnPropertyChanged(nameof(TaskName));
+            }
+        }
+
+        int IdTask
+        {
+            get { return _idTask; }
+            set
+            {
+                if (_idTask == value)
+                {
+                    return;
+                }
+
+                _idTask = value;
+                OnPropertyChanged();
+            }
+        }
+
+        int IdPlan
+        {
+            get { return _idPlan; }
+            set
+            {
+                if (_idPlan == value)
+                {
+                    return;
+                }
+
+                _idPlan = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public CompletedPlanTaskPage(int idPlan, int idTask, string taskName, DateTime planEndTime)
+        {
+            InitializeComponent();
+
+            NavigationPage.SetBackButtonTitle(this, "");
+            // Makes the base page load again on every appearance, so returning from a child page
+            // reloads the task.
+            ForceRefreshOnAppearing = true;
+            this.planEndTime = planEndTime;
+
+            IdPlan = idPlan;
+            IdTask = idTask;
+            TaskName = taskName;
+
+            // The iOS-only map tap target is shown only on that platform.
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                ViewMap_iOS.IsVisible = true;
+            }
+
+            lblTaskName.Text = taskName;
+           
+        }
+       
+
+        protected override async Task DoInitialize()
+        {
+            await LoadTaskAsync();
+        }
+
+        async Task LoadTaskAsync()
+        {
+            try
+            {
+
+                // No internet, load info from the device
+                if (!taskService.RequestCurrentNetworkState())
+                {
+                    // Offline path shows only what an earlier online load cached; if nothing is
+                    // stored, the page stays unbound and empty.
+                    var LocalTask = TaskLocalServices.GetCompletedTaskById(IdTask);
+                    if (LocalTask != null)
+                    {
+                        BindingContext = activeTaskViewModel = new CompletedOrCancelledTaskViewModel(LocalTask);
+                        // Runs before documents are shown, the reverse of the online path; a
+                        // missing coordinate here skips the documents too.
+                        DetailsTask();
+                        List<DocumentModel> listDocuments = new List<DocumentModel>();
+                        listDocuments.AddRange(TaskLocalServices.GetCompletedTaskDocumentsById(IdTask));
+                        ShowTaskPageDocuments(listDocuments, IdTask);
+                    }
+                }
+                else
+                {
+                    // Pass this list if the user is not admin, if is admin pass 0
+                    var currentUserId = Settings.IsUserAdmin ? 0 : Settings.CurrentUser.Id;
+                    // An admin passes 0 as the user id, a non-admin passes their own id.
+                    var currentTask = await TaskServices.GetCompletedOrCancelledTaskByIdAsync(IdTask, currentUserId, onlyAssignedToTask: false);
+
+                    if (currentTask != null)
+                    {
+                        if (currentTask != null)
+                        {
+                            TaskName = currentTask.Name;
+                            BindingContext = activeTaskViewModel = new CompletedOrCancelledTaskViewModel(currentTask);
+                            // Caches the fetched task and, two lines below, its documents so the
+                            // offline path can show them later.
+                            TaskLocalServices.UpdateCompletedTask(currentTask);
+                        }
+
+                        // If the download or caching throws, DetailsTask is never reached and the
+                        // map stays without a pin.
+                        List<DocumentModel> listDocuments = await TaskServices.DownloadDocumentInfoFromTask(IdTask);
+                        TaskLocalServices.UpdateCompletedTaskDocuments(listDocuments);
+                        ShowTaskPageDocuments(listDocuments, IdTask);
+                        DetailsTask();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Every failure is only logged; the page stays as it was with no message to the
+                // user.
+                RpaLogger.LogError(this.GetType().Name, "LoadTaskAsync", ex);
+            }
+        }
+        
+        /// <summary>
+        /// Needs activeTaskViewModel set with non-null Latitude and Longitude, since .Value throws
+        /// on null; the catch in LoadTaskAsync then logs it and stops loading. Stores the
+        /// coordinates in fields so ViewMap_Tapped can pass them to the device map app.
+        /// </summary>
+        public void DetailsTask()
+        {
+            latitude = activeTaskViewModel.Latitude.Value;
+            longitude = activeTaskViewModel.Longitude.Value;
+
+            string LocationAdress = activeTaskViewModel.Location;
+
+            // Centers the map on the task with a one-mile radius before the pin is added.
+            MapTask.MoveToRegion(MapSpan.FromCenterAndRadius(new Xamarin.Forms.Maps.Position(latitude, longitude), Distance.FromMiles(1)));
+
+            pin = new Pin
+            {
+                Type = PinType.Place,
+                Position = new Xamarin.Forms.Maps.Position(latitude, longitude),
+                Label = "",
+                Address = LocationAdress
+            };
+
+            // Each call adds another pin and none are removed, so running this again on the same
+            // page stacks pins at the position.
+            MapTask.Pins.Add(pin);
+        }
+
+        async void ViewAllDocs_Tapped(object sender, EventArgs e)
+        {
+            // Hands the task id to TaskDocumentsPage through Settings rather than its constructor,
+            // so it must be set before the push.
+            Settings.IdTaskForDocs = IdTask;
+
+            Settings.IsActiveTask = true;
+            // Throws if the page is tapped before a task has loaded, because activeTaskViewModel
+            // is still null.
+            await RootPage.Detail.Navigation.PushAsync(new TaskDocumentsPage() { Title = activeTaskViewModel.Name });
+        }
+        
+        async void ViewHistory_Tapped(object sender, EventArgs e)
+        {
+            // History needs the network; offline, an inline error is shown instead of navigating.
+            if (!taskService.RequestCurrentNetworkState())
+            {
+                PopupError.Text = AppResources.offlineMode;
+                PopupError.IsVisible = true;
+                return;
+            }
+            // With no group list loaded, the tap does nothing.
+            if (activeTaskViewModel.GroupList == null)
+            {
+                return;
+            }
+
+            // Closes the side menu before pushing the new page.
+            RootPage.IsPresented = false;
+            await RootPage.Detail.Navigation.PushAsync(new CompletedPlanTaskHistoryPage(IdTask, IdPlan, TaskName));
+        }
+        
+        async void ViewUsers_Tapped(object sender, EventArgs e)
+        {
+            RootPage.IsPresented = false;
+         
+            // GroupList must be non-null here; unlike ViewHistory_Tapped, there is no check first.
+            HashSet<int> groupIdList = new HashSet<int>(activeTaskViewModel.GroupList.Select(g => g.Id));
+
+            await RootPage.Detail.Navigation.PushAsync(new ViewUsersPage(activeTaskViewModel.AssignedUserList, TaskName));
+        }
+
+        void ViewMap_Tapped(object sender, EventArgs e)
+        {
+            MapsHelper.ExecuteMapApp(latitude, longitude);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using zenvevan.Models;
+using zenvevan.Helpers;
+
+namespace zenvevan.Views.Tasks
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TaskDocumentsPage : TabbedPage
+    {
+        public TaskDocumentsPage()
+        {
+            // Builds the image and PDF tabs declared in the XAML.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using zenvevan.Core.Helpers;
+using zenvevan.Core.Messages;
+using zenvevan.Core.Models;
+using zenvevan.Core.Services;
+using zenvevan.Core.Utils;
+using zenvevan.Services.Request_Response;
+using zenvevan.ViewModels;
+using zenvevan.Views.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace zenvevan.Views.UserProfile
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UserHistoryTaskPage 
+    {
+
+        public UserHistoryTaskPage()
+        {
+            // Builds the XAML tree and creates the LogHistoryViewModel binding context; named
+            // elements stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}
