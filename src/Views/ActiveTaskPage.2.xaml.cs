@@ -8,16 +8,12 @@ using zenvevan.ViewModels;
 using zenvevan.Core.ApiServices;
 using zenvevan.Core.ApiServices.Base;
 using zenvevan.Resources;
-using zenvevan.Core.ViewModels;
 using zenvevan.Core.Helpers;
 using zenvevan.Core.Extensions;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
-using zenvevan.Core.ApiServices.Exceptions;
 using zenvevan.Views.CustomControls;
 using MvvmHelpers;
-using zenvevan.Core.Entities;
-using zenvevan.Core.Models.Collaboration;
 
 namespace zenvevan.Views
 {

@@ -8,6 +8,8 @@ namespace zenvevan.Views
     {
         private sealed partial class bt
         {
+            internal HomePage root;
+
             /// <summary>
             /// Looks a key up in the page's own resources first and falls back to the application's
             /// resources, so a page-level entry overrides an app-wide entry with the same key. A

@@ -28,6 +28,7 @@ namespace zenvevan.Views
         public HomePage()
         {
             InitializeComponent();
+            ListPlans.ItemTemplate = new DataTemplate(new bt { root = this }.LoadDataTemplate);
 
             // Forces the base page to run its initialize step again whenever the page appears, so
             // the list is reloaded.
@@ -70,7 +71,7 @@ namespace zenvevan.Views
             try
             {
                 var cell = sender as Button;
-                Plans plan = (Plans)cell.BindingContext;
+                Models.Plans plan = (Models.Plans)cell.BindingContext;
                 IdPlan = plan.Id;
                 RootPage.IsPresented = false;
                 await RootPage.Detail.Navigation.PushAsync(new DetailInactivePlanPage(IdPlan, plan.Name));
@@ -93,7 +94,7 @@ namespace zenvevan.Views
 
                 if (SwitchActivate.IsToggled)
                 {
-                    var _activePlan = (Plans)SwitchActivate.BindingContext;
+                    var _activePlan = (Models.Plans)SwitchActivate.BindingContext;
                     IdPlan = _activePlan.Id;
 
                     btnOkActivePlan.IsEnabled = true;

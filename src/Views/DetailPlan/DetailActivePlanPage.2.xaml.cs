@@ -3,8 +3,6 @@ using zenvevan.Core.ApiServices;
 using zenvevan.Core.Helpers;
 using zenvevan.Models;
 using zenvevan.Resources;
-using zenvevan.Services;
-using zenvevan.ValueConvert;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;
 using zenvevan.Views.Documents;
@@ -113,7 +111,7 @@ namespace zenvevan.Views.DetailPlan
                     popupScheduleTask.IsVisible = true;
                     ShowIndicator(false);
                     // refresh the list of tasks of the plan
-                    await LoadPlanAsync(planId);
+                    await UpdateData(planId);
                     BtnActiveTask_Clicked(this, null);
                 }
                 else
@@ -164,7 +162,7 @@ namespace zenvevan.Views.DetailPlan
                     lblTaskScheduleActivated.Text = AppResources.taskActivatedSucesful;
                     popupScheduleTask.IsVisible = true;
                     // refresh the list of tasks of the plan
-                    await LoadPlanAsync(planId);
+                    await UpdateData(planId);
                     BtnActiveTask_Clicked(this, null);
                 }
                 else
@@ -245,7 +243,7 @@ namespace zenvevan.Views.DetailPlan
 
         protected async override Task DoInitialize()
         {
-            await LoadPlanAsync(planId);
+            await UpdateData(planId);
         }
         #endregion Methods
         void ShowIndicator(bool show)

@@ -8,8 +8,6 @@ using Xamarin.Forms.Xaml.Diagnostics;
 
 namespace zenvevan.Views.DetailPlan
 {
-    [XamlFilePath("Views\\DetailPlan\\DetailActivePlanPage.xaml")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetailActivePlanPage : BaseContentPage
     {
         private DataTemplate CreateTagTemplate()

@@ -132,7 +132,7 @@ namespace zenvevan.Views.DetailPlan
             taskListRefresh.Command = new Command(async () =>
             {
                 taskListRefresh.IsRefreshing = true;
-                await LoadPlanAsync(planId);
+                await UpdateData(planId);
                 taskListRefresh.IsRefreshing = false;
             });
         }
@@ -166,45 +166,6 @@ namespace zenvevan.Views.DetailPlan
             }
             catch (Exception ex)
             { 
-            }
-        }
-
-        private async Task LoadPlanAsync(int id)
-        {
-            try
-            {
-                // The loaded plan is written to the backing field, not through Plan, so no change
-                // notification is raised for the new object here.
-                plan = await planServices.GetActivePlanByIdAsync(id);
-                // TaskToShow keeps every task of the plan, completed ones included; the filters
-                // work from this list.
-                TaskToShow = plan.Tasks;
-                Plan.Name = plan.Name;
-                // The active view hides completed tasks; the filters apply the same exclusion.
-                Plan.TasksToShow = TaskToShow.Where(t => t.State != Constants.Completed).ToList();
-                // Both totals are built after the plan is loaded, so they use its counts rather
-                // than those of the empty placeholder model.
-                Plan.TotalActiveTasks = $"{Plan.ActiveTasks} - {Plan.OverdueTasks} {AppResources.OverdueTasksLabel}";
-                Plan.TotalInActiveTasks =
-                    $"{Plan.InactiveTasks} - {Plan.OverdueTasks} {AppResources.OverdueTasksLabel}";
-                lblTotalTasks.Text = $"{this.plan.Total} {AppResources.lblTasks}";
-                GetTagList();
-            }
-            catch (Exception ex)
-            {
-                ShowIndicator(false);
-                PopupError.Text = AppResources.MessageGenericError;
-                // The tab buttons start disabled in the constructor and are only re-enabled here,
-                // after a failed load, so the user can retry from either tab.
-                btnActiveTask.IsEnabled = true;
-                btnInactiveTask.IsEnabled = true;
-                PopupError.IsVisible = true;
-            }
-            finally
-            {
-                // The indicator is cleared on both outcomes; the catch also clears it before
-                // showing the popup.
-                ShowIndicator(false);
             }
         }
 
