@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using zenvevan.Core;
-using zenvevan.Core.Enums;
 using zenvevan.Core.Helpers;
 using zenvevan.Resources;
 using zenvevan.ViewModels;

@@ -1,24 +1,20 @@
 namespace zenvevan.Views.DetailPlan
 {
     using zenvevan.Core.Helpers;
-    using zenvevan.Core.Models;
-    using zenvevan.Core.Models.Request;
-    using zenvevan.Core.Models.Task;
-    using zenvevan.Core.ServicesClient;
-    using zenvevan.Core.Utility;
     using zenvevan.Models;
     using zenvevan.Views.Base;
-    using zenvevan.Views.Group;
     using System.Linq;
     using System.Threading.Tasks;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetailCancelledPlanPage : BaseContentPage
     {
         private sealed partial class mk
         {
+            internal DetailCancelledPlanPage root;
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds the visual tree for one task card; the returned Grid is the root of each item
             /// instance, and every element binds against that item's task as BindingContext.
@@ -360,6 +356,14 @@ namespace zenvevan.Views.DetailPlan
                 container.Children.Add(card);
                 return container;
             }
+        }
+
+        private sealed partial class ml
+        {
+            internal DetailCancelledPlanPage root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate() => root.CreatePicTemplate().CreateContent();
         }
     }
 }

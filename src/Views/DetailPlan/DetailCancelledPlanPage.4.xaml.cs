@@ -1,16 +1,12 @@
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Plugin.Settings;
-using zenvevan.Classes;
-using zenvevan.Sqlite;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using zenvevan.Views.Base;
-using zenvevan.Views.DetailPlan.Modal;
 
 namespace zenvevan.Views.DetailPlan {
-    [XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class DetailCancelledPlanPage : BaseContentPage {
 
         /// <summary>

@@ -3,7 +3,6 @@ using zenvevan.Core.Helpers;
 using zenvevan.Models;
 using zenvevan.Resources;
 using zenvevan.ViewModels;
-using zenvevan.ViewModels.Detail;
 using zenvevan.Views.Base;
 using zenvevan.Views.Documents;
 using zenvevan.Views.Plans;
@@ -104,7 +103,7 @@ namespace zenvevan.Views.DetailPlan
 
         protected override async Task DoInitialize()
         {
-            await LoadPlanAsync(this.planId);
+            await LoadPlan(this.planId);
         }
 
         private void BtnInactiveTask_Clicked(object sender, EventArgs e)

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace zenvevan.Views.DetailPlan
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DetailCompletedPlanPage : BaseContentPage
     {
         private object FindResource(string key)
@@ -248,7 +247,7 @@ namespace zenvevan.Views.DetailPlan
             assignedUsersLayout.Orientation = StackOrientation.Horizontal;
             // Each assigned user is rendered through CreateAssignedUserTemplate inside this
             // horizontal layout, which keeps all users on one line.
-            BindableLayout.SetItemTemplate(assignedUsersLayout, new DataTemplate(CreateAssignedUserTemplate));
+            BindableLayout.SetItemTemplate(assignedUsersLayout, CreatePictureTemplate());
             usersPanel.Children.Add(assignedUsersLayout);
 
             descriptionPanel.Children.Add(usersPanel);

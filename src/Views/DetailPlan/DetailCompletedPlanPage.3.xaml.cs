@@ -1,14 +1,7 @@
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Plugin.LocalNotification;
-using zenvevan.Enums;
-using zenvevan.Helpers;
 using zenvevan.Models;
-using zenvevan.Models.Components;
-using zenvevan.Services;
-using zenvevan.Utils;
-using zenvevan.View.Components;
-using zenvevan.View.Components.Chip;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;
 using Rg.Plugins.Popup.Extensions;

@@ -12,7 +12,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using zenvevan.Models;
 using zenvevan.Core.Helpers;
-using AiForms.Layouts;
 using zenvevan.Views.CustomControls;
 using zenvevan.Resources;
 using zenvevan.Core.Services;

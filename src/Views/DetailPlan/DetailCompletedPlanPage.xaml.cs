@@ -14,7 +14,6 @@ using zenvevan.Core.Constants;
 using zenvevan.Views.Plans;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using zenvevan.Core.Models;
 
 namespace zenvevan.Views.DetailPlan
 {
@@ -125,17 +124,6 @@ namespace zenvevan.Views.DetailPlan
             //Disable the active and inactive task buttons
             btnActiveTask.IsEnabled = false;
             btnInactiveTask.IsEnabled = false;
-        }
-
-        /// <summary>
-        /// The tasks are loaded from DoInitialize rather than the constructor so that the service
-        /// calls can be awaited. Each task is wrapped in a TaskViewModel before the plan receives
-        /// it.
-        /// </summary>
-        async Task LoadPlanAsync(int id)
-        {
-            //Load all the tasks there are in the plan
-            TaskToShow = await Plan.LoadPlanCompletedById((from t in await (new Core.TaskServices().GetTasksByPlanId(id)) select new TaskViewModel(t)).ToList());
         }
 
         #endregion Constructor
@@ -501,7 +489,7 @@ namespace zenvevan.Views.DetailPlan
         /// </summary>
         protected override async Task DoInitialize()
         {
-            await LoadPlanAsync(planId);
+            await ReloadData(planId);
         }
     }
 }

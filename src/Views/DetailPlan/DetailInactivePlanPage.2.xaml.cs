@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace zenvevan.Views.DetailPlan
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetailInactivePlanPage : BaseContentPage
     {
         private async Task LoadPlan(int idPlan)

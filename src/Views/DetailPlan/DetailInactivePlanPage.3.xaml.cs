@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using zenvevan.Models;
 using zenvevan.Core.Helpers;
-using zenvevan.ViewModels.DetailPlan;
 
 namespace zenvevan.Views.DetailPlan
 {

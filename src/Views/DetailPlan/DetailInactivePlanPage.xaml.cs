@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Plugin.Settings;
 using System.Threading.Tasks;
-using System.Diagnostics;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using zenvevan.Core;
@@ -93,7 +92,7 @@ namespace zenvevan.Views.DetailPlan
             taskListRefresh.Command = new Command(async () =>
             {
                 taskListRefresh.IsRefreshing = true;
-                await LoadPlanAsync(planId);
+                await LoadPlan(planId);
                 taskListRefresh.IsRefreshing = false;
             }, CanExecute);
             #endregion
@@ -109,7 +108,7 @@ namespace zenvevan.Views.DetailPlan
 
         protected override async Task DoInitialize()
         {
-            await LoadPlanAsync(planId);
+            await LoadPlan(planId);
         }
 
         #region Private methods
@@ -124,7 +123,7 @@ namespace zenvevan.Views.DetailPlan
             {
                 // The plan is reloaded on every tab change, so the tags are rebuilt as distinct
                 // names sorted alphabetically, all unselected, and any earlier filter is lost.
-                await LoadPlanAsync(planId);
+                await LoadPlan(planId);
                 btnAutomatedTask.BackgroundColor = Color.White;
                 btnNonAutomatedTask.BackgroundColor = p_LightGray;
 
@@ -156,7 +155,7 @@ namespace zenvevan.Views.DetailPlan
 
             try
             {
-                await LoadPlanAsync(planId);
+                await LoadPlan(planId);
                 btnAutomatedTask.BackgroundColor = p_LightGray;
                 btnNonAutomatedTask.BackgroundColor = Color.White;
 

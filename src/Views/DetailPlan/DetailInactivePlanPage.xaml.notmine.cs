@@ -10,6 +10,9 @@ namespace zenvevan.Views.DetailPlan
 	{
 		private sealed partial class ns
 		{
+			internal DetailInactivePlanPage root;
+			internal object[] parentValues;
+
 			internal object LoadDataTemplate()
 			{
 				var container = new Grid { Padding = new Thickness(20, 0, 20, 0) };
@@ -182,6 +185,14 @@ namespace zenvevan.Views.DetailPlan
 					return value;
 				return Application.Current.Resources[key];
 			}
+		}
+
+		private sealed partial class nt
+		{
+			internal DetailInactivePlanPage root;
+			internal object[] parentValues;
+
+			internal object LoadDataTemplate() => CreateProfilePhotoTemplate().CreateContent();
 		}
 	}
 }
