@@ -1,7 +1,6 @@
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using zenvevan.Core.Helpers;
-using zenvevan.Core.Models;
 using zenvevan.ViewModels;
 using zenvevan.ViewModels.ManageTaskUsers;
 using zenvevan.Views.Base;
@@ -12,8 +11,6 @@ using XFExpandableListView.Cells;
 
 namespace zenvevan.Views.ManageTaskUsers
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\ManageTaskUsers\\ManageUsersPage.xaml")]
     public partial class ManageUsersPage : BaseContentPage
     {
         private DataTemplate CreateUserGroupTemplate()

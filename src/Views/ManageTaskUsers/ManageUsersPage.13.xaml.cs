@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace zenvevan.Views.ManageTaskUsers
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageUsersPage : Base.BaseContentPage
     {
         /// <summary>

@@ -9,7 +9,6 @@ using XFExpandableListView.Cells;
 using XFExpandableListView.Controls;
 using Xamarin.Forms.MultiSelectListView;
 using zenvevan.Core.Helpers;
-using zenvevan.Views.WorkAssignments;
 using static XFExpandableListView.Controls.ExpandableCollectionView;
 
 namespace zenvevan.Views.ManageTaskUsers

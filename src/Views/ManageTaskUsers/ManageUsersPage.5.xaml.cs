@@ -6,10 +6,8 @@ using Plugin.Media.Abstractions;
 using Xamarin.Forms;
 using ffImg=FFImageLoading.Forms;
 using ffTransformations=FFImageLoading.Transformations;
-using zenvevan.Services.DataAccess;
 using Newtonsoft.Json.Linq;
 using zenvevan.ViewModels;
-using zenvevan.Services.Dialog;
 
 namespace zenvevan.Views.ManageTaskUsers
 {

@@ -11,6 +11,8 @@ namespace zenvevan.Views.ManageTaskUsers
     {
         private sealed partial class kg
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var groupView = new ExpandableGroupView();
