@@ -7,6 +7,7 @@ using zenvevan.Core.Helpers;
 using zenvevan.Models;
 using zenvevan.Models.Constants;
 using zenvevan.Resources;
+using zenvevan.Controls;
 using zenvevan.ViewModels;
 using Xamarin.Forms;
 
@@ -21,6 +22,17 @@ namespace zenvevan.Views.Notifications
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationCreatePage : ContentPage
     {
+        private ContentView MainContent;
+        private ActivityIndicator activityIndicator;
+        private CheckBox answerYes;
+        private CheckBox answerNo;
+        private Entry entTitle;
+        private CustomAutoSizeEditor edtMessage;
+        private CachedImage imageCreate;
+        private Image hasImageCreate;
+        private Image imgDeleteImage;
+        private Label lblMessageError;
+        private ContentView popupNotificationCreated;
         private NotificationCreateViewModel notification;
 
         /// <summary>
@@ -45,6 +57,7 @@ namespace zenvevan.Views.Notifications
         {
             Notification = new NotificationCreateViewModel();
             InitializeComponent();
+            BindingContext = Notification;
         }
 
         private async void UploadImage_Tapped(object sender, EventArgs e)

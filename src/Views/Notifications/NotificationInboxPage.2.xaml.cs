@@ -3,11 +3,9 @@ using zenvevan.ViewModels;
 using zenvevan.Views.Base;
 using System;
 using System.Linq;
-using zenvevan.Database;
 using MvvmHelpers.Commands;
 using zenvevan.Core;
 using zenvevan.Core.Helpers;
-using zenvevan.Views.Wizard;
 using zenvevan.Core.Behaviors;
 using zenvevan.Views.CustomControls;
 using FFImageLoading.Forms;
@@ -385,8 +383,6 @@ namespace zenvevan.Views.Notifications
         /// Throws if the key is absent or the resource has another type.
         /// </summary>
         private static T Resource<T>(string key) => (T)Application.Current.Resources[key];
-
-        private static string Translate(string key) => (string)new TranslateExtension { Text = key }.ProvideValue(null);
 
         /// <summary>
         /// Overlay controls have the selected notification as binding context, so response

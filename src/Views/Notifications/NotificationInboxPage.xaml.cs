@@ -1,6 +1,5 @@
 using zenvevan.Core.ApiServices;
 using zenvevan.Core.Helpers;
-using zenvevan.Core.Services.Base;
 using zenvevan.Models;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;
@@ -35,6 +34,14 @@ namespace zenvevan.Views.Notifications
         protected override async Task DoInitialize()
         {
             await notificationInboxViewModel.LoadNotifications();
+        }
+
+        private sealed class NotificationItemTemplate
+        {
+            internal NotificationInboxPage root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate() => root.LoadDataTemplate().CreateContent();
         }
     }
 }

@@ -1,8 +1,6 @@
 using FFImageLoading.Transformations;
-using zenvevan.Core.Classes;
 using zenvevan.Core.Helpers;
 using zenvevan.Models;
-using zenvevan.Services;
 using zenvevan.ViewModels;
 using Plugin.Toast;
 using System;
@@ -15,17 +13,8 @@ using Xamarin.Forms.Xaml;
 
 namespace zenvevan.Views.Notifications
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationPage : Base.BaseContentPage
     {
-        /// <summary>
-        /// These flags, not the check boxes, decide what OnSendCreate_Clicked sends, and the
-        /// CheckedChanged handlers keep them in step.
-        /// </summary>
-        bool sendNotifToApps = true;
-        bool sendNotifToGroups = false;
-        bool sendNotifToAll = false;
-
         ContentView MainContent;
         SearchBar SearchBar;
         Button btnHistoryNotify;
@@ -43,31 +32,6 @@ namespace zenvevan.Views.Notifications
         CollectionView groupCollectionView;
         ContentView popupNotificationSendSuccessful;
         Label lblMessageSentNotification;
-
-        public NotificationPage()
-        {
-            // InitializeComponent assigns a new view model again, so the one set here is replaced.
-            BindingContext = new NotificationListViewModel();
-            InitializeComponent();
-            
-            // Clases de sólo lectura
-            if (Helpers.Settings.AccountUser == "FI_TRABAJADOR" || Helpers.Settings.AccountUser == "EX_TRABAJADOR")
-            {
-                btnHistoryNotify.IsVisible = true;
-                btnHistoryNotify.Text = Helpers.Settings.Lang.Trim() == "es" ? "HISTORIAL" : "HISTORY";
-
-                btnCreateNotify.IsVisible = false;
-            }
-            // Clases de permiso para crear notificaciones
-            else
-            {
-                btnHistoryNotify.IsVisible = true;
-                btnHistoryNotify.Text = Helpers.Settings.Lang.Trim() == "es" ? "HISTORIAL" : "HISTORY";
-
-                btnCreateNotify.IsVisible = true;
-                btnCreateNotify.Text = Helpers.Settings.Lang.Trim() == "es" ? "CREAR" : "CREATE";
-            }
-        }
 
         #region DISEÑO DE LA PÁGINA
         void InitializeComponent()
@@ -188,7 +152,7 @@ namespace zenvevan.Views.Notifications
             ListNotify.ItemSelected += ListNotify_ItemSelected;
             ListNotify.SetBinding(ListView.ItemsSourceProperty, "NotificationsToShow");
             ListNotify.SeparatorVisibility = SeparatorVisibility.None;
-            ListNotify.ItemTemplate = new DataTemplate(LoadNotificationTemplate);
+            ListNotify.ItemTemplate = CreateNotificationItemTemplate();
             mainStack.Children.Add(ListNotify);
 
             MainContent.Content = mainStack;
@@ -338,7 +302,7 @@ namespace zenvevan.Views.Notifications
             groupCollectionView.SetBinding(ItemsView.ItemsSourceProperty, "GroupsUsers");
             groupCollectionView.Scrolled += GroupCollectionView_OnScrolled;
             groupCollectionView.ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical) { ItemSpacing = 5 };
-            groupCollectionView.ItemTemplate = new DataTemplate(LoadGroupUserTemplate);
+            groupCollectionView.ItemTemplate = CreateGroupTemplate();
             sendGrid.Children.Add(groupCollectionView, 0, 2);
 
             var sendButtonsGrid = new Grid { Margin = new Thickness(5, 0, 5, 0) };
@@ -456,301 +420,6 @@ namespace zenvevan.Views.Notifications
             // A missing key or a resource of another type makes this throw rather than return a
             // default.
             return (T)Application.Current.Resources[key];
-        }
-        #endregion
-
-        #region POPUP NOTIFICACIÓN ENVIADA DE FORMA EXITOSA
-        void OnClose_Clicked(Object sender, EventArgs e)
-        {
-            popupNotificationSendSuccessful.IsVisible = false;
-        }
-        #endregion
-
-        #region GROUP COLLECTION VIEW (SEND TO GROUP)
-        void OnSelectUser_OnChanged(System.Object sender, Xamarin.Forms.ToggledEventArgs e)
-        {
-            // Individual selections are tracked only while neither "all" nor group mode is active;
-            // in those modes the list is left untouched.
-            if (e.Value == true && sendNotifToAll == false && sendNotifToGroups == false && sender is Switch user)
-            {
-                // Both branches append the id the same way, so the outcome does not depend on
-                // IsSelected.
-                if ((user.BindingContext as GroupsUsersListModel).IsSelected)
-                {
-                    // Buscar nombre en la lista de usuarios o grupos seleccionados
-                    if (!String.IsNullOrEmpty(Helpers.Settings.SelectedUsersForNotification.Trim()))
-                    {
-                        // Contains is a substring test on the whole joined string, so an id that
-                        // appears inside an id already listed is not appended.
-                        if (!Helpers.Settings.SelectedUsersForNotification.Contains((user.BindingContext as GroupsUsersListModel).idLogin))
-                        {
-                            string selectedUsers = Helpers.Settings.SelectedUsersForNotification + "|" + (user.BindingContext as GroupsUsersListModel).idLogin;
-                            Helpers.Settings.SelectedUsersForNotification = selectedUsers;
-                        }
-                    }
-                    else
-                        Helpers.Settings.SelectedUsersForNotification = (user.BindingContext as GroupsUsersListModel).idLogin;
-                }
-                else
-                {
-                    // Buscar nombre en la lista de usuarios o grupos seleccionados
-                    if (!String.IsNullOrEmpty(Helpers.Settings.SelectedUsersForNotification.Trim()))
-                    {
-                        if (!Helpers.Settings.SelectedUsersForNotification.Contains((user.BindingContext as GroupsUsersListModel).idLogin))
-                        {
-                            string selectedUsers = Helpers.Settings.SelectedUsersForNotification + "|" + (user.BindingContext as GroupsUsersListModel).idLogin;
-                            Helpers.Settings.SelectedUsersForNotification = selectedUsers;
-                        }
-                    }
-                    else
-                        Helpers.Settings.SelectedUsersForNotification = (user.BindingContext as GroupsUsersListModel).idLogin;
-                }
-            }
-            else if (e.Value == false && sendNotifToAll == false && sendNotifToGroups == false && sender is Switch user2)
-            {
-                // Remover nombre de la lista de usuarios o grupos seleccionados
-                string selectedUsers = Helpers.Settings.SelectedUsersForNotification.Replace((user2.BindingContext as GroupsUsersListModel).idLogin, "");
-                if (selectedUsers.StartsWith("|"))
-                    selectedUsers = selectedUsers.Substring(1);
-                // Replace removes every occurrence of the id, and the separators are then tidied.
-                // For example, removing "b" from "a|b|c" gives "a||c", which becomes "a|c";
-                // removing "a" gives "|b|c", which becomes "b|c". Removing the last id from "a|b"
-                // leaves "a|".
-                Helpers.Settings.SelectedUsersForNotification = selectedUsers.Replace("||", "|");
-            }
-
-            // The switch's current state is mirrored into AutomationId as the text "true" or
-            // "false".
-            if (e.Value == true)
-                (sender as Switch).AutomationId = "true";
-            else
-                (sender as Switch).AutomationId = "false";
-        }
-
-        async void GroupCollectionView_OnScrolled(object sender, ItemsViewScrolledEventArgs e)
-        {
-            // Obtener último elemento renderizado
-            var veh = GroupsUsers.Last() as GroupsUsersListModel;
-            if (veh == null) return;
-            // Obtener último índice de la lista
-            var lastIndex = GroupsUsers.Last();
-            // Variable que contendrá la lista de usuarios a mostrar en pantalla
-            List<GroupsUsersListModel> listCollection = new List<GroupsUsersListModel>();
-
-            foreach (var item in GroupsUsers)
-            {
-                if (item.Index == lastIndex.Index)
-                {
-                    // Obtiene un bloque de 15 datos debajo del que se está renderizando
-                    listCollection = NotificationListViewModel.GroupsUsersList.Skip(int.Parse(item.Index) + 1).Take(15).ToList();
-
-                    // An empty block means the end of the source list has been reached, so nothing
-                    // is added.
-                    if (listCollection != null && listCollection.Count > 0)
-                    {
-                        // Si se pudo obtener correctamente, se suma al array actual
-                        foreach (var item2 in listCollection)
-                            GroupsUsers.Add(item2);
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// The group box also decides the delivery channel: when it is checked, sendNotifToApps is
-        /// false, so the notification is sent as "both".
-        /// </summary>
-        void groups_CheckedChanged(object sender, Xamarin.Forms.CheckedChangedEventArgs e)
-        {
-            if (!e.Value)
-            {
-                sendNotifToGroups = false;
-                sendNotifToApps = true;
-            }
-            else
-            {
-                sendNotifToGroups = true;
-                sendNotifToApps = false;
-            }
-        }
-
-        void byApp_CheckedChanged(object sender, Xamarin.Forms.CheckedChangedEventArgs e)
-        {
-            if (!e.Value)
-            {
-                if (sendNotifToApps == true)
-                {
-                    // Unchecking "app only" while app mode is active forces "both" on, so one
-                    // delivery option always stays selected.
-                    byBoth.IsChecked = true;
-                }
-            }
-            else
-            {
-                byBoth.IsChecked = false;
-            }
-        }
-
-        void byBoth_CheckedChanged(object sender, Xamarin.Forms.CheckedChangedEventArgs e)
-        {
-            if (e.Value == true)
-            {
-                // Each of these assignments raises its own CheckedChanged handler. Setting byApp
-                // to true runs byApp_CheckedChanged, which unchecks byBoth again.
-                toAll.IsChecked = true;
-                groups.IsChecked = true;
-                byApp.IsChecked = true;
-            }
-            else
-            {
-                byBoth.IsChecked = false;
-            }
-        }
-
-        void toAll_CheckedChanged(object sender, Xamarin.Forms.CheckedChangedEventArgs e)
-        {
-            if (!e.Value)
-            {
-                groups.IsChecked = false;
-                sendNotifToAll = false;
-                // Leaving "all" mode clears every selection, including any individual picks.
-                Helpers.Settings.SelectedUsersForNotification = "";
-            }
-            else
-            {
-                groups.IsChecked = true;
-                sendNotifToAll = true;
-
-                // Each id is written with a trailing "|", so the list ends with a separator, for
-                // example "u1|u2|". Ids are appended after whatever the setting already holds.
-                foreach (var item in NotificationListViewModel.GroupsUsersList)
-                    Helpers.Settings.SelectedUsersForNotification += item.idLogin.Trim() + "|";
-            }
-        }
-
-        async void OnSendCreate_Clicked(object sender, EventArgs e)
-        {
-            // Title, reference and way to send must all be non-empty before anything is sent.
-            if (!string.IsNullOrEmpty(titleNotification.Text) && !string.IsNullOrEmpty(referenceNotification.Text) && !string.IsNullOrEmpty(wayToSendNotification.Text))
-            {
-                // Continuar aunque el texto esté vacío
-                string descriptionRequest = string.IsNullOrWhiteSpace(descriptionNotification.Text) ? "" : descriptionNotification.Text;
-
-                VehicleService psd = new VehicleService();
-                AddNotificationModel addNotificationModel = new AddNotificationModel();
-                addNotificationModel.TitleNotification = titleNotification.Text;
-                addNotificationModel.ReferenceNotification = referenceNotification.Text;
-                addNotificationModel.DescriptionNotification = descriptionRequest;
-                addNotificationModel.UserSend = Helpers.Settings.Guid;
-                // Only the sendNotifToApps flag is read here, not the state of the check boxes.
-                addNotificationModel.WayToSendNotification = sendNotifToApps ? "app" : "both";
-                addNotificationModel.SendToUsersOrGroups = sendNotifToAll ? "all" : "selected";
-
-                // In "all" mode the selection list is sent as an empty string, so the setting's
-                // contents are ignored.
-                string result = sendNotifToAll ? "" : Helpers.Settings.SelectedUsersForNotification;
-
-                addNotificationModel.ListSelectedUsers = result;
-                var psdAdd = await psd.CreateNotification(addNotificationModel);
-
-                // Only this exact response text counts as success. Any other reply keeps the popup
-                // open and leaves the fields filled in.
-                if (psdAdd == "200;Successful create notification")
-                {
-                    popupSendNotify.IsVisible = false;
-                    popupNotificationSendSuccessful.IsVisible = true;
-
-                    // Limpiar campos de texto
-                    titleNotification.Text = "";
-                    referenceNotification.Text = "";
-                    descriptionNotification.Text = "";
-                }
-            }
-            else
-            {
-                // Los campos Título, Referencia y Modo de envío son obligatorios
-                string requiredFields = Helpers.Settings.Lang.Trim() == "es" ? "Todos los campos son obligatorios," : "All fields are required";
-                CrossToastPopUp.Current.ShowToastMessage(requiredFields, Plugin.Toast.Abstractions.ToastLength.Long);
-            }
-        }
-
-        void OnCancel_Clicked(System.Object sender, System.EventArgs e)
-        {
-            popupSendNotify.IsVisible = false;
-        }
-        #endregion
-
-        #region LIST VIEW (NOTIFICACIONES)
-        async void ListNotify_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            var item = e.SelectedItem as PendingTasksNotificationModel;
-            if (item != null)
-            {
-                // Notifications with WayToSend "1" are reported to the backend as read before
-                // their details are shown.
-                if (item.WayToSend == "1")
-                {
-                    VehicleService psd = new VehicleService();
-                    PendingTasksNotificationModel pendingTasksNotificationModel = new PendingTasksNotificationModel();
-                    pendingTasksNotificationModel.TitleNotify = item.TitleNotify;
-                    pendingTasksNotificationModel.ReferenceNotify = item.ReferenceNotify;
-                    pendingTasksNotificationModel.Uuid = Helpers.Settings.Guid;
-                    var psdAdd = await psd.SendReadPendingTask(pendingTasksNotificationModel);
-                }
-
-                ((ListView)sender).SelectedItem = null;
-                popupNotification.BindingContext = new NotificationListViewModel(item.IdTask, Helpers.Settings.Guid, "getNotificationData");
-                // Setting the value to false and then true makes a visibility change fire even
-                // when the popup was already showing.
-                popupNotification.IsVisible = false;
-                popupNotification.IsVisible = true;
-            }
-            else
-                popupNotification.IsVisible = false;
-        }
-
-        async void BtnHistoryNotify_Clicked(System.Object sender, System.EventArgs e)
-        {
-            // Get all notifications of current user
-            VehicleService service = new VehicleService();
-            var listNotificationData = await service.GetListNotifications();
-            if (listNotificationData != null)
-            {
-                List<PendingTasksNotificationModel> notificationList = new List<PendingTasksNotificationModel>();
-                foreach (var item in listNotificationData)
-                {
-                    // When the account or the position is empty, the user is treated as read-only,
-                    // so creation is hidden on every item.
-                    if (String.IsNullOrEmpty(Helpers.Settings.AccountUser) || String.IsNullOrEmpty(Helpers.Settings.PartnerPosition))
-                    {
-                        notificationList.Add(new PendingTasksNotificationModel { IdTask = item.Id, WayToSend = item.ModeNotificationApp, TitleNotify = item.TitleNotification, ReferenceNotify = item.ReferenceNotification, DescriptionNotify = item.DescriptionNotification });
-
-                        btnCreateNotify.IsVisible = false;
-                        popupSendNotify.IsVisible = false;
-                    }
-                    else
-                    {
-                        notificationList.Add(new PendingTasksNotificationModel { IdTask = item.Id, WayToSend = item.ModeNotificationApp, TitleNotify = item.TitleNotification, ReferenceNotify = item.ReferenceNotification, DescriptionNotify = item.DescriptionNotification });
-                    }
-                }
-                // This replaces the whole list that is shown, not only the new items.
-                NotificationListViewModel.NotificationsToShow = notificationList;
-            }
-        }
-
-        async void BtnCreateNotify_Clicked(Object sender, EventArgs e)
-        {
-            // Verificar si usuario tiene permiso para enviar notificaciones
-            if (!String.IsNullOrEmpty(Helpers.Settings.AccountUser) && !String.IsNullOrEmpty(Helpers.Settings.PartnerPosition))
-            {
-                // Hiding and then showing the popup makes it refresh even if it was already open.
-                popupSendNotify.IsVisible = false;
-                popupSendNotify.IsVisible = true;
-                // Each time the popup opens, it resets to app-only delivery to everyone, and the
-                // "all" handler fills the selection list.
-                byApp.IsChecked = true;
-                toAll.IsChecked = true;
-            }
         }
         #endregion
     }

@@ -5,14 +5,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using zenvevan.Core.Helpers;
 using zenvevan.ViewModels;
-using zenvevan.Core.Models;
 using zenvevan.Views.Notifications;
 using zenvevan.Views.Base;
 using static zenvevan.ViewModels.Base.ViewModelBase;
 
 namespace zenvevan.Views.Notifications
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationPage : BaseContentPage
     {
         /// <summary>
@@ -182,14 +180,6 @@ namespace zenvevan.Views.Notifications
                 cell.View = card;
                 return cell;
             });
-        }
-
-        private static string Translate(string key)
-        {
-            var extension = new TranslateExtension { Text = key };
-            // ProvideValue is called with a null service provider, so this only works while the
-            // extension's lookup does not use the provider.
-            return (string)((IMarkupExtension)extension).ProvideValue(null);
         }
 
         /// <summary>

@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace zenvevan.Views.Notifications
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationPage : Views.Base.BaseContentPage
         {
-            public NotificationPage()
-            {
-                InitializeComponent();
-            }
-
             private DataTemplate CreateGroupTemplate()
             {
                 // The factory runs once per tile, so each tile gets its own frame, label and tap
