@@ -1,12 +1,10 @@
 using zenvevan.Core.Helpers;
-using zenvevan.Models.Base;
 using zenvevan.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace zenvevan.Views.Plans
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CancelledPlanPage : Base.BaseContentPage
     {
         /// <summary>
@@ -170,7 +168,7 @@ namespace zenvevan.Views.Plans
             ListPlans.SetBinding(ListView.ItemsSourceProperty, "PlanToShow");
             // The factory is called to create a cell for each item shown, rather than sharing one
             // built view.
-            ListPlans.ItemTemplate = new DataTemplate(LoadPlanTemplate);
+            ListPlans.ItemTemplate = new DataTemplate(new CancelledPlanCellTemplate { root = this }.LoadDataTemplate);
             mainStack.Children.Add(ListPlans);
 
             MainContent.Content = mainStack;

@@ -1,4 +1,3 @@
-using zenvevan.ViewModels.Plans;
 using zenvevan.Views.Base;
 using System;
 using Xamarin.Forms;
@@ -6,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace zenvevan.Views.Plans
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CancelledPlanPage : BaseContentPage
     {
         protected override bool OnBackButtonPressed()
@@ -18,6 +16,8 @@ namespace zenvevan.Views.Plans
 
         private sealed partial class CancelledPlanCellTemplate
         {
+            internal CancelledPlanPage root;
+
             /// <summary>
             /// Builds the whole card in code for each cell. The casts on FindResource results throw
             /// when a key is missing: null cast to Color or int raises NullReferenceException, so

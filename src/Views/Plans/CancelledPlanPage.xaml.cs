@@ -16,6 +16,14 @@ namespace zenvevan.Views.Plans
     public partial class CancelledPlanPage : BaseContentPage
     {
         #region Fields
+        private ContentView MainContent;
+        private SearchBar SearchBar;
+        private DatePicker startDate;
+        private DatePicker endDate;
+        private ListView ListPlans;
+        private ActivityIndicator activityIndicator;
+        private ContentView PopupError;
+        private Label lblErrorMessage;
         private int _idPlan;
         private DateTime _startSelectedDate;
         private DateTime _endSelectedDate;

@@ -1,4 +1,3 @@
-using zenvevan.Core.Models;
 using zenvevan.Views.Base;
 using zenvevan.Core.Helpers;
 using zenvevan.ViewModels;

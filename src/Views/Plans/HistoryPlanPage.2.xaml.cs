@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace zenvevan.Views.Plans
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HistoryPlanPage : Base.BaseContentPage
     {
         public HistoryPlanPage()

@@ -1,6 +1,5 @@
 using zenvevan.Core.Constants;
 using zenvevan.Core.Helpers;
-using zenvevan.Core.Model;
 using zenvevan.Views.Base;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;

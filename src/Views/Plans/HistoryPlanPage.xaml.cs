@@ -161,6 +161,7 @@ namespace zenvevan.Views.Plans
         public HistoryPlanPage(int idPlan, TypePlanDetail typePlanDetail)
         {
             this.InitializeComponent();
+            ListHistory.ItemTemplate = CreateHistoryItemTemplate();
             // Asks the base page to run its initialize step again whenever the page reappears.
             this.ForceRefreshOnAppearing = true;
             this.Plan = new PlanViewModel();

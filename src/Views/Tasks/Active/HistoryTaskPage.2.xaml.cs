@@ -7,7 +7,6 @@ using zenvevan.Views.Base;
 
 namespace zenvevan.Views.Tasks.Active
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HistoryTaskPage : BaseContentPage
     {
         /// <summary>

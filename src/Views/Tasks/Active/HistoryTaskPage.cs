@@ -7,35 +7,23 @@ namespace zenvevan.Views.Tasks.Active
 {
     public partial class HistoryTaskPage : Base.BaseContentPage
     {
-        /// <summary>
-        /// Loads the page XAML, then fetches each named element into its field; a name missing from
-        /// the XAML leaves that field null.
-        /// </summary>
-        private void __InitComponentRuntime() {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml<global::zenvevan.Views.Tasks.Active.HistoryTaskPage>(
-                this, typeof(global::zenvevan.Views.Tasks.Active.HistoryTaskPage));
-            this.MainContent = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ContentView>(
-                (global::Xamarin.Forms.Element)this, "MainContent");
-            this.SearchBar = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(
-                (global::Xamarin.Forms.Element)this, "SearchBar");
-            this.datePiker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.DatePicker>(
-                (global::Xamarin.Forms.Element)this, "datePiker");
-            this.imgIconPlan = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Image>(
-                (global::Xamarin.Forms.Element)this, "imgIconPlan");
-            this.lblPlanName = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(
-                (global::Xamarin.Forms.Element)this, "lblPlanName");
-            this.GroupList = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Picker>(
-                (global::Xamarin.Forms.Element)this, "GroupList");
-            this.ListHistory = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(
-                (global::Xamarin.Forms.Element)this, "ListHistory");
-            this.tab_chat = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Image>(
-                (global::Xamarin.Forms.Element)this, "tab_chat");
-            this.tab_task = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Image>(
-                (global::Xamarin.Forms.Element)this, "tab_task");
-            this.tab_history_task = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Image>(
-                (global::Xamarin.Forms.Element)this, "tab_history_task");
-            this.activityIndicator = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ActivityIndicator>(
-                (global::Xamarin.Forms.Element)this, "activityIndicator");
+        private ContentView MainContent;
+        private SearchBar SearchBar;
+        private DatePicker datePiker;
+        private Image imgIconPlan;
+        private Label lblPlanName;
+        private Picker GroupList;
+        private ListView ListHistory;
+        private Image tab_chat;
+        private Image tab_task;
+        private Image tab_history_task;
+        private ActivityIndicator activityIndicator;
+
+        private sealed class HistoryItemTemplate
+        {
+            internal HistoryTaskPage root;
+
+            internal object LoadDataTemplate() => root.CreateHistoryItemTemplate().CreateContent();
         }
 
         private DataTemplate CreateHistoryItemTemplate()
