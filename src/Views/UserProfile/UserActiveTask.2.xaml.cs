@@ -5,18 +5,12 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Maps;
-using zenvevan.Core.Utils;
-using zenvevan.Core.Models;
-using zenvevan.Core.Services.Models.Responses;
-using zenvevan.Core.Services.Models.Requests;
 using Microsoft.AspNetCore.SignalR.Client;
-using zenvevan.Core.Services.Dtos;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 
 namespace zenvevan.Views.UserProfile
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserActiveTask : BaseContentPage
     {
         private DataTemplate CreateProfilePhotoTemplate()

@@ -1,9 +1,5 @@
 using zenvevan.Core.Helpers;
-using zenvevan.Core.Messages;
-using zenvevan.Core.Models;
 using zenvevan.Core.Services;
-using zenvevan.Core.Utils;
-using zenvevan.Services.Request_Response;
 using zenvevan.ViewModels;
 using zenvevan.Views.Tasks;
 using Xamarin.Forms;
@@ -11,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace zenvevan.Views.UserProfile
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserHistoryTaskPage 
     {
 

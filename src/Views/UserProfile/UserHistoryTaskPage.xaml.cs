@@ -2,7 +2,6 @@ using Microcharts.Forms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zenvevan.Converters;
 using zenvevan.Core.ApiServices;
 using zenvevan.Core.Helpers;
 using zenvevan.Models.Users;
@@ -117,6 +116,7 @@ namespace zenvevan.Views.UserProfile
             , bool isChatEnabled = false)
         {
             InitializeComponent();
+            ListHistory.ItemTemplate = CreateHistoryItemTemplate();
             // Each time the page appears, it reloads the plan and the day's history.
             ForceRefreshOnAppearing = true;
 

@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using zenvevan.Core.ApiModels.Response;
 using zenvevan.Core.ApiServices;
 using zenvevan.Core.Helpers;
-using zenvevan.ExtensionPackage.Views;
 using zenvevan.Core.Interfaces;
 using zenvevan.Resources;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;
-using zenvevan.Views.Contacts;
 using zenvevan.Views.ManageTaskUsers;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
@@ -110,66 +107,8 @@ namespace zenvevan.Views.Tasks.CompletedPlan
 
         protected override async Task DoInitialize()
         {
-            await LoadTaskAsync();
         }
 
-        async Task LoadTaskAsync()
-        {
-            try
-            {
-
-                // No internet, load info from the device
-                if (!taskService.RequestCurrentNetworkState())
-                {
-                    // Offline path shows only what an earlier online load cached; if nothing is
-                    // stored, the page stays unbound and empty.
-                    var LocalTask = TaskLocalServices.GetCompletedTaskById(IdTask);
-                    if (LocalTask != null)
-                    {
-                        BindingContext = activeTaskViewModel = new CompletedOrCancelledTaskViewModel(LocalTask);
-                        // Runs before documents are shown, the reverse of the online path; a
-                        // missing coordinate here skips the documents too.
-                        DetailsTask();
-                        List<DocumentModel> listDocuments = new List<DocumentModel>();
-                        listDocuments.AddRange(TaskLocalServices.GetCompletedTaskDocumentsById(IdTask));
-                        ShowTaskPageDocuments(listDocuments, IdTask);
-                    }
-                }
-                else
-                {
-                    // Pass this list if the user is not admin, if is admin pass 0
-                    var currentUserId = Settings.IsUserAdmin ? 0 : Settings.CurrentUser.Id;
-                    // An admin passes 0 as the user id, a non-admin passes their own id.
-                    var currentTask = await TaskServices.GetCompletedOrCancelledTaskByIdAsync(IdTask, currentUserId, onlyAssignedToTask: false);
-
-                    if (currentTask != null)
-                    {
-                        if (currentTask != null)
-                        {
-                            TaskName = currentTask.Name;
-                            BindingContext = activeTaskViewModel = new CompletedOrCancelledTaskViewModel(currentTask);
-                            // Caches the fetched task and, two lines below, its documents so the
-                            // offline path can show them later.
-                            TaskLocalServices.UpdateCompletedTask(currentTask);
-                        }
-
-                        // If the download or caching throws, DetailsTask is never reached and the
-                        // map stays without a pin.
-                        List<DocumentModel> listDocuments = await TaskServices.DownloadDocumentInfoFromTask(IdTask);
-                        TaskLocalServices.UpdateCompletedTaskDocuments(listDocuments);
-                        ShowTaskPageDocuments(listDocuments, IdTask);
-                        DetailsTask();
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                // Every failure is only logged; the page stays as it was with no message to the
-                // user.
-                RpaLogger.LogError(this.GetType().Name, "LoadTaskAsync", ex);
-            }
-        }
-        
         /// <summary>
         /// Needs activeTaskViewModel set with non-null Latitude and Longitude, since .Value throws
         /// on null; the catch in LoadTaskAsync then logs it and stops loading. Stores the
