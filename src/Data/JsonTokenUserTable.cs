@@ -1,0 +1,19 @@
+using SQLite;
+using System;
+
+namespace zenvevan.Data
+{
+    /// <summary>
+    /// SQLite row holding the raw JSON of the signed-in user's token (a UserToken). There is at
+    /// most one row.
+    /// </summary>
+    [Table("JsonTokenUserTable")]
+    public class JsonTokenUserTable
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        public int IdUser { get; set; }
+        public string Token { get; set; }
+        public DateTime DateLastUpdate { get; set; }
+    }
+}
