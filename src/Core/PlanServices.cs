@@ -5,7 +5,6 @@ using zenvevan.Data;
 using zenvevan.Models;
 using zenvevan.Models.Business;
 using zenvevan.Models.Constants;
-using zenvevan.Models.TasksInvid;
 using zenvevan.Models.Users;
 using zenvevan.Resources;
 using zenvevan.ViewModels;
