@@ -8,6 +8,10 @@ namespace zenvevan.Models
         Inactive = 1,
         Active = 2,
         InProgress = 3,
-        Completed = 4
+        Completed = 4,
+        /// <summary>
+        /// Named by the inbox checks; the server's task.status runs 1 to 4, so no task has it.
+        /// </summary>
+        Restarted = 5
     }
 }

@@ -362,7 +362,7 @@ namespace zenvevan.ViewModels
                 {
                     // Only not-started, in-progress or restarted tasks open; any other status
                     // reports the task as unavailable.
-                    if (taskStatus == PlanTaskStatus.NotStarted || taskStatus == PlanTaskStatus.InProgress || taskStatus == PlanTaskStatus.Restarted)
+                    if (taskStatus == PlanTaskStatus.Active || taskStatus == PlanTaskStatus.InProgress || taskStatus == PlanTaskStatus.Restarted)
                         await page.Navigation.PushAsync(new UserActiveTask(taskId, planId, taskTitle));
                     else
                         throw new ApplicationException(AppResources.TheTaskIsNoLongerAvailable);
@@ -423,7 +423,7 @@ namespace zenvevan.ViewModels
             switch (notificationHistoryViewModel.Task.ActivatedPlan.Status)
             {
                 case PlanStatus.Active:
-                    if (taskStatus == PlanTaskStatus.NotStarted ||
+                    if (taskStatus == PlanTaskStatus.Active ||
                         taskStatus == PlanTaskStatus.InProgress ||
                         taskStatus == PlanTaskStatus.Restarted)
                         await page.Navigation.PushAsync(new ActiveTaskPage(planId, taskId, taskTitle));
@@ -432,7 +432,7 @@ namespace zenvevan.ViewModels
                     break;
 
                 case PlanStatus.Completed:
-                    if (taskStatus == PlanTaskStatus.NotStarted ||
+                    if (taskStatus == PlanTaskStatus.Active ||
                         taskStatus == PlanTaskStatus.InProgress ||
                         taskStatus == PlanTaskStatus.Restarted)
                     {
@@ -447,7 +447,7 @@ namespace zenvevan.ViewModels
 
                 case PlanStatus.Cancelled:
 
-                    if (taskStatus == PlanTaskStatus.NotStarted ||
+                    if (taskStatus == PlanTaskStatus.Active ||
                         taskStatus == PlanTaskStatus.InProgress ||
                         taskStatus == PlanTaskStatus.Restarted)
                     {

@@ -70,7 +70,7 @@ namespace zenvevan.Views
             try
             {
                 var cell = sender as Button;
-                Plans plan = (Plans)cell.BindingContext;
+                Models.Plans plan = (Models.Plans)cell.BindingContext;
                 IdPlan = plan.Id;
                 RootPage.IsPresented = false;
                 await RootPage.Detail.Navigation.PushAsync(new DetailInactivePlanPage(IdPlan, plan.Name));
@@ -93,7 +93,7 @@ namespace zenvevan.Views
 
                 if (SwitchActivate.IsToggled)
                 {
-                    var _activePlan = (Plans)SwitchActivate.BindingContext;
+                    var _activePlan = (Models.Plans)SwitchActivate.BindingContext;
                     IdPlan = _activePlan.Id;
 
                     btnOkActivePlan.IsEnabled = true;

@@ -106,7 +106,7 @@ namespace zenvevan.Views
                             BarTextColor = Color.FromHex("15375E"),
                         });
                         break;
-                    case (int)MenuItemType.Cancelled:
+                    case (int)MenuItemType.CancelledPlans:
                         MenuPages.Add(id, new NavigationPage(new CancelledPlanPage())
                         {
                             BackgroundColor = Color.FromHex("CDD3DB"),
@@ -114,7 +114,7 @@ namespace zenvevan.Views
                             BarTextColor = Color.FromHex("15375E"),
                         });
                         break;
-                    case (int)MenuItemType.Completed:
+                    case (int)MenuItemType.CompletedPlans:
                         MenuPages.Add(id, new NavigationPage(new CompletedPlanPage())
                         {
                             BackgroundColor = Color.FromHex("CDD3DB"),

@@ -308,7 +308,7 @@ namespace zenvevan.ViewModels.ManageTaskUsers
         public ICommand RefreshCommand { get; }
         public ICommand RemoveUsersCommand { get; }
         public ICommand AddUsersCommand { get; }
-        public Command<GroupsUsersExpandableGroup> ToggleCommand { get; }
+        public Xamarin.Forms.Command<GroupsUsersExpandableGroup> ToggleCommand { get; }
         public ICommand AddGroupCommand { get; }
         public ICommand RemoveGroupCommand { get; }
 
@@ -324,7 +324,7 @@ namespace zenvevan.ViewModels.ManageTaskUsers
             AddUsersCommand = new AsyncCommand(ExecuteAddUsersCommand, onException: OnException);
             // This only flips a group's expanded state locally. No service call is made and no
             // reload happens.
-            ToggleCommand = new Command<GroupsUsersExpandableGroup>
+            ToggleCommand = new Xamarin.Forms.Command<GroupsUsersExpandableGroup>
                     (groupsUsersExpandableGroup =>
                     { groupsUsersExpandableGroup.GroupsUsers.GroupVisible = !groupsUsersExpandableGroup.GroupsUsers.GroupVisible; });
             AddGroupCommand = new AsyncCommand<GroupsUsersExpandableGroup>(ExecuteAddGroupCommand, onException: OnException);

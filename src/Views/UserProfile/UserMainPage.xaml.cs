@@ -55,7 +55,7 @@ namespace zenvevan.Views.UserProfile
                 };
                 (Detail as NavigationPage).SetValue(NavigationPage.BarBackgroundColorProperty, Color.FromHex("FFDB00"));
                 (Detail as NavigationPage).SetValue(NavigationPage.BarTextColorProperty, Color.FromHex("15375E"));
-                MenuPages.Add((int)MenuItemType.Feeds, (NavigationPage)Detail);
+                MenuPages.Add((int)MenuItemType.Home, (NavigationPage)Detail);
             }
         }
 
@@ -65,7 +65,7 @@ namespace zenvevan.Views.UserProfile
             {
                 // On iOS, Feeds always gets a fresh page and returns before the cache, so any
                 // cached Feeds entry is never shown there.
-                if (id == (int)MenuItemType.Feeds)
+                if (id == (int)MenuItemType.Home)
                 {
                     Detail = new NavigationPage(new UserHomePage())
                     {
@@ -83,7 +83,7 @@ namespace zenvevan.Views.UserProfile
             {
                 switch (id)
                 {
-                case (int)MenuItemType.Feeds:
+                case (int)MenuItemType.Home:
                     MenuPages.Add(id, new NavigationPage(new UserHomePage())
                     {
                         BackgroundColor = Color.FromHex("CDD3DB"),
