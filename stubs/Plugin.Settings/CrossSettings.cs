@@ -1,0 +1,18 @@
+// Stands in for Xam.Plugins.Settings' Plugin.Settings.CrossSettings: the settings of the device are
+// kept in settings.json in the phone's data folder (Environment.SpecialFolder.Personal), so a
+// second start finds what the first one saved.
+using System;
+using System.IO;
+using Plugin.Settings.Abstractions;
+
+namespace Plugin.Settings
+{
+    public static class CrossSettings
+    {
+        // Created on first use, so the data folder is read after the phone has set it.
+        private static readonly Lazy<ISettings> current = new Lazy<ISettings>(() =>
+            new JsonFileSettings(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "settings.json")));
+
+        public static ISettings Current => current.Value;
+    }
+}
