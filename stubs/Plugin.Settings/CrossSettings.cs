@@ -9,9 +9,10 @@ namespace Plugin.Settings
 {
     public static class CrossSettings
     {
-        // Created on first use, so the data folder is read after the phone has set it.
+        // Created on first use, so the data folder is read after the phone has set it. The folder is
+        // created when missing (GetFolderPath answers "" for a missing folder).
         private static readonly Lazy<ISettings> current = new Lazy<ISettings>(() =>
-            new JsonFileSettings(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "settings.json")));
+            new JsonFileSettings(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "settings.json")));
 
         public static ISettings Current => current.Value;
     }

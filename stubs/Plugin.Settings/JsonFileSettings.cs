@@ -42,7 +42,6 @@ namespace Plugin.Settings
             lock (values)
             {
                 values[key] = new JValue(value);
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, values.ToString());
             }
             return true;
