@@ -3,10 +3,7 @@ using zenvevan.Core.Interfaces;
 using zenvevan.Core.Services;
 using zenvevan.Data;
 using zenvevan.Views;
-using zenvevan.Views.MultiSelectPage;
 using zenvevan.Views.Notifications;
-using zenvevan.Views.Onboarding;
-using zenvevan.Views.SignUp;
 using zenvevan.Views.UserProfile;
 using System;
 using System.IO;
@@ -28,7 +25,7 @@ namespace zenvevan
             if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android)
             {
                 var currentCultureInfo = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
-                Resources.AppResources.Culture = currentCultureInfo;
+                zenvevan.Resources.AppResources.Culture = currentCultureInfo;
                 DependencyService.Get<ILocalize>().SetLocale(currentCultureInfo);
             }
 

@@ -6,11 +6,9 @@ using zenvevan.Resources;
 using zenvevan.Core.Extensions;
 using zenvevan.Core.Interfaces;
 using zenvevan.Views;
-using zenvevan.Views.Machine;
 using zenvevan.Core.Helpers;
 using zenvevan.Views.UserProfile;
 using System.Linq.Expressions;
-using zenvevan.Views.RequestView;
 
 namespace zenvevan.ViewModels
 {

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using AiForms.Layouts;
 using zenvevan.Core.ApiServices;
-using zenvevan.Core.CustomControls;
 using zenvevan.Core.Extensions;
 using zenvevan.Core.Helpers;
-using zenvevan.Core.Services.Interface;
 using zenvevan.Models;
 using zenvevan.ViewModels.Base;
 using Xamarin.Forms;
-using static zenvevan.Core.Helpers.Enums;
 
 namespace zenvevan.ViewModels
 {

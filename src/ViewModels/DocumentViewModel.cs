@@ -5,8 +5,6 @@ using zenvevan.Core.Validations;
 using zenvevan.Models;
 using zenvevan.Resources;
 using zenvevan.ViewModels.Base;
-using zenvevan.Views.NotificationView;
-using zenvevan.Views.TaskView;
 using Xamarin.Forms;
 
 namespace zenvevan.ViewModels

@@ -3,7 +3,6 @@ using zenvevan.Core.ApiServices;
 using zenvevan.Core.Extensions;
 using zenvevan.Core.Helpers;
 using zenvevan.ViewModels.Base;
-using zenvevan.Views.TaskView;
 using Xamarin.Forms;
 
 namespace zenvevan.ViewModels

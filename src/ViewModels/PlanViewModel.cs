@@ -1,12 +1,9 @@
-using zenvevan.Core.DataServices;
-using zenvevan.Core.DataServices.Interfaces;
 using zenvevan.ViewModels.Base;
 using System;
 using System.Collections.Generic;
 using zenvevan.Core.Helpers;
 using Xamarin.Forms;
 using zenvevan.Models;
-using zenvevan.Models.Models.Notifications;
 using Xamarin.Essentials;
 using zenvevan.Core.Services;
 using zenvevan.Models.Constants;

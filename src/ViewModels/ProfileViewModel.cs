@@ -1,5 +1,3 @@
-using zenvevan.Core.DataServices;
-using zenvevan.Core.DataServices.Interfaces;
 using zenvevan.Models;
 using zenvevan.ViewModels.Base;
 using System;

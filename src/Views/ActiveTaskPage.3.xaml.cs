@@ -36,7 +36,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Shapes;
 using Xamarin.Forms.Xaml;
-using WSMessages = zenvevan.Core.Helpers.Constants.WS;
 using zenvevan.Views.Base;
 using zenvevan.ViewModels.Shared;
 using zenvevan.WebSocket.Model;

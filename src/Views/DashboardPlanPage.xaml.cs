@@ -4,7 +4,6 @@ using System.Linq;
 using Microcharts;
 using zenvevan.Models;
 using zenvevan.Resources;
-using zenvevan.Services;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;
 using zenvevan.Models.Constants;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using zenvevan.Models.ApiServices;
 using zenvevan.Models.Business;
 using zenvevan.Models.Constants;
 using zenvevan.Models.Users;

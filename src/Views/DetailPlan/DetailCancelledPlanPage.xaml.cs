@@ -3,7 +3,6 @@ using zenvevan.Core.Helpers;
 using zenvevan.Models;
 using zenvevan.Resources;
 using zenvevan.ViewModels;
-using zenvevan.ViewModels.Detail;
 using zenvevan.Views.Base;
 using zenvevan.Views.Documents;
 using zenvevan.Views.Plans;

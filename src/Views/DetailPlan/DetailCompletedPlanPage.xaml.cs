@@ -14,7 +14,6 @@ using zenvevan.Core.Constants;
 using zenvevan.Views.Plans;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using zenvevan.Core.Models;
 
 namespace zenvevan.Views.DetailPlan
 {

@@ -3,8 +3,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using zenvevan.Views.Base;
 using zenvevan.Services;
-using NavigationPage = zenvevan.Core.AppConstants.NavigationPage;
-using DataAccess = zenvevan.Core.AppConstants.DataAccess;
 using Plugin.Settings;
 using Xamarin.Forms.Xaml;
 

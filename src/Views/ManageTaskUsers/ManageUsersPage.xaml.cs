@@ -1,11 +1,7 @@
 using Plugin.FilePicker.Abstractions;
-using zenvevan.Extensions;
 using zenvevan.Models;
-using zenvevan.ViewModels.ManageTaskFiles;
 using zenvevan.ViewModels.ManageTaskUsers;
-using zenvevan.ViewModels.Plans;
 using zenvevan.Views.Base;
-using zenvevan.Views.PopupViews.ManageTaskUsers;
 using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Services;
 using System;

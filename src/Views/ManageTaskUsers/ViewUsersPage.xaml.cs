@@ -1,5 +1,4 @@
 using Plugin.Settings;
-using zenvevan.Core.Settings;
 using zenvevan.Views.ManageTaskUsers;
 using zenvevan.ViewModels;
 using System.Collections.Generic;

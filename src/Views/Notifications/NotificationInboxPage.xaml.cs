@@ -1,6 +1,5 @@
 using zenvevan.Core.ApiServices;
 using zenvevan.Core.Helpers;
-using zenvevan.Core.Services.Base;
 using zenvevan.Models;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;

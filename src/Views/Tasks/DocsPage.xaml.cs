@@ -3,7 +3,6 @@ using zenvevan.Core;
 using zenvevan.Core.ApiServices;
 using zenvevan.Core.Extensions;
 using zenvevan.Core.Helpers;
-using zenvevan.PopUpView;
 using zenvevan.Resources;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;

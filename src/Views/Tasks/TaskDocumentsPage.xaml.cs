@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using zenvevan.Models;
-using zenvevan.Helpers;
 
 namespace zenvevan.Views.Tasks
 {

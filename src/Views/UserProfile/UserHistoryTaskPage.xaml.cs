@@ -2,7 +2,6 @@ using Microcharts.Forms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zenvevan.Converters;
 using zenvevan.Core.ApiServices;
 using zenvevan.Core.Helpers;
 using zenvevan.Models.Users;

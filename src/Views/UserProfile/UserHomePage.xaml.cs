@@ -7,7 +7,6 @@ using zenvevan.Views.Base;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using tui = zenvevan.Strings.TranslatedStrings;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

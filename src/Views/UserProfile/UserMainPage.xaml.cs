@@ -1,5 +1,4 @@
 using zenvevan.Models;
-using zenvevan.Views.Jobs;
 using zenvevan.Views.Notifications;
 using System;
 using System.Collections.Generic;
