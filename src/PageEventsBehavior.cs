@@ -11,7 +11,12 @@ namespace zenvevan
     {
         private bool initialized;
 
-        public event Func<Task> DoInitialize;
+        /// <summary>
+        /// A page's initialization, such as BaseContentPage's DoInitialize.
+        /// </summary>
+        public delegate Task InitializeHandler();
+
+        public event InitializeHandler DoInitialize;
 
         protected override void OnAttachedTo(Page bindable)
         {
