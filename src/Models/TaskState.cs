@@ -1,9 +1,8 @@
 namespace zenvevan.Models
 {
     /// <summary>
-    /// Task states under the names the task view models use. Values are task.status as
-    /// PlanTaskStatus numbers them. Constants rather than an enum, so they compare with an int
-    /// State with or without a cast.
+    /// Task states as the ints the server sends (the values of PlanTaskStatus); consts, so they
+    /// compare with a task's int State with or without a cast.
     /// </summary>
     public static class TaskState
     {
@@ -11,5 +10,11 @@ namespace zenvevan.Models
         public const int OnHold = 2;
         public const int Started = 3;
         public const int Finished = 4;
+        public const int Terminada = 4;
+
+        /// <summary>
+        /// Inactive tasks, left out of a cancelled plan's task list.
+        /// </summary>
+        public const int Archive = 1;
     }
 }
