@@ -7,7 +7,6 @@ using XFExpandableListView.Cells;
 
 namespace zenvevan.Views.UserProfile
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserHomePage : BaseContentPage
     {
         private DataTemplate CreatePlanGroupTemplate()

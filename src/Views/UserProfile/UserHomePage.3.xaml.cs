@@ -1,6 +1,8 @@
+using System.Threading.Tasks;
+using zenvevan.Core;
 using zenvevan.Core.Helpers;
 using zenvevan.Models;
-using zenvevan.ViewModels.UserProfileVMs;
+using zenvevan.ViewModels;
 using zenvevan.Views.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -8,13 +10,22 @@ using Xamarin.Forms.Xaml;
 namespace zenvevan.Views.UserProfile
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\UserProfile\\UserHomePage.xaml")]
     public partial class UserHomePage : Base.BaseContentPage
     {
 
         public UserHomePage()
         {
             InitializeComponent();
+            lvwPlans.GroupHeaderTemplate = CreatePlanGroupTemplate();
+            lvwPlans.ItemTemplate = new DataTemplate(new ex { root = this }.LoadDataTemplate);
+            lvwPlans.GroupFooterTemplate = GroupFooterTemplate;
+        }
+
+        protected override async Task DoInitialize()
+        {
+            var userHomeViewModel = new UserHomeViewModel(new PlanServices(), Navigation);
+            BindingContext = userHomeViewModel;
+            await userHomeViewModel.Init();
         }
 
         /// <summary>

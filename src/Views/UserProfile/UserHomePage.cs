@@ -1,4 +1,6 @@
 using System;
+using FFImageLoading.Forms;
+using FFImageLoading.Transformations;
 using Xamarin.Forms;
 using XFExpandableListView.Cells;
 
@@ -8,6 +10,8 @@ namespace zenvevan.Views.UserProfile
 	{
 		private sealed partial class ex
 		{
+			internal UserHomePage root;
+
 			/// <summary>
 			/// Builds one task card per call; the returned group view is used as the template root,
 			/// so every control here is created fresh for each item.
@@ -244,6 +248,25 @@ namespace zenvevan.Views.UserProfile
 					return page.FindByName<object>(name);
 				}
 				return null;
+			}
+		}
+
+		private sealed partial class ey
+		{
+			internal UserHomePage root;
+
+			internal object LoadDataTemplate()
+			{
+				var picture = new CachedImage
+				{
+					Aspect = Aspect.AspectFit,
+					HeightRequest = 20,
+					VerticalOptions = LayoutOptions.Center,
+					WidthRequest = 20
+				};
+				picture.SetBinding(CachedImage.SourceProperty, "PicUrl");
+				picture.Transformations.Add(new CircleTransformation());
+				return picture;
 			}
 		}
 	}
