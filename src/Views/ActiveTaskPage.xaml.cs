@@ -1,7 +1,6 @@
 using zenvevan.Core.ApiServices;
 using zenvevan.Core.Extensions;
 using zenvevan.Core.Helpers;
-using zenvevan.Extensions;
 using zenvevan.Models;
 using zenvevan.Models.Business;
 using zenvevan.Models.Constants;
@@ -53,6 +52,8 @@ namespace zenvevan.Views
         public ActiveTaskPage(int idPlan, int idTask, string taskName)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(slyUsers, CreateProfilePhotoTemplate());
+            BindableLayout.SetItemTemplate(slyListFiles, CreateFileTemplate());
             NavigationPage.SetBackButtonTitle(this, "");
             ForceRefreshOnAppearing = true;
             IdPlan = idPlan;

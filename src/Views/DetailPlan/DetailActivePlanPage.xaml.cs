@@ -93,6 +93,7 @@ namespace zenvevan.Views.DetailPlan
         public DetailActivePlanPage(int planId)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(slyTags, CreateTagTemplate());
             NavigationPage.SetBackButtonTitle(this, "");
             // The page is refreshed each time it appears, so task states changed on the detail
             // page show up when the user comes back.

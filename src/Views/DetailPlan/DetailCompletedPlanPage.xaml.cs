@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using zenvevan.Core.Constants;
 using zenvevan.Views.Plans;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

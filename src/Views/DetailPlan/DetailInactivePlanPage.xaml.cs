@@ -71,6 +71,8 @@ namespace zenvevan.Views.DetailPlan
         public DetailInactivePlanPage(int planId, string planName)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(slyTags, CreateTagTemplate());
+            lvwTasks.ItemTemplate = new DataTemplate(new ns { root = this, parentValues = new object[] { lvwTasks, this } }.LoadDataTemplate);
             NavigationPage.SetBackButtonTitle(this, "");
             ForceRefreshOnAppearing = true;
             // The application resources must define p_LightGray as a Color, or this cast fails.

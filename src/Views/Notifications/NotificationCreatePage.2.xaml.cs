@@ -1,4 +1,3 @@
-using zenvevan.Core.Constants;
 using zenvevan.ViewModels;
 using System;
 using System.Linq;

@@ -1,4 +1,3 @@
-using zenvevan.Core.Constants;
 using zenvevan.Core.Helpers;
 using zenvevan.Views.Base;
 using FFImageLoading.Forms;

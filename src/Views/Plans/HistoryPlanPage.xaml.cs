@@ -2,7 +2,6 @@ namespace zenvevan.Views.Plans
 {
     #region Namespaces
 
-    using zenvevan.Controllers.Chat;
     using zenvevan.Controls;
     using zenvevan.Core;
     using zenvevan.Core.Helpers;
@@ -12,8 +11,6 @@ namespace zenvevan.Views.Plans
     using zenvevan.Resources;
     using zenvevan.ViewModels;
     using zenvevan.ViewModels.Base;
-    using zenvevan.ViewModels.Chat;
-    using zenvevan.ViewModels.Plans;
     using zenvevan.Views.Base;
     using System;
     using System.Collections.Generic;

@@ -59,6 +59,8 @@ namespace zenvevan.Views.UserProfile
         public UserActiveTask(int idTask, int idPlan, string taskName)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(slyUsers, CreateProfilePhotoTemplate());
+            BindableLayout.SetItemTemplate(slyListFiles, CreateFileTemplate());
 
             taskService = new TaskServices();
             ForceRefreshOnAppearing = true;

@@ -83,6 +83,9 @@ namespace zenvevan.Views.Tasks.CompletedPlan
         public CompletedPlanTaskPage(int idPlan, int idTask, string taskName, DateTime planEndTime)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(slyTags, CreateItemTemplate());
+            BindableLayout.SetItemTemplate(slyUsers, ProfilePhotoTemplate);
+            BindableLayout.SetItemTemplate(slyListFiles, DocumentTemplate);
 
             NavigationPage.SetBackButtonTitle(this, "");
             // Makes the base page load again on every appearance, so returning from a child page

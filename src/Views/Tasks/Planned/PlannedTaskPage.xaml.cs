@@ -77,6 +77,9 @@ namespace zenvevan.Views.Tasks.Planned
         public PlannedTaskPage(int idPlan, int idTask, string taskName)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(slyTags, new DataTemplate(LoadDataTemplate));
+            BindableLayout.SetItemTemplate(slyUsers, new DataTemplate(LoadProfilePhotoTemplate));
+            BindableLayout.SetItemTemplate(slyListFiles, new DataTemplate(LoadFileTemplate));
             NavigationPage.SetBackButtonTitle(this, "");
             // Makes the base page reinitialise on every appearance, so changes made on pushed
             // pages are reloaded.
