@@ -74,7 +74,7 @@ public class Ticker(Store db) : BackgroundService
 public static partial class Api
 {
     static readonly JsonSerializerOptions In = new(JsonSerializerDefaults.Web);
-    static readonly JsonSerializerOptions Out = new() { PropertyNamingPolicy = null };
+    static readonly JsonSerializerOptions Out = new() { PropertyNamingPolicy = null, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     public record IdIn(int? Id, int? ItemId) { public int Value => Id ?? ItemId ?? 0; }
     public record FileIn(int? Id, string? MimeType, string? Extension, string? Data);

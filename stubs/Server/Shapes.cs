@@ -77,12 +77,12 @@ public partial class Store
         return j;
     }
 
-    public object APlanJ(APlan ap)
+    public Dictionary<string, object?> APlanJ(APlan ap)
     {
         var ts = Tasks.Where(t => t.APlanId == ap.Id).ToList();
         int Count(Func<TaskItem, bool> f) => ts.Count(f);
         var end = ap.CompletionDate ?? ap.CancellationDate ?? Now;
-        return new
+        var o = new
         {
             id = ap.Id, name = ap.Name, description = ap.Description, type = ap.Type,
             plan = Plans.FirstOrDefault(p => p.Id == ap.PlanId) is { } p ? PlanJ(p) : null, client = ClientJ(ap.ClientId), status = ap.Status,
@@ -90,7 +90,7 @@ public partial class Store
             cancelledBy = UserJ(UserOrNull(ap.CancelledBy)), cancellationDate = ap.CancellationDate,
             completedBy = UserJ(UserOrNull(ap.CompletedBy)), completionDate = ap.CompletionDate, cancellationReason = ap.Reason,
             documentList = DocsJ(ap.Docs),
-            TasksCount = ts.Count, tasksCount = ts.Count,
+            TasksCount = ts.Count,
             activeTasksCount = Count(t => t.Status >= 2), completedTasksCount = Count(t => t.Status == 4),
             inProgressTasksCount = Count(t => t.Status == 3), inactiveTasksCount = Count(t => t.Status == 1),
             assistanceRequiredTasksCount = Count(t => t.Assistance), assistanceRequiredInProgressTasksCount = Count(t => t.Assistance && t.Status == 3),
@@ -104,6 +104,10 @@ public partial class Store
             repetitive = ts.Any(t => t.Repetitive), repetitiveInstance = false, periodicity = (string?)null, repeatAt = (string?)null,
             repeatEnabled = ts.Any(t => t.Repetitive && !t.RepetitiveInstance && t.RepeatEnabled),
         };
+        // The app reads both "TasksCount" and "tasksCount", which one anonymous type can't serialize.
+        var j = o.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(o));
+        j["tasksCount"] = ts.Count;
+        return j;
     }
 
     public object LogJ(LogEntry l) => new
