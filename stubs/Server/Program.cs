@@ -67,7 +67,9 @@ public class Ticker(Store db) : BackgroundService
     protected override async Task ExecuteAsync(CancellationToken stop)
     {
         using var timer = new PeriodicTimer(TimeSpan.FromSeconds(1));
-        while (await timer.WaitForNextTickAsync(stop)) lock (db) db.Tick();
+        while (await timer.WaitForNextTickAsync(stop))
+            try { lock (db) db.Tick(); }
+            catch (Exception e) { Console.Error.WriteLine($"schedule tick failed: {e}"); }
     }
 }
 

@@ -119,7 +119,9 @@ public partial class Store
     public PlannedTask PlannedTask(int id) => Find(PlannedTasks.FirstOrDefault(t => t.Id == id && !t.Deleted), "Task");
     public Group? GroupOrNull(int id) => Groups.FirstOrDefault(g => g.Id == id);
     public Doc? DocOrNull(int? id) => Documents.FirstOrDefault(d => d.Id == id);
-    public IEnumerable<int> Members(TaskBase t) => t.Users.Concat(t.Groups.SelectMany(g => GroupOrNull(g)?.Users ?? [])).Distinct();
+    // Who a task is for: a template task's users and its groups' members; an activated task's users
+    // (its groups' active members join them when the plan is activated, as the app reads userList).
+    public IEnumerable<int> Members(TaskBase t) => t is TaskItem ? t.Users : t.Users.Concat(t.Groups.SelectMany(g => GroupOrNull(g)?.Users ?? [])).Distinct();
     public IEnumerable<Group> GroupsOf(int userId) => Groups.Where(g => g.Users.Contains(userId));
     public static void Supervisor(User me, int code = 500)
     {
@@ -176,6 +178,7 @@ public partial class Store
         foreach (var pt in PlannedTasks.Where(t => t.PlanId == p.Id && !t.Deleted).ToList())
         {
             var t = Copy(pt, new TaskItem { Id = NewId(), APlanId = ap.Id, PlannedTaskId = pt.Id });
+            t.Users = Members(pt).Where(id => UserOrNull(id)?.Active == true).ToList();
             Tasks.Add(t);
             if (selected?.Contains(pt.Id) ?? pt.AutoActivate) ActivateTask(t, me);
             else if (t.Schedule != null && !t.Repetitive) TaskLog(t, me, 2, $"The task {t.Title} will be activated on {t.Schedule:yyyy-MM-dd HH:mm} UTC");
@@ -197,6 +200,7 @@ public partial class Store
         if (reason == null) (ap.Status, ap.CompletedBy, ap.CompletionDate) = (2, me.Id, Now);
         else (ap.Status, ap.CancelledBy, ap.CancellationDate, ap.Reason) = (3, me.Id, Now, reason);
         Tasks.RemoveAll(t => t.APlanId == ap.Id && t.RepetitiveInstance && t.Status == 1);
+        foreach (var t in Tasks.Where(t => t.APlanId == ap.Id && t.Repetitive && !t.RepetitiveInstance)) t.Schedule = null;
         var text = reason == null ? $"{me.FullName} completed the plan {ap.Name}" : $"{me.FullName} cancelled the plan {ap.Name}: {reason}";
         Log(me.Id, reason == null ? 2 : 3, text, $"plan:{ap.PlanId}", $"aplan:{ap.Id}");
         foreach (var u in Tasks.Where(t => t.APlanId == ap.Id).SelectMany(Members).Distinct().ToList())
