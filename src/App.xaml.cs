@@ -28,7 +28,7 @@ namespace zenvevan
             if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android)
             {
                 var currentCultureInfo = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
-                Resources.AppResources.Culture = currentCultureInfo;
+                zenvevan.Resources.AppResources.Culture = currentCultureInfo;
                 DependencyService.Get<ILocalize>().SetLocale(currentCultureInfo);
             }
 

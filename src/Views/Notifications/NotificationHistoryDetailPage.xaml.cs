@@ -141,7 +141,7 @@ namespace zenvevan.Views.Notifications
         {
             // The culture is set before any resource strings are read below, so the picker texts
             // come out in the user's language.
-            Resources.AppResources.Culture = Settings.CultureInfo;
+            zenvevan.Resources.AppResources.Culture = Settings.CultureInfo;
 
             var groups = (await clientServices.GetUserGroupsByClient()).Select(g => new ViewModels.GroupViewModel
             {
@@ -155,7 +155,7 @@ namespace zenvevan.Views.Notifications
             groups.Add(new ViewModels.GroupViewModel
             {
                 Id = 0,
-                GroupName = Resources.AppResources.lblAllGroups
+                GroupName = zenvevan.Resources.AppResources.lblAllGroups
             });
 
             // Sorting by Id puts the Id 0 entry before any group with a positive Id.
@@ -164,10 +164,10 @@ namespace zenvevan.Views.Notifications
             GroupList.ItemDisplayBinding = new Binding("GroupName");
 
             YesNoList = new List<ViewModels.ResponseYesNoViewModel>();
-            lblTitle.Text = Resources.AppResources.notificationTitle + " " + NotificationTitle;
-            YesNoList.Add(new ViewModels.ResponseYesNoViewModel() { Id = 0, Response = Resources.AppResources.pkrYesNoOptionAll, IsSelected = false });
-            YesNoList.Add(new ViewModels.ResponseYesNoViewModel() { Id = 1, Response = Resources.AppResources.pkrYesNoOptionNo, IsSelected = false });
-            YesNoList.Add(new ViewModels.ResponseYesNoViewModel() { Id = 2, Response = Resources.AppResources.pkrYesNoOptionYes, IsSelected = false });
+            lblTitle.Text = zenvevan.Resources.AppResources.notificationTitle + " " + NotificationTitle;
+            YesNoList.Add(new ViewModels.ResponseYesNoViewModel() { Id = 0, Response = zenvevan.Resources.AppResources.pkrYesNoOptionAll, IsSelected = false });
+            YesNoList.Add(new ViewModels.ResponseYesNoViewModel() { Id = 1, Response = zenvevan.Resources.AppResources.pkrYesNoOptionNo, IsSelected = false });
+            YesNoList.Add(new ViewModels.ResponseYesNoViewModel() { Id = 2, Response = zenvevan.Resources.AppResources.pkrYesNoOptionYes, IsSelected = false });
             AnswerList.ItemsSource = YesNoList;
             AnswerList.ItemDisplayBinding = new Binding("Response");
         }

@@ -152,7 +152,7 @@ namespace zenvevan.Views.Tasks.CompletedPlan
                 // keeping one instance of each pair.
                 var Groups = logHistoryViewModel.History.SelectMany(x => x.GroupList).GroupBy(x => new { x.Id, x.Name }).Select(x => x.FirstOrDefault()).Select(g => new GroupViewModel { Id = g.Id, GroupName = g.Name, IsSelected = false }).ToList();
 
-                Groups.Add(new GroupViewModel { Id = 0, GroupName = Resources.AppResources.lblAllGroups });
+                Groups.Add(new GroupViewModel { Id = 0, GroupName = zenvevan.Resources.AppResources.lblAllGroups });
 
                 // Sorting by Id puts the Id 0 "all groups" entry ahead of any group with a
                 // positive Id.
