@@ -4,7 +4,6 @@ using FFImageLoading.Transformations;
 using Microsoft.AspNetCore.SignalR.Client;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
-using Rg.Plugins.Popup.Extensions;
 using zenvevan.Controls;
 using zenvevan.Core.Helpers;
 using Plugin.LocalNotification;

@@ -4,7 +4,6 @@ using Plugin.LocalNotification;
 using zenvevan.Models;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PancakeView;

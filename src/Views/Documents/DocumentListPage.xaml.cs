@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 namespace zenvevan.Views.Documents
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class DocumentListPage : TabbedPage
+    public partial class DocumentListPage : Xamarin.Forms.TabbedPage
     {
         public DocumentListPage()
         {

@@ -2,7 +2,6 @@ using Plugin.FilePicker.Abstractions;
 using zenvevan.Models;
 using zenvevan.ViewModels.ManageTaskUsers;
 using zenvevan.Views.Base;
-using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Threading.Tasks;

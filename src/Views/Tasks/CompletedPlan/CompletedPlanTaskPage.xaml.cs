@@ -9,7 +9,6 @@ using zenvevan.Resources;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;
 using zenvevan.Views.ManageTaskUsers;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
