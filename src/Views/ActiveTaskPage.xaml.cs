@@ -101,7 +101,7 @@ namespace zenvevan.Views
             // displayed running time changes.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                if (activeTaskViewModel != null && (ActiveTaskState)activeTaskViewModel.State == ActiveTaskState.EnProceso)
+                if (activeTaskViewModel != null && (PlanTaskStatus)activeTaskViewModel.State == PlanTaskStatus.InProgress)
                 {
                     string previousTime = activeTaskViewModel.ActiveTimeLabel;
                     activeTaskViewModel.ActiveTimeUpdate();

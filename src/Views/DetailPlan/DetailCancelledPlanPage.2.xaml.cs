@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using zenvevan.Core;
 using zenvevan.Core.Helpers;
+using zenvevan.Models;
 using zenvevan.Resources;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;

@@ -142,7 +142,7 @@ namespace zenvevan.Views.DetailPlan
 
 
                 // Filtering Inactive Task (completada)
-                Plan.TasksToShow = TaskToShow.Where<TaskViewModel>((t) => t.State == (int)PlanTaskStatus.Completada).ToList();
+                Plan.TasksToShow = TaskToShow.Where<TaskViewModel>((t) => t.State == (int)PlanTaskStatus.Completed).ToList();
 
 
                 //Hide Filter with Status
@@ -177,7 +177,7 @@ namespace zenvevan.Views.DetailPlan
 
 
                 // Filtering Active Task (not completada)
-                Plan.TasksToShow = TaskToShow.Where<TaskViewModel>((t) => t.State != (int)PlanTaskStatus.Completada).ToList();
+                Plan.TasksToShow = TaskToShow.Where<TaskViewModel>((t) => t.State != (int)PlanTaskStatus.Completed).ToList();
 
                 //Show the filters with Status
                 Plan.ShowStatusFiler = true;
@@ -230,7 +230,7 @@ namespace zenvevan.Views.DetailPlan
             {
                 // Every status filter leaves out Completada tasks, so the filters only narrow the
                 // active-task list and never show completed tasks.
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completada && t.IsOverDue).ToList();
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed && t.IsOverDue).ToList();
                 OverdueFilter = true;
                 selectedBoxViewOverdue.BackgroundColor = selectedColor;
             }
@@ -259,9 +259,9 @@ namespace zenvevan.Views.DetailPlan
             {
                 // "Not started" means any state other than Completada, EnProceso or Terminada, so
                 // states not named here also land in this list.
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completada &&
-                                                t.State != (int)PlanTaskStatus.EnProceso &&
-                                                t.State != (int)PlanTaskStatus.Terminada
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed &&
+                                                t.State != (int)PlanTaskStatus.InProgress &&
+                                                t.State != (int)TaskState.Terminada
                                                 ).ToList();
                 NoStartedFilter = true;
                 selectedBoxViewTodo.BackgroundColor = selectedColor;
@@ -287,7 +287,7 @@ namespace zenvevan.Views.DetailPlan
             List<TaskViewModel> Filter;
             if (!NeedAssitenceFilter)
             {
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completada && t.NeedAssitence).ToList();
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed && t.NeedAssitence).ToList();
                 NeedAssitenceFilter = true;
                 selectedBoxViewNeedAssistance.BackgroundColor = selectedColor;
             }
@@ -312,8 +312,8 @@ namespace zenvevan.Views.DetailPlan
             List<TaskViewModel> Filter;
             if (!InProgressFilter)
             {
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completada &&
-                                                t.State == (int)PlanTaskStatus.EnProceso).ToList();
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed &&
+                                                t.State == (int)PlanTaskStatus.InProgress).ToList();
                 InProgressFilter = true;
                 selectedBoxViewInProgress.BackgroundColor = selectedColor;
             }
@@ -338,8 +338,8 @@ namespace zenvevan.Views.DetailPlan
             List<TaskViewModel> Filter;
             if (!DoneFilter)
             {
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completada && 
-                                                t.State == (int)PlanTaskStatus.Terminada).ToList();
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed && 
+                                                t.State == (int)TaskState.Terminada).ToList();
                 DoneFilter = true;
                 selectedBoxViewDone.BackgroundColor = selectedColor;
             }
@@ -408,8 +408,8 @@ namespace zenvevan.Views.DetailPlan
                 // The source depends on the active or completed tab (ShowStatusFiler) only. Any
                 // status filter chosen earlier is not applied here.
                 var src = Plan.ShowStatusFiler ?
-                    TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completada) :
-                    TaskToShow.Where(t => t.State == (int)PlanTaskStatus.Completada);
+                    TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed) :
+                    TaskToShow.Where(t => t.State == (int)PlanTaskStatus.Completed);
 
                 Plan.TasksToShow = src.Where(t => t.Tags.Intersect(tagSelectedList).Any()).ToList();
 
@@ -417,8 +417,8 @@ namespace zenvevan.Views.DetailPlan
             else
             {
                 Plan.TasksToShow = Plan.ShowStatusFiler ?
-                    TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completada).ToList() :
-                    TaskToShow.Where(t => t.State == (int)PlanTaskStatus.Completada).ToList();
+                    TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed).ToList() :
+                    TaskToShow.Where(t => t.State == (int)PlanTaskStatus.Completed).ToList();
             }
 
         }
@@ -472,7 +472,7 @@ namespace zenvevan.Views.DetailPlan
         /// </summary>
         private List<TaskViewModel> GetTaskViewModels()
         {
-            return TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completada).ToList();
+            return TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed).ToList();
         }
         /// <summary>
         /// The indicator layout covers the page while shown, so both the spinner and its layout are

@@ -216,15 +216,15 @@ namespace zenvevan.Views.Plans
                     datePiker.MinimumDate = StartDay;
                     switch (CurrentPlan.State)
                     {
-                        case (int)EStatePlan.Activo:
+                        case (int)PlanStatus.Active:
                             // An active plan may be browsed up to tomorrow's date, one day past
                             // the current date.
                             datePiker.MaximumDate = DateTime.Now.Date.AddDays(1);
                             break;
-                        case (int)EStatePlan.Finalizado:
+                        case (int)PlanStatus.Completed:
                             datePiker.MaximumDate = CurrentPlan.FinishTime.Value.Date;
                             break;
-                        case (int)EStatePlan.Cancelado:
+                        case (int)PlanStatus.Cancelled:
                             datePiker.MaximumDate = CurrentPlan.CancelTime.Value.Date;
                             break;
                         default:

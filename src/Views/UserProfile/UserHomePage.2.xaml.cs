@@ -1,5 +1,6 @@
 using zenvevan.Views.Base;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.PancakeView;
 using Xamarin.Forms.Xaml;
 using XFExpandableListView.Cells;
