@@ -1,0 +1,10 @@
+// Stands in for Plugin.Media.CrossMedia: the media picker of this device.
+using Plugin.Media.Abstractions;
+
+namespace Plugin.Media
+{
+    public static class CrossMedia
+    {
+        public static IMedia Current { get; } = new MediaImplementation();
+    }
+}

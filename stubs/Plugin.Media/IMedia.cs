@@ -1,0 +1,20 @@
+// Stands in for Plugin.Media.Abstractions.IMedia: what the app asks of the media picker.
+using System.Threading.Tasks;
+
+namespace Plugin.Media.Abstractions
+{
+    public interface IMedia
+    {
+        Task<bool> Initialize();
+
+        bool IsCameraAvailable { get; }
+
+        bool IsTakePhotoSupported { get; }
+
+        bool IsPickPhotoSupported { get; }
+
+        Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);
+
+        Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
+    }
+}
