@@ -141,16 +141,19 @@ namespace Phone
         }
 
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+        static readonly HashSet<string> tried = new HashSet<string>();
 
-        /// <summary>A stand-in's type, by name, once its assembly is loaded (or loadable).</summary>
+        /// <summary>A stand-in's type, by name: loaded from its assembly once, else looked for
+        /// among the loaded assemblies.</summary>
         internal static Type FindType(string fullName, string assembly)
         {
             lock (types)
             {
-                if (types.TryGetValue(fullName, out var t) && t != null) return t;
-                t = Type.GetType(fullName + ", " + assembly)
-                    ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(x => x != null);
-                return types[fullName] = t;
+                if (types.TryGetValue(fullName, out var t)) return t;
+                if (tried.Add(fullName)) t = Type.GetType(fullName + ", " + assembly);
+                t = t ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(x => x != null);
+                if (t != null) types[fullName] = t;
+                return t;
             }
         }
 
@@ -168,10 +171,12 @@ namespace Phone
             return stack?.Cast<Page>().ToList() ?? new List<Page>();
         }
 
-        /// <summary>Back on a popup: the popup may keep itself, else it is popped.</summary>
+        /// <summary>Back on a popup: a popup that overrides OnBackButtonPressed may keep itself,
+        /// else it is popped.</summary>
         static void PopupBack(Page popup)
         {
-            if (popup.SendBackButtonPressed()) return;
+            var own = popup.GetType().GetMethod("OnBackButtonPressed", BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
+            if (own?.DeclaringType != typeof(Page) && popup.SendBackButtonPressed()) return;
             var nav = PopupNavigation();
             var pop = nav.GetType().GetMethods().First(m => m.Name == "PopAsync");
             pop.Invoke(nav, pop.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : (p.ParameterType == typeof(bool) ? (object)true : null)).ToArray());

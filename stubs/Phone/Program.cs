@@ -24,7 +24,7 @@ namespace Phone
             // TODO(lead): return new zenvevan.App();
             throw new InvalidOperationException("Phone.CreateApp: the App is not wired yet");
 
-        const int QuietMs = 150, HttpPatienceMs = 5000, SettleTimeoutMs = 30000, BackgroundPrintMs = 2000;
+        const int QuietMs = 150, HttpPatienceMs = 5000, SettleTimeoutMs = 30000, BackgroundPrintMs = 500;
 
         readonly MainLoop loop = new MainLoop();
         readonly TextWriter output;
@@ -54,7 +54,10 @@ namespace Phone
                 string line;
                 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                     if (line.Trim().Length > 0)
+                    {
+                        if (Console.IsInputRedirected) Console.WriteLine("$ " + line);
                         phone.Do(line);
+                    }
             }
             return 0;
         }
@@ -75,6 +78,8 @@ namespace Phone
                 Directory.CreateDirectory(data);
                 Environment.SetEnvironmentVariable("HOME", data);
             }
+            // On Linux, .NET answers SpecialFolder.Personal ($HOME/Documents) only once it exists.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             var phone = new Phone(output);
             phone.Boot(api);
             return phone;

@@ -175,7 +175,7 @@ namespace Phone
             if (leaf != null)
             {
                 if (collect != null) collect.Add(leaf);
-                else Add(indent, leaf + (tappable ? " (tap)" : ""), new Target { Kind = "view", Element = e, InItem = inItem });
+                else Add(indent, leaf + (tappable || HasTap(e) ? " (tap)" : ""), new Target { Kind = "view", Element = e, InItem = inItem });
                 return;
             }
 
