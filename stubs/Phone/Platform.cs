@@ -191,6 +191,18 @@ namespace Phone
             return null;
         }
 
+        /// <summary>The phone's process ends: the app's subscriptions (MessagingCenter, the
+        /// Connectivity event) go with it, and the network is back for the next phone.</summary>
+        static void ForgetApp()
+        {
+            var all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+            var clear = typeof(MessagingCenter).GetMethod("ClearSubscribers", all);
+            clear?.Invoke(clear.IsStatic ? null : MessagingCenter.Instance, null);
+            var connectivity = FindType("Xamarin.Essentials.Connectivity", "Xamarin.Essentials");
+            connectivity?.GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
+            SetNetworkAccess("Internet");
+        }
+
         static void MapClick(Element map, double latitude, double longitude)
         {
             var asm = map.GetType().Assembly;

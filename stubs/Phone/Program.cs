@@ -289,6 +289,7 @@ namespace Phone
                     if (!background) App?.SendSleep();
                     UnsubscribeDialogs();
                     StopListening();
+                    ForgetApp();
                     foreach (var timer in Timers.Keys) timer.Dispose();
                     if (Application.Current == App) Application.Current = null;
                 });
