@@ -191,6 +191,15 @@ namespace Phone
             return null;
         }
 
+        /// <summary>On Android a new MainPage gets a new platform: the modal pages pushed before
+        /// it are gone.</summary>
+        void DropModals()
+        {
+            var proxy = App.NavigationProxy;
+            for (int n = proxy.ModalStack.Count; n > 0; n--)
+                _ = proxy.PopModalAsync(false);
+        }
+
         /// <summary>The phone's process ends: the app's subscriptions (MessagingCenter, the
         /// Connectivity event) go with it, and the network is back for the next phone.</summary>
         static void ForgetApp()

@@ -81,7 +81,8 @@ namespace Phone
             // On Linux, .NET answers SpecialFolder.Personal ($HOME/Documents) only once it exists.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             var phone = new Phone(output);
-            phone.Boot(api);
+            try { phone.Boot(api); }
+            catch { phone.Stopped = true; phone.loop.Close(); throw; }
             return phone;
         }
 
@@ -104,6 +105,7 @@ namespace Phone
                 if (api != null) SetApi(api);
                 RegisterPush();
                 App = CreateApp();
+                App.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) DropModals(); };
                 App.SendStart();
             }, true);
         }
@@ -137,6 +139,7 @@ namespace Phone
         /// screen, with the notices and the command's message above it.</summary>
         public string Do(string command)
         {
+            if (loop.IsCurrent) throw new InvalidOperationException("Do waits for the main thread: call it from another thread");
             if (command.Trim() == "quit") { Stop(); return ""; }
             return Settled(() => message = Execute(command), true);
         }
@@ -204,8 +207,9 @@ namespace Phone
             {
                 while (settledSeq < seq && DateTime.UtcNow < deadline)
                     Monitor.Wait(gate, 100);
-                return lastOutput;
+                if (settledSeq >= seq) return lastOutput;
             }
+            return "> (the phone is still busy)\n" + Screen;
         }
 
         void Pump()
