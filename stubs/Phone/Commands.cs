@@ -10,7 +10,7 @@ namespace Phone
     public sealed partial class Phone
     {
         public const string Help =
-            "commands: type N text | tap N [lat,lng] | pick N value | back | menu | answer TEXT | push [payload] | offline | online | sleep | resume | screen | quit";
+            "commands: type N text | tap N [lat,lng] | pick N value | refresh N | back | menu | answer TEXT | push [payload] | offline | online | sleep | resume | screen | quit";
 
         /// <summary>Runs one command on the main thread; returns a message for the user or null.</summary>
         string Execute(string line)
@@ -66,12 +66,13 @@ namespace Phone
                 case "tap":
                 case "type":
                 case "pick":
+                case "refresh":
                     var parts = rest.Split(new[] { ' ' }, 2);
                     if (!int.TryParse(parts[0], out int n)) return verb + " N ...: N is the element's number";
                     string arg = parts.Length > 1 ? parts[1] : "";
                     var target = Find(n, out string missing);
                     if (target == null) return missing;
-                    return verb == "tap" ? Tap(target, arg) : verb == "type" ? TypeText(target, arg) : Pick(target, arg);
+                    return verb == "tap" ? Tap(target, arg) : verb == "type" ? TypeText(target, arg) : verb == "pick" ? Pick(target, arg) : Refresh(target);
             }
             return Help;
         }
@@ -214,6 +215,25 @@ namespace Phone
             Focus(input, false);
             if (input is SearchBar search) search.OnSearchButtonPressed();
             return null;
+        }
+
+        /// <summary>Pull to refresh: the list N is (or is in), or the RefreshView around N.</summary>
+        static string Refresh(Target t)
+        {
+            for (Element x = t.Owner ?? t.Element; x != null; x = x.Parent)
+            {
+                if (x is ListView lv && lv.IsPullToRefreshEnabled && lv.IsEnabled)
+                {
+                    ((IListViewController)lv).SendRefreshing();
+                    return null;
+                }
+                if (x is RefreshView rv && rv.IsEnabled)
+                {
+                    rv.IsRefreshing = true;
+                    return null;
+                }
+            }
+            return "nothing to pull to refresh at " + t.Number;
         }
 
         static string Pick(Target t, string value)

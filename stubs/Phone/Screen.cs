@@ -72,7 +72,6 @@ namespace Phone
                 {
                     Text(0, "--- popup ---");
                     inPopup = true; Visit(popup, null, 0, null, false); inPopup = false;
-                    Text(0, "--- end of popup ---");
                 }
 
                 string title = chain.AsEnumerable().Reverse().Select(p => p.Title).FirstOrDefault(t => !string.IsNullOrEmpty(t)) ?? "";
@@ -129,8 +128,9 @@ namespace Phone
             return children;
         }
 
+        // A container shown over the page: its type or x:Name says popup (x:Name sets StyleId).
         static bool IsPopupView(Element e) =>
-            e is View && (e.GetType().Name.IndexOf("Popup", StringComparison.OrdinalIgnoreCase) >= 0
+            e is Layout && (e.GetType().Name.IndexOf("Popup", StringComparison.OrdinalIgnoreCase) >= 0
                           || (e.StyleId ?? "").IndexOf("Popup", StringComparison.OrdinalIgnoreCase) >= 0);
 
         void FindPopups(Element e)
