@@ -21,7 +21,7 @@ namespace Phone
     {
         /// <summary>Makes the app the phone runs (tests may set their own).</summary>
         public static Func<Application> CreateApp = () =>
-            // TODO(lead): return new zenvevan.App();
+            // TODO(lead): the phone runs `new zenvevan.App()`: put it here in place of the throw.
             throw new InvalidOperationException("Phone.CreateApp: the App is not wired yet");
 
         const int QuietMs = 150, HttpPatienceMs = 5000, SettleTimeoutMs = 30000, BackgroundPrintMs = 500;
@@ -51,6 +51,7 @@ namespace Phone
         {
             using (var phone = Start(args, Console.Out))
             {
+                Console.WriteLine(Help);
                 string line;
                 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                     if (line.Trim().Length > 0)
