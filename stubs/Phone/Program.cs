@@ -10,10 +10,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using zenvevan.Core;
 using zenvevan.Core.Interfaces;
+using zenvevan.Core.Helpers;
+using zenvevan.Models.Constants;
+using Microsoft.Azure.NotificationHubs;
 
 namespace Phone
 {
@@ -111,29 +115,26 @@ namespace Phone
             }, true);
         }
 
-        /// <summary>Sets the server address. TODO(lead): assign ApiConstants directly once it exists.</summary>
+        /// <summary>Points the app at the server (and the hub registrations it keeps).</summary>
         static void SetApi(string url)
         {
             url = url.TrimEnd('/');
-            var t = FindType("zenvevan.Models.Constants.ApiConstants", "zenvevan");
-            if (t == null) return;
-            void Set(string name, string value)
-            {
-                var flags = BindingFlags.Public | BindingFlags.Static;
-                var field = t.GetField(name, flags);
-                if (field != null && !field.IsLiteral) field.SetValue(null, value);
-                else t.GetProperty(name, flags)?.SetValue(null, value);
-            }
-            Set("urlBase", url + "/");
-            Set("HostName", url);
-            Set("NotificationHubs", "Endpoint=" + url + "/;SharedAccessKeyName=DefaultFullSharedAccessSignature;SharedAccessKey=local");
+            ApiConstants.urlBase = url + "/";
+            ApiConstants.HostName = url;
+            ApiConstants.NotificationHubs = "Endpoint=" + url + "/;SharedAccessKeyName=DefaultFullSharedAccessSignature;SharedAccessKey=local";
         }
 
-        /// <summary>As the Android head does at start: registers this phone with Notification Hubs.</summary>
-        void RegisterPush()
+        /// <summary>As the Android head does at start: registers this phone with Notification Hubs
+        /// once and keeps the registration id.</summary>
+        static void RegisterPush()
         {
-            // TODO(lead): register with the Notification Hubs stand-in (ApiConstants.NotificationHubs,
-            // NotificationHubName) and keep the registration id: Settings.NotificationHubId = id;
+            if (!string.IsNullOrEmpty(Settings.NotificationHubId)) return;
+            try
+            {
+                var hub = NotificationHubClient.CreateClientFromConnectionString(ApiConstants.NotificationHubs, ApiConstants.NotificationHubName);
+                Settings.NotificationHubId = Task.Run(() => hub.CreateRegistrationAsync(new RegistrationDescription())).Result.RegistrationId;
+            }
+            catch (Exception) { } // no server: the app signs in without push, as a phone without a network would
         }
 
         /// <summary>Runs a command (see Commands.cs), waits until the phone settles and returns the
