@@ -25,8 +25,7 @@ namespace Phone
     {
         /// <summary>Makes the app the phone runs (tests may set their own).</summary>
         public static Func<Application> CreateApp = () =>
-            // TODO(lead): the phone runs `new zenvevan.App()`: put it here in place of the throw.
-            throw new InvalidOperationException("Phone.CreateApp: the App is not wired yet");
+            new zenvevan.App();
 
         const int QuietMs = 150, HttpPatienceMs = 5000, SettleTimeoutMs = 30000, BackgroundPrintMs = 500;
 
