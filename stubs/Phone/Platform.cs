@@ -210,6 +210,8 @@ namespace Phone
             var connectivity = FindType("Xamarin.Essentials.Connectivity", "Xamarin.Essentials");
             connectivity?.GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
             SetNetworkAccess("Internet");
+            // A new process opens its own database: App.Database is made again on first use.
+            typeof(zenvevan.App).GetField("database", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
         }
 
         static void MapClick(Element map, double latitude, double longitude)

@@ -9,11 +9,19 @@ namespace Plugin.Settings
 {
     public static class CrossSettings
     {
-        // Created on first use, so the data folder is read after the phone has set it. The folder is
-        // created when missing (GetFolderPath answers "" for a missing folder).
-        private static readonly Lazy<ISettings> current = new Lazy<ISettings>(() =>
-            new JsonFileSettings(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "settings.json")));
+        // Made again when the data folder changes (a test process starts several phones one after
+        // another). The folder is created when missing (GetFolderPath answers "" for a missing folder).
+        private static JsonFileSettings current;
 
-        public static ISettings Current => current.Value;
+        public static ISettings Current
+        {
+            get
+            {
+                var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "settings.json");
+                if (current?.Path != path)
+                    current = new JsonFileSettings(path);
+                return current;
+            }
+        }
     }
 }

@@ -8,12 +8,12 @@ namespace Plugin.Settings
 {
     internal class JsonFileSettings : ISettings
     {
-        private readonly string path;
+        internal readonly string Path;
         private readonly JObject values;
 
         public JsonFileSettings(string path)
         {
-            this.path = path;
+            Path = path;
             values = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
         }
 
@@ -42,7 +42,7 @@ namespace Plugin.Settings
             lock (values)
             {
                 values[key] = new JValue(value);
-                File.WriteAllText(path, values.ToString());
+                File.WriteAllText(Path, values.ToString());
             }
             return true;
         }
