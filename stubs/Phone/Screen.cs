@@ -89,6 +89,9 @@ namespace Phone
                 foreach (var tabs in chain.OfType<TabbedPage>())
                     foreach (var tab in tabs.Children)
                         Add(0, "[tab] " + tab.Title + (tab == tabs.CurrentPage ? " *" : ""), new Target { Kind = "tab", Element = tab, Owner = tabs });
+                // The navigation bar's own view (title and icons such as search) above the page.
+                if (NavigationPage.GetTitleView(leaf) is View titleView)
+                    Visit(titleView, null, 0, null, false);
 
                 Visit(leaf, null, 0, null, false);
             }
@@ -323,14 +326,28 @@ namespace Phone
                     var hl = Add(indent + 1, null, ht);
                     hl.Text = "== " + CellText(header, indent + 2, ht) + " ==";
                     for (int i = 0; i < group.Count; i++, count++)
-                        VisitCell(lv, group[i], g, i, indent + 2);
+                        VisitCell(lv, CellAt(lv, group, i), g, i, indent + 2);
                 }
             }
             else
                 for (int i = 0; i < cells.Count; i++, count++)
-                    VisitCell(lv, cells[i], -1, i, indent + 1);
+                    VisitCell(lv, CellAt(lv, cells, i), -1, i, indent + 1);
             if (count == 0) list.Text += " (empty)";
             VisitHeader(controller.FooterElement, lv.Footer, indent + 1);
+        }
+
+        // With RecycleElement, Forms makes a new cell at each look; a device keeps a shown row's cell,
+        // so the cell is kept per item (else a number on the screen never finds its view again).
+        static readonly ConditionalWeakTable<ListView, Dictionary<object, Cell>> keptCells = new ConditionalWeakTable<ListView, Dictionary<object, Cell>>();
+
+        static Cell CellAt(ListView lv, ITemplatedItemsList<Cell> cells, int i)
+        {
+            if (lv.CachingStrategy != ListViewCachingStrategy.RecycleElement) return cells[i];
+            var kept = keptCells.GetValue(lv, _ => new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance));
+            object item = cells.ListProxy[i];
+            if (item == null) return cells[i];
+            if (!kept.TryGetValue(item, out var cell)) kept[item] = cell = cells[i];
+            return cell;
         }
 
         void VisitHeader(Element element, object value, int indent)

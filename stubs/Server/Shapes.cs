@@ -131,11 +131,13 @@ public partial class Store
         notificationSendUserList = Inbox.Where(i => i.SendId == s.Id).Select(SendUserJ).ToList(), readDate = (DateTimeOffset?)null,
     };
 
-    // One recipient of a send; its date is that of the recipient's last step (sent, read, answered).
+    // One recipient of a send; its date and message are those of the recipient's last step (sent, read,
+    // answered): the sent history shows the message as the entry's text.
     public object SendUserJ(Inbox i) => new
     {
         id = i.Id, notificationSendId = i.SendId, userId = i.UserId, date = i.ResponseDate ?? i.ReadDate ?? i.Date, response = i.Response,
-        user = UserJ(UserOrNull(i.UserId)), requireResponse = i.RequireResponse, message = i.Message, readDate = i.ReadDate,
+        user = UserJ(UserOrNull(i.UserId)), requireResponse = i.RequireResponse, readDate = i.ReadDate,
+        message = Who(UserOrNull(i.UserId)) + (i.Response is bool r ? $" answered {(r ? "yes" : "no")}" : i.ReadDate != null ? " read the notification" : " received the notification"),
     };
 
     public object InboxJ(Inbox i, User me) => new
