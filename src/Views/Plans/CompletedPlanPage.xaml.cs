@@ -94,6 +94,7 @@ namespace zenvevan.Views.Plans
         public CompletedPlanPage()
         {
             InitializeComponent();
+            ListPlans.ItemTemplate = new DataTemplate(CreatePlanCell);
             ForceRefreshOnAppearing = true;
 
             plansViewModel = new ActivePlansViewModel();

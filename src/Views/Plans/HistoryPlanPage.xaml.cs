@@ -189,7 +189,16 @@ namespace zenvevan.Views.Plans
                 PlanServiceRequester = new PlanServices();
                 CurrentPlan = new PlanViewModel();
                 //create plan viewmodel
-                CurrentPlan = await PlanServiceRequester.GetActivePlanByIdAsync(IdPlan);
+                if (TypePlanDetail == TypePlanDetail.InactivePlan)
+                {
+                    // A template plan is read from its own endpoint; its history starts on its creation day.
+                    var template = await PlanServiceRequester.InactivePlanDetail(IdPlan);
+                    CurrentPlan = new PlanViewModel { Name = template.Name, StartTime = template.CreationDate };
+                }
+                else
+                {
+                    CurrentPlan = await PlanServiceRequester.GetActivePlanByIdAsync(IdPlan);
+                }
 
                 // Throws if the plan has no start time; the outer catch then logs the error and
                 // the page stays unbound.
