@@ -432,7 +432,7 @@ namespace zenvevan.ViewModels
 
                 // Plans with no matching task are left out, so no empty group headers appear.
                 if (tasks.Count > 0)
-                    result.PlanGroupList.Add(new PlanGroup(plan, tasks));
+                    result.PlanGroupList.Add(new PlanGroup(plan, tasks, plan.IsExpanded));
             }
             return Task.FromResult(result);
         }

@@ -99,6 +99,7 @@ namespace Phone
             {
                 // What Forms.Init and the head project do before LoadApplication.
                 Device.PlatformServices = new PlatformServices(loop, this);
+                Ticker.SetDefault(null); // an earlier phone's ticker in this process ran on its own main loop
                 Device.Info = new PhoneDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResourcesProvider());

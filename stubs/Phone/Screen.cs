@@ -89,6 +89,9 @@ namespace Phone
                 foreach (var tabs in chain.OfType<TabbedPage>())
                     foreach (var tab in tabs.Children)
                         Add(0, "[tab] " + tab.Title + (tab == tabs.CurrentPage ? " *" : ""), new Target { Kind = "tab", Element = tab, Owner = tabs });
+                // The page's navigation-bar view (NavigationPage.TitleView), shown above the page.
+                if (NavigationPage.GetTitleView(leaf) is View titleView)
+                    Visit(titleView, null, 0, null, false);
 
                 Visit(leaf, null, 0, null, false);
             }
