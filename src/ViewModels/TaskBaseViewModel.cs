@@ -345,5 +345,9 @@ namespace zenvevan.ViewModels
         /// CompletionTime as hours and minutes; empty when it is not set.
         /// </summary>
         public string CompletionTimeStr => CompletionTime.HasValue ? new TimeSpan(0, CompletionTime.Value, 0).ToCustomHourMinutes() : string.Empty;
+
+        public string TotalAssignedUsers => TotalUsers.ToString();
+
+        public List<UserAssignedBaseViewModel> AssignedUsers => AssignedUserList;
     }
 }

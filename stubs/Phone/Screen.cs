@@ -89,6 +89,9 @@ namespace Phone
                 foreach (var tabs in chain.OfType<TabbedPage>())
                     foreach (var tab in tabs.Children)
                         Add(0, "[tab] " + tab.Title + (tab == tabs.CurrentPage ? " *" : ""), new Target { Kind = "tab", Element = tab, Owner = tabs });
+                // The navigation bar's own view (NavigationPage.TitleView), shown above the page.
+                foreach (var titleView in chain.Select(NavigationPage.GetTitleView).Where(v => v != null))
+                    Visit(titleView, null, 0, null, false);
 
                 Visit(leaf, null, 0, null, false);
             }

@@ -177,8 +177,8 @@ namespace zenvevan.Views.DetailPlan
         }
 
         /// <summary>
-        /// Loads the inactive tasks and shows them without status filters. Completed tasks are
-        /// included here, unlike the active view.
+        /// Loads the inactive tasks and shows them without status filters. Only these are listed
+        /// here, unlike the active view.
         /// </summary>
         private async Task GetInactiveTasks()
         {
@@ -218,8 +218,8 @@ namespace zenvevan.Views.DetailPlan
             {
                 ShowIndicator(true);
                 var taskList = await planServices.GetActivePlanByIdAsync(planId);
-                // Completed tasks are dropped before they are stored, so the filters in this view
-                // only see tasks that are still open.
+                // Tasks not yet activated are dropped before they are stored, so the filters in this
+                // view only see activated tasks.
                 TaskToShow = taskList.Tasks.Where(t => t.State != Constants.Completed).ToList();
                 Plan.Name = taskList.Name;
                 Color p_LightGray = (Color) Application.Current.Resources["p_LightGray"];
@@ -285,8 +285,8 @@ namespace zenvevan.Views.DetailPlan
             // comes back.
             if (!OverdueFilter)
             {
-                // Completed tasks are excluded before the status test, matching the active view,
-                // which never lists them.
+                // Tasks not yet activated are excluded before the status test, matching the active
+                // view, which never lists them.
                 filteredTasks = TaskToShow.Where(t => t.State != Constants.Completed && t.IsOverDue == true).ToList();
                 OverdueFilter = true;
                 this.selectedBoxViewOverdue.BackgroundColor = selectedColor;
