@@ -177,7 +177,8 @@ namespace Phone
             string leaf = LeafText(e);
             if (leaf != null)
             {
-                if (collect != null) collect.Add(leaf);
+                // A text with its own tap inside an item gets its own line, as a tap area does.
+                if (collect != null && !(HasTap(e) && e != inItem?.Root)) collect.Add(leaf);
                 else Add(indent, leaf + (tappable || HasTap(e) ? " (tap)" : ""), new Target { Kind = "view", Element = e, InItem = inItem });
                 return;
             }
