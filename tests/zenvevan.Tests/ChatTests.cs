@@ -6,7 +6,6 @@ using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
-using zenvevan.Server;
 
 namespace zenvevan.Tests
 {
