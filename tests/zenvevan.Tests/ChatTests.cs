@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace zenvevan.Tests
@@ -27,7 +28,8 @@ namespace zenvevan.Tests
         static void SupervisorSays(Session s, int plan, int task, string text)
         {
             string group = $"group-{plan}-{task}";
-            for (int i = 0; i < 100 && !s.Store.UserGroups.Values.ToList().Any(g => g.Contains(group)); i++) Thread.Sleep(100);
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                lock (s.Store) if (s.Store.UserGroups.Values.Any(g => g.Contains(group))) break;
             using var http = new HttpClient { BaseAddress = new Uri(s.Api) };
             lock (s.Store) http.DefaultRequestHeaders.Add("Authorization", "Bearer " + s.Store.NewToken(s.Store.User(1)));
             http.PostAsJsonAsync("chat", new { message = text, task = new { id = task }, user = new { id = 1 } }).Result.EnsureSuccessStatusCode();
@@ -45,7 +47,7 @@ namespace zenvevan.Tests
         }
 
         [Fact]
-        public void UserChatsLiveWithTheSupervisorAndSharesAPdf()
+        public async Task UserChatsLiveWithTheSupervisorAndSharesAPdf()
         {
             using var s = new Session();
             var (plan, task) = Activate(s);
@@ -67,7 +69,7 @@ namespace zenvevan.Tests
             string url;
             lock (s.Store) url = s.Store.FileUrl(s.Store.Chat.Single(m => m.TaskId == task && m.DocId != null).DocId);
             using (var http = new HttpClient())
-                Assert.Equal(File.ReadAllBytes(pdf), http.GetByteArrayAsync(url).Result);
+                Assert.Equal(File.ReadAllBytes(pdf), await http.GetByteArrayAsync(url));
 
             s.Tap(name + " (tap)");
             for (int i = 0; i < 50 && !s.Phone.Notices.Any(n => n.StartsWith("notification:")); i++) Thread.Sleep(100);
