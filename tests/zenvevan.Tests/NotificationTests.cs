@@ -19,7 +19,7 @@ namespace zenvevan.Tests
         }
 
         static void Supervisor(Session s, string menuItem, string shown) =>
-            SignInAndOpen(s, Session.Supervisor, "super123", "Opening routine", menuItem, shown);
+            SignInAndOpen(s, Session.Supervisor, "super123", "Planes activos", menuItem, shown);
 
         static void User1Inbox(Session s, string shown) =>
             SignInAndOpen(s, Session.User1, "user123", "Mis tareas", "Notificaciones", shown);
