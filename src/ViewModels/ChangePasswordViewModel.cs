@@ -68,6 +68,10 @@ namespace zenvevan.ViewModels
             }
         }
 
+        public Command ValidatePasswordCommand => new Command(() => password.Validate());
+        public Command ValidateNewPasswordCommand => new Command(() => newPassword.Validate());
+        public Command ValidateRepeatNewPasswordCommand => new Command(() => repeatNewPassword.Validate());
+
         string message;
         public string Message
         {

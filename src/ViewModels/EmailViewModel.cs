@@ -63,6 +63,7 @@ namespace zenvevan.ViewModels
                 return true;
             }
         }
+        public Command ValidateUserNameCommand => new Command(() => email.Validate());
         readonly SecurityServices securityServices = new SecurityServices();
         public EmailViewModel()
         {

@@ -69,6 +69,8 @@ namespace zenvevan.ViewModels
             }
         }
 
+        public Command ValidatePasswordCommand => new Command(() => password.Validate());
+
         public string Action
         {
             get { return action; }

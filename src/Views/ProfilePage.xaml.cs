@@ -54,7 +54,7 @@ namespace zenvevan.Views
 
                 editProfileViewModel.Name.Value = Settings.Name;
                 editProfileViewModel.Surname.Value = Settings.Surname;
-                editProfileViewModel.RoleId.Value = Settings.RoleId;
+                editProfileViewModel.RoleId = new Core.Validations.ValidatableObject<int> { Value = Settings.RoleId };
                 editProfileViewModel.Company.Value = Settings.Company;
                 editProfileViewModel.Position.Value = Settings.Position;
                 editProfileViewModel.Phone.Value = Settings.Phone;

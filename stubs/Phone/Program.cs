@@ -23,9 +23,9 @@ namespace Phone
 {
     public sealed partial class Phone : IDisposable
     {
-        /// <summary>Makes the app the phone runs (tests may set their own).</summary>
-        public static Func<Application> CreateApp = () =>
-            new zenvevan.App();
+        /// <summary>Makes the app the phone runs from the launch action (tests may set their own).</summary>
+        public static Func<string, Application> CreateApp = action =>
+            new zenvevan.App(action);
 
         const int QuietMs = 150, HttpPatienceMs = 5000, SettleTimeoutMs = 30000, BackgroundPrintMs = 500;
 
@@ -66,16 +66,18 @@ namespace Phone
             return 0;
         }
 
-        /// <summary>Starts the phone: --data DIR (HOME, created), --api URL (the server). With an
-        /// output, every settled change of the screen is printed to it.</summary>
+        /// <summary>Starts the phone: --data DIR (HOME, created), --api URL (the server), --action
+        /// ACTION (the app is launched from a tapped notification: App(ACTION), e.g. "notification").
+        /// With an output, every settled change of the screen is printed to it.</summary>
         public static Phone Start(params string[] args) => Start(args, null);
 
         public static Phone Start(string[] args, TextWriter output)
         {
-            string api = null, data = null;
+            string api = null, data = null, action = null;
             for (int i = 0; i < args.Length; i++)
                 if (args[i] == "--api" && i + 1 < args.Length) api = args[++i];
                 else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+                else if (args[i] == "--action" && i + 1 < args.Length) action = args[++i];
             if (data != null)
             {
                 data = Path.GetFullPath(data);
@@ -85,12 +87,12 @@ namespace Phone
             // On Linux, .NET answers SpecialFolder.Personal ($HOME/Documents) only once it exists.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             var phone = new Phone(output);
-            try { phone.Boot(api); }
+            try { phone.Boot(api, action); }
             catch { phone.Stopped = true; phone.loop.Close(); throw; }
             return phone;
         }
 
-        void Boot(string api)
+        void Boot(string api, string action)
         {
             HttpWatch.Install();
             loop.Thread = new Thread(Pump) { IsBackground = true, Name = "main" };
@@ -108,7 +110,7 @@ namespace Phone
                 ListenToStandIns();
                 if (api != null) SetApi(api);
                 RegisterPush();
-                App = CreateApp();
+                App = CreateApp(action);
                 App.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) DropModals(); };
                 App.SendStart();
             }, true);

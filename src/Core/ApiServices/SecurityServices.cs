@@ -79,6 +79,7 @@ namespace zenvevan.Core.ApiServices
                 await App.Database.DeleteTokenUser();
                 Settings.SecurityToken = string.Empty;
                 Settings.IdUser = 0;
+                Settings.HasLoggedIn = false;
                 return true;
             }
             catch 
