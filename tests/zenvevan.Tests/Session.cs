@@ -30,11 +30,12 @@ namespace zenvevan.Tests
             Phone = global::Phone.Phone.Start("--api", Api, "--data", Data);
         }
 
-        /// <summary>Quits the phone and starts it again on the same data, as a second start does.</summary>
-        public void Restart()
+        /// <summary>Quits the phone and starts it again on the same data, as a second start does
+        /// (more Phone options, e.g. "--action", "notification" for a start from a tapped push).</summary>
+        public void Restart(params string[] options)
         {
             Phone.Stop();
-            Phone = global::Phone.Phone.Start("--api", Api, "--data", Data);
+            Phone = global::Phone.Phone.Start(new[] { "--api", Api, "--data", Data }.Concat(options).ToArray());
         }
 
         public string Screen => Phone.Screen;
