@@ -210,8 +210,6 @@ namespace Phone
             var connectivity = FindType("Xamarin.Essentials.Connectivity", "Xamarin.Essentials");
             connectivity?.GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
             SetNetworkAccess("Internet");
-            // Forms keeps its animation ticker (this phone's main loop) in a static: the next phone makes its own.
-            typeof(Ticker).GetField("s_ticker", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
             // A new process opens its own database: App.Database is made again on first use.
             typeof(zenvevan.App).GetField("database", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
         }
