@@ -126,14 +126,16 @@ namespace Phone
             ApiConstants.NotificationHubs = "Endpoint=" + url + "/;SharedAccessKeyName=DefaultFullSharedAccessSignature;SharedAccessKey=local";
         }
 
-        /// <summary>As the Android head does at start: registers this phone with Notification Hubs
-        /// once and keeps the registration id.</summary>
+        /// <summary>As the Android head does at start: registers this phone with Notification Hubs,
+        /// again when the hub no longer knows the stored registration, and keeps the id.</summary>
         static void RegisterPush()
         {
-            if (!string.IsNullOrEmpty(Settings.NotificationHubId)) return;
             try
             {
                 var hub = NotificationHubClient.CreateClientFromConnectionString(ApiConstants.NotificationHubs, ApiConstants.NotificationHubName);
+                var id = Settings.NotificationHubId;
+                if (!string.IsNullOrEmpty(id) && Task.Run(() => hub.GetRegistrationAsync<RegistrationDescription>(id)).ContinueWith(t => t.Status == TaskStatus.RanToCompletion).Result)
+                    return;
                 Settings.NotificationHubId = Task.Run(() => hub.CreateRegistrationAsync(new RegistrationDescription())).Result.RegistrationId;
             }
             catch (Exception) { } // no server: the app signs in without push, as a phone without a network would
