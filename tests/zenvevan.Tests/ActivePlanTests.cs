@@ -195,5 +195,34 @@ namespace zenvevan.Tests
             s.Tap("Sound the alarm");
             s.WaitFor("Esta tarea no tiene ubicación");
         }
+
+        [Fact]
+        public void ACompletedPlansTabsAndDoneFilterSplitItsTasksByState()
+        {
+            using var s = new Session();
+            SignInAndActivate(s, "Opening routine");
+            lock (s.Store)
+            {
+                var unlock = s.Store.Tasks.First(t => t.Title == "Unlock doors");
+                s.Store.Start(unlock, s.Store.User(2));
+                s.Store.Complete(unlock, s.Store.User(2));
+                s.Store.ClosePlan(s.Store.APlans.Single(), s.Store.User(1), null);
+            }
+            s.Do("menu");
+            s.Tap("Planes completados");
+            s.WaitFor("Completado por Sara Soler");
+            s.Do($"tap {After(s, "Opening routine", "[>]")}");
+            var screen = s.WaitFor("Check alarms");
+            Assert.Contains("Unlock doors", screen);
+            Assert.DoesNotContain("Clean lobby", screen);
+
+            screen = s.Tap("Terminada");
+            Assert.Contains("Unlock doors", screen);
+            Assert.DoesNotContain("Check alarms", screen);
+
+            screen = s.Tap("[Completed tasks]");
+            Assert.Contains("Clean lobby", screen);
+            Assert.DoesNotContain("Unlock doors", screen);
+        }
     }
 }

@@ -142,7 +142,7 @@ namespace zenvevan.Views.DetailPlan
 
 
                 // Filtering Inactive Task (completada)
-                Plan.TasksToShow = TaskToShow.Where<TaskViewModel>((t) => t.State == (int)PlanTaskStatus.Completed).ToList();
+                Plan.TasksToShow = TaskToShow.Where<TaskViewModel>((t) => t.State == (int)PlanTaskStatus.Inactive).ToList();
 
 
                 //Hide Filter with Status
@@ -177,7 +177,7 @@ namespace zenvevan.Views.DetailPlan
 
 
                 // Filtering Active Task (not completada)
-                Plan.TasksToShow = TaskToShow.Where<TaskViewModel>((t) => t.State != (int)PlanTaskStatus.Completed).ToList();
+                Plan.TasksToShow = TaskToShow.Where<TaskViewModel>((t) => t.State != (int)PlanTaskStatus.Inactive).ToList();
 
                 //Show the filters with Status
                 Plan.ShowStatusFiler = true;
@@ -228,9 +228,9 @@ namespace zenvevan.Views.DetailPlan
             List<TaskViewModel> Filter;
             if (!OverdueFilter)
             {
-                // Every status filter leaves out Completada tasks, so the filters only narrow the
-                // active-task list and never show completed tasks.
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed && t.IsOverDue).ToList();
+                // Every status filter leaves out inactive tasks, so the filters only narrow the
+                // active-task list.
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && t.IsOverDue).ToList();
                 OverdueFilter = true;
                 selectedBoxViewOverdue.BackgroundColor = selectedColor;
             }
@@ -257,9 +257,9 @@ namespace zenvevan.Views.DetailPlan
             List<TaskViewModel> Filter;
             if (!NoStartedFilter)
             {
-                // "Not started" means any state other than Completada, EnProceso or Terminada, so
+                // "Not started" means any state other than Inactive, InProgress or Terminada, so
                 // states not named here also land in this list.
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed &&
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive &&
                                                 t.State != (int)PlanTaskStatus.InProgress &&
                                                 t.State != (int)TaskState.Terminada
                                                 ).ToList();
@@ -287,7 +287,7 @@ namespace zenvevan.Views.DetailPlan
             List<TaskViewModel> Filter;
             if (!NeedAssitenceFilter)
             {
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed && t.NeedAssitence).ToList();
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && t.NeedAssitence).ToList();
                 NeedAssitenceFilter = true;
                 selectedBoxViewNeedAssistance.BackgroundColor = selectedColor;
             }
@@ -312,7 +312,7 @@ namespace zenvevan.Views.DetailPlan
             List<TaskViewModel> Filter;
             if (!InProgressFilter)
             {
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed &&
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive &&
                                                 t.State == (int)PlanTaskStatus.InProgress).ToList();
                 InProgressFilter = true;
                 selectedBoxViewInProgress.BackgroundColor = selectedColor;
@@ -338,7 +338,7 @@ namespace zenvevan.Views.DetailPlan
             List<TaskViewModel> Filter;
             if (!DoneFilter)
             {
-                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed && 
+                Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && 
                                                 t.State == (int)TaskState.Terminada).ToList();
                 DoneFilter = true;
                 selectedBoxViewDone.BackgroundColor = selectedColor;
@@ -408,8 +408,8 @@ namespace zenvevan.Views.DetailPlan
                 // The source depends on the active or completed tab (ShowStatusFiler) only. Any
                 // status filter chosen earlier is not applied here.
                 var src = Plan.ShowStatusFiler ?
-                    TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed) :
-                    TaskToShow.Where(t => t.State == (int)PlanTaskStatus.Completed);
+                    TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive) :
+                    TaskToShow.Where(t => t.State == (int)PlanTaskStatus.Inactive);
 
                 Plan.TasksToShow = src.Where(t => t.Tags.Intersect(tagSelectedList).Any()).ToList();
 
@@ -417,8 +417,8 @@ namespace zenvevan.Views.DetailPlan
             else
             {
                 Plan.TasksToShow = Plan.ShowStatusFiler ?
-                    TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed).ToList() :
-                    TaskToShow.Where(t => t.State == (int)PlanTaskStatus.Completed).ToList();
+                    TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive).ToList() :
+                    TaskToShow.Where(t => t.State == (int)PlanTaskStatus.Inactive).ToList();
             }
 
         }
@@ -468,11 +468,11 @@ namespace zenvevan.Views.DetailPlan
 
         /// <summary>
         /// The baseline list that the status filters fall back to: all tasks that are not
-        /// Completada.
+        /// Inactive.
         /// </summary>
         private List<TaskViewModel> GetTaskViewModels()
         {
-            return TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Completed).ToList();
+            return TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive).ToList();
         }
         /// <summary>
         /// The indicator layout covers the page while shown, so both the spinner and its layout are
