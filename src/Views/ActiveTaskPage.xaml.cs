@@ -537,6 +537,8 @@ namespace zenvevan.Views
                         else
                             repetionDaysDescriptionlbl.Text = activeTaskViewModel.Schedule.TranslateDate(AppResources.RepetitionWillActivateOnXAtX, culture);
                     }
+                    else
+                        repetionDaysDescriptionlbl.Text = string.Empty;
                 }
 
                 await DetailsTask();

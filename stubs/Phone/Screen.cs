@@ -89,6 +89,9 @@ namespace Phone
                 foreach (var tabs in chain.OfType<TabbedPage>())
                     foreach (var tab in tabs.Children)
                         Add(0, "[tab] " + tab.Title + (tab == tabs.CurrentPage ? " *" : ""), new Target { Kind = "tab", Element = tab, Owner = tabs });
+                // The navigation bar's own view (title and icons such as search) above the page.
+                if (NavigationPage.GetTitleView(leaf) is View titleView)
+                    Visit(titleView, null, 0, null, false);
 
                 Visit(leaf, null, 0, null, false);
             }
@@ -174,7 +177,8 @@ namespace Phone
             string leaf = LeafText(e);
             if (leaf != null)
             {
-                if (collect != null) collect.Add(leaf);
+                // A text with its own tap inside an item gets its own line, as a tap area does.
+                if (collect != null && !(HasTap(e) && e != inItem?.Root)) collect.Add(leaf);
                 else Add(indent, leaf + (tappable || HasTap(e) ? " (tap)" : ""), new Target { Kind = "view", Element = e, InItem = inItem });
                 return;
             }

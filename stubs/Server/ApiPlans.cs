@@ -107,11 +107,10 @@ public static partial class Api
             lock (db) { var t = db.Task(id); db.ScheduleTask(t, Me(c), startDate); return Json(db.TaskJ(t, Me(c))); }
         });
 
-        // Edits that tasks and template tasks share; plannedTasks/{id} also takes an activated
-        // task's id, as the app's remove-group call on an active plan sends one.
+        // Edits that tasks and template tasks share.
         foreach (var (kind, planned) in new[] { ("tasks", false), ("plannedTasks", true) })
         {
-            TaskBase Find(Store db, int id) => !planned ? db.Task(id) : db.PlannedTasks.FirstOrDefault(t => t.Id == id && !t.Deleted) as TaskBase ?? db.Task(id);
+            TaskBase Find(Store db, int id) => planned ? db.PlannedTask(id) : db.Task(id);
             IResult Edit(HttpContext c, Store db, int id, Action<TaskBase, User> f)
             {
                 lock (db)

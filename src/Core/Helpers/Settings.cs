@@ -28,7 +28,7 @@ namespace zenvevan.Core.Helpers
 
         public static string DateChat { get; set; } = string.Empty;
 
-        public static string PlanTypeIcon { get; set; }
+        public static string PlanTypeIcon { get; set; } = zenvevan.Models.Constants.ApiConstants.NoIcon;
 
         public static int IdTaskForChat { get; set; }
 

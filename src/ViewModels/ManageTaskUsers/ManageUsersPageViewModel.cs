@@ -370,14 +370,16 @@ namespace zenvevan.ViewModels.ManageTaskUsers
         }
 
         /// <summary>
-        /// This always calls the planned-task endpoint, whatever the PlanStatus is. The lists are
-        /// reloaded before the result is shown, even when removal failed.
+        /// For a planned task the group itself is removed; for an active task, as adding a group
+        /// adds its users, its users are removed. The lists are reloaded before the result is
+        /// shown, even when removal failed.
         /// </summary>
         private async Task ExecuteRemoveGroupCommand(GroupsUsersExpandableGroup groupsUsersExpandableGroup)
         {
             IsBusy = true;
             var groupUser = groupsUsersExpandableGroup.GroupsUsers;
-            var result = await taskServices.RemoveGroupPlannedTaskAsync(idTask, groupUser.IdGroup);
+            var result = planStatus == PlanStatus.Inactive ? await taskServices.RemoveGroupPlannedTaskAsync(idTask, groupUser.IdGroup)
+                : await taskServices.RemoveUsersTaskAsync(idTask, groupUser.Users.Select(u => u.Id).ToList());
             await Load();
             ShowResult(result, AppResources.groupRemovedSuccessfully);
 

@@ -137,7 +137,14 @@ namespace zenvevan.Views.Tasks.Planned
                 CurrentPlan = new PlanViewModel();
                 // The plan is loaded before the picker is set up because its StartTime and state
                 // decide the selectable date range.
-                CurrentPlan = await PlanServiceRequester.GetActivePlanByIdAsync(IdPlan);
+                if (IsPlannedTask)
+                {
+                    // A planned task's plan is a template: its history starts on its creation day.
+                    var plan = await PlanServiceRequester.InactivePlanDetail(IdPlan);
+                    CurrentPlan = new PlanViewModel { Name = plan.Name, StartTime = plan.CreationDate };
+                }
+                else
+                    CurrentPlan = await PlanServiceRequester.GetActivePlanByIdAsync(IdPlan);
 
                 DateTime startTime = CurrentPlan.StartTime.Value;
                 // Date is set before the minimum and maximum; if today lies outside the plan's
