@@ -1,16 +1,9 @@
-using Newtonsoft.Json;
-
 namespace zenvevan.Models.Users
 {
     /// <summary>
-    /// City of a client user.
+    /// City of a client user. No member of it is read.
     /// </summary>
     public class City
     {
-        [JsonProperty("id")]
-        public int Id { get; set; }
-
-        [JsonProperty("name")]
-        public string Name { get; set; }
     }
 }

@@ -1,16 +1,9 @@
-using Newtonsoft.Json;
-
 namespace zenvevan.Models.Users
 {
     /// <summary>
-    /// Country of a client user.
+    /// Country of a client user. No member of it is read.
     /// </summary>
     public class Country
     {
-        [JsonProperty("id")]
-        public int Id { get; set; }
-
-        [JsonProperty("name")]
-        public string Name { get; set; }
     }
 }

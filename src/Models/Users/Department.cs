@@ -7,9 +7,6 @@ namespace zenvevan.Models.Users
     /// </summary>
     public class Department
     {
-        [JsonProperty("id")]
-        public int Id { get; set; }
-
         [JsonProperty("name")]
         public string Name { get; set; }
     }

@@ -1,16 +1,9 @@
-using Newtonsoft.Json;
-
 namespace zenvevan.Models.Users
 {
     /// <summary>
-    /// State or province of a client user.
+    /// State or province of a client user. No member of it is read.
     /// </summary>
     public class State
     {
-        [JsonProperty("id")]
-        public int Id { get; set; }
-
-        [JsonProperty("name")]
-        public string Name { get; set; }
     }
 }
