@@ -1,5 +1,4 @@
 using SQLite;
-using System;
 using zenvevan.Models;
 
 namespace zenvevan.Data
@@ -20,6 +19,5 @@ namespace zenvevan.Data
         public int IdPlan { get; set; }
         public int IdTask { get; set; }
         public string JsonResponse { get; set; }
-        public DateTime DateLastUpdate { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using SQLite;
-using System;
 
 namespace zenvevan.Data
 {
@@ -10,10 +9,7 @@ namespace zenvevan.Data
     [Table("JsonTokenUserTable")]
     public class JsonTokenUserTable
     {
-        [PrimaryKey, AutoIncrement]
-        public int Id { get; set; }
         public int IdUser { get; set; }
         public string Token { get; set; }
-        public DateTime DateLastUpdate { get; set; }
     }
 }

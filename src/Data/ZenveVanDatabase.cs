@@ -39,7 +39,7 @@ namespace zenvevan.Data
             return database.RunInTransactionAsync(db =>
             {
                 db.DeleteAll<JsonTokenUserTable>();
-                db.Insert(new JsonTokenUserTable { IdUser = idUser, Token = jsonUserToken, DateLastUpdate = DateTime.Now });
+                db.Insert(new JsonTokenUserTable { IdUser = idUser, Token = jsonUserToken });
             });
         }
 
@@ -141,7 +141,6 @@ namespace zenvevan.Data
                     row = new JsonResponsesTable { TypeResponse = typeResponse, IdPlan = idPlan, IdTask = idTask };
                 }
                 row.JsonResponse = json;
-                row.DateLastUpdate = DateTime.Now;
                 if (row.Id == 0)
                     db.Insert(row);
                 else
