@@ -6,23 +6,13 @@ using Xamarin.Forms;
 namespace zenvevan.Core.Converters
 {
     /// <summary>
-    /// A role id as the role's name in the user's language, as on the profile page.
+    /// The signed-in role id (3 or 4, the roles that open the menus) as its name in the user's language.
     /// </summary>
     public class RoleNameConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            switch (value is int roleId ? roleId : 0)
-            {
-                case 1:
-                    return AppResources.roleAdmin;
-                case 2:
-                    return AppResources.roleGloblalAdmin;
-                case 4:
-                    return AppResources.roleSupervisor;
-                default:
-                    return AppResources.roleUser;
-            }
+            return value is int roleId && roleId == 4 ? AppResources.roleSupervisor : AppResources.roleUser;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
