@@ -2,8 +2,8 @@ namespace zenvevan.Core.Helpers
 {
     /// <summary>
     /// Task states as the ints the server sends (the values of Models.PlanTaskStatus).
-    /// Completed is the state DetailActivePlanPage leaves out of its active view and every status
-    /// filter, beside the 4 (done) it names itself: the tasks not yet activated (1).
+    /// Completed is 1, the tasks not yet activated: DetailActivePlanPage leaves them out of its
+    /// active view and every status filter (it names the done state, 4, itself).
     /// </summary>
     public static class Constants
     {
