@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace zenvevan.Core.Converters
 {
     /// <summary>
-    /// The opposite of a bool, both ways.
+    /// The opposite of a bool.
     /// </summary>
     public class NegateBooleanConverter : IValueConverter
     {
@@ -16,7 +16,7 @@ namespace zenvevan.Core.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return !(value is bool flag && flag);
+            throw new NotImplementedException();
         }
     }
 }
