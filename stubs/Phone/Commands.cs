@@ -3,7 +3,10 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Maps;
+using Map = Xamarin.Forms.Maps.Map;
 
 namespace Phone
 {
@@ -41,9 +44,11 @@ namespace Phone
                     MessagingCenter.Send<object, string>(this, "notification", rest);
                     return null;
                 case "offline":
-                    return SetNetworkAccess("None");
+                    Connectivity.SetNetworkAccess(NetworkAccess.None);
+                    return null;
                 case "online":
-                    return SetNetworkAccess("Internet");
+                    Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+                    return null;
                 case "sleep":
                     if (background) return "the app is already in the background";
                     background = true;
@@ -160,13 +165,13 @@ namespace Phone
                 case Stepper _:
                     return "to choose: pick " + t.Number + " value";
             }
-            if (e.GetType().GetProperty("Pins") != null && e.GetType().GetEvent("MapClicked") != null)
+            if (e is Map map)
             {
                 var ll = arg.Split(',');
                 if (ll.Length != 2 || !double.TryParse(ll[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double lat)
                     || !double.TryParse(ll[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double lng))
                     return "tap " + t.Number + " LAT,LNG (a map is tapped at a place)";
-                MapClick(e, lat, lng);
+                map.SendMapClicked(new Position(lat, lng));
                 return null;
             }
             // A tap reaches the nearest gesture up the tree, within its list item.

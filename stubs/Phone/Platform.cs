@@ -1,12 +1,15 @@
 // Stands in for Xamarin.Forms.Platform.Android's Platform and the plugins' native sides: pages
 // become platform-enabled and appear/disappear as MainPage, navigation, flyout and modal stack
-// change; alerts, action sheets and prompts are shown until answered; Rg popups, Connectivity,
-// map clicks and the stand-ins' "shown" events (notifications, toasts, opened maps/URLs).
+// change; alerts, action sheets and prompts are shown until answered; Rg popups, Connectivity
+// and the stand-ins' "shown" events (notifications, toasts, opened maps/URLs).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Plugin.LocalNotification;
+using Plugin.Toast;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -68,7 +71,7 @@ namespace Phone
     {
         readonly List<Page> appeared = new List<Page>();
         readonly List<Dialog> dialogs = new List<Dialog>();
-        readonly List<(EventInfo, Delegate)> listeners = new List<(EventInfo, Delegate)>();
+        Action stopListening;
 
         /// <summary>Alerts, action sheets and prompts waiting for an answer, oldest first.</summary>
         public IReadOnlyList<Dialog> Dialogs { get { lock (dialogs) return dialogs.ToList(); } }
@@ -140,36 +143,8 @@ namespace Phone
             return changed;
         }
 
-        static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
-        static readonly HashSet<string> tried = new HashSet<string>();
-
-        /// <summary>A stand-in's type, by name: loaded from its assembly once, else looked for
-        /// among the loaded assemblies.</summary>
-        internal static Type FindType(string fullName, string assembly)
-        {
-            lock (types)
-            {
-                if (types.TryGetValue(fullName, out var t)) return t;
-                if (tried.Add(fullName)) t = Type.GetType(fullName + ", " + assembly);
-                t = t ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(x => x != null);
-                if (t != null) types[fullName] = t;
-                return t;
-            }
-        }
-
-        static object PopupNavigation()
-        {
-            var t = FindType("Rg.Plugins.Popup.Services.PopupNavigation", "Rg.Plugins.Popup");
-            return t?.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
-        }
-
         /// <summary>Rg popup pages shown above the page, bottom first.</summary>
-        internal static IReadOnlyList<Page> PopupPages()
-        {
-            var nav = PopupNavigation();
-            var stack = nav?.GetType().GetProperty("PopupStack")?.GetValue(nav) as IEnumerable;
-            return stack?.Cast<Page>().ToList() ?? new List<Page>();
-        }
+        internal static IReadOnlyList<Page> PopupPages() => PopupNavigation.Instance.PopupStack;
 
         /// <summary>Back on a popup: a popup that overrides OnBackButtonPressed may keep itself,
         /// else it is popped.</summary>
@@ -177,18 +152,7 @@ namespace Phone
         {
             var own = popup.GetType().GetMethod("OnBackButtonPressed", BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
             if (own?.DeclaringType != typeof(Page) && popup.SendBackButtonPressed()) return;
-            var nav = PopupNavigation();
-            var pop = nav.GetType().GetMethods().First(m => m.Name == "PopAsync");
-            pop.Invoke(nav, pop.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : (p.ParameterType == typeof(bool) ? (object)true : null)).ToArray());
-        }
-
-        static string SetNetworkAccess(string access)
-        {
-            var t = FindType("Xamarin.Essentials.Connectivity", "Xamarin.Essentials");
-            var set = t?.GetMethod("SetNetworkAccess", BindingFlags.Public | BindingFlags.Static);
-            if (set == null) return "no Connectivity.SetNetworkAccess (Xamarin.Essentials stand-in) in this app";
-            set.Invoke(null, new[] { Enum.Parse(set.GetParameters()[0].ParameterType, access) });
-            return null;
+            _ = PopupNavigation.Instance.PopAsync();
         }
 
         /// <summary>On Android a new MainPage gets a new platform: the modal pages pushed before
@@ -204,72 +168,34 @@ namespace Phone
         /// Connectivity event) go with it, and the network is back for the next phone.</summary>
         static void ForgetApp()
         {
-            var all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
-            var clear = typeof(MessagingCenter).GetMethod("ClearSubscribers", all);
-            clear?.Invoke(clear.IsStatic ? null : MessagingCenter.Instance, null);
-            var connectivity = FindType("Xamarin.Essentials.Connectivity", "Xamarin.Essentials");
-            connectivity?.GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
-            SetNetworkAccess("Internet");
+            var hidden = BindingFlags.NonPublic | BindingFlags.Static;
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", hidden).Invoke(null, null);
+            typeof(Connectivity).GetField(nameof(Connectivity.ConnectivityChanged), hidden).SetValue(null, null);
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             // A new process opens its own database: App.Database is made again on first use.
             typeof(zenvevan.App).GetField("database", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
-        }
-
-        static void MapClick(Element map, double latitude, double longitude)
-        {
-            var asm = map.GetType().Assembly;
-            for (var t = map.GetType(); t != null; t = t.BaseType)
-                if (t.FullName == "Xamarin.Forms.Maps.Map") asm = t.Assembly;
-            var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-            object position = Activator.CreateInstance(asm.GetType("Xamarin.Forms.Maps.Position"), latitude, longitude);
-            var send = map.GetType().GetMethod("SendMapClicked", flags);
-            if (send != null) { send.Invoke(map, new[] { position }); return; }
-            object args = Activator.CreateInstance(asm.GetType("Xamarin.Forms.Maps.MapClickedEventArgs"), flags, null, new[] { position }, null);
-            for (var t = map.GetType(); t != null; t = t.BaseType)
-                if (t.GetField("MapClicked", flags)?.GetValue(map) is Delegate handler) { handler.DynamicInvoke(map, args); return; }
         }
 
         /// <summary>Prints what the stand-ins show the user (their public static events).</summary>
         void ListenToStandIns()
         {
-            Listen("Plugin.LocalNotification.NotificationCenter", "Plugin.LocalNotification", "Shown", "notification");
-            Listen("Plugin.Toast.CrossToastPopUp", "Plugin.Toast", "Shown", "toast");
-            Listen("Xamarin.Essentials.Launcher", "Xamarin.Essentials", "Opened", "opened");
-            Listen("Xamarin.Essentials.Map", "Xamarin.Essentials", "Opened", "opened map");
-        }
-
-        void Listen(string type, string assembly, string eventName, string label)
-        {
-            var ev = FindType(type, assembly)?.GetEvent(eventName, BindingFlags.Public | BindingFlags.Static);
-            if (ev == null) return;
-            var arg = ev.EventHandlerType.GetMethod("Invoke").GetParameters()[0].ParameterType;
-            var handler = Delegate.CreateDelegate(ev.EventHandlerType, new Listener { Phone = this, Label = label },
-                typeof(Listener).GetMethod(nameof(Listener.On)).MakeGenericMethod(arg));
-            ev.AddEventHandler(null, handler);
-            listeners.Add((ev, handler));
-        }
-
-        sealed class Listener
-        {
-            public Phone Phone;
-            public string Label;
-
-            public void On<T>(T value)
+            Action<NotificationRequest> notification = r =>
             {
-                string text = value as string;
-                if (text == null && value != null)
-                {
-                    var parts = new[] { "Title", "Subtitle", "Description" }
-                        .Select(n => value.GetType().GetProperty(n)?.GetValue(value) as string).Where(s => !string.IsNullOrEmpty(s)).ToList();
-                    text = parts.Count > 0 ? string.Join(" - ", parts) : value.ToString();
-                }
-                Phone.Notice(Label + ": " + text);
-            }
-        }
-
-        void StopListening()
-        {
-            foreach (var (ev, handler) in listeners) ev.RemoveEventHandler(null, handler);
-            listeners.Clear();
+                var parts = new[] { r?.Title, r?.Description }.Where(t => !string.IsNullOrEmpty(t)).ToList();
+                Notice("notification: " + (parts.Count > 0 ? string.Join(" - ", parts) : r?.ToString()));
+            };
+            Action<string> toast = t => Notice("toast: " + t), opened = t => Notice("opened: " + t), openedMap = t => Notice("opened map: " + t);
+            NotificationCenter.Shown += notification;
+            CrossToastPopUp.Shown += toast;
+            Launcher.Opened += opened;
+            Map.Opened += openedMap;
+            stopListening = () =>
+            {
+                NotificationCenter.Shown -= notification;
+                CrossToastPopUp.Shown -= toast;
+                Launcher.Opened -= opened;
+                Map.Opened -= openedMap;
+            };
         }
     }
 }

@@ -298,7 +298,7 @@ namespace Phone
                 {
                     if (!background) App?.SendSleep();
                     UnsubscribeDialogs();
-                    StopListening();
+                    stopListening?.Invoke();
                     ForgetApp();
                     foreach (var timer in Timers.Keys) timer.Dispose();
                     if (Application.Current == App) Application.Current = null;

@@ -5,12 +5,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
+using FFImageLoading.Forms;
+using Microcharts.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Maps;
 
 namespace Phone
 {
@@ -148,17 +150,10 @@ namespace Phone
         static bool IsControl(Element e) =>
             e is InputView || e is Button || e is ImageButton || e is Switch || e is CheckBox || e is RadioButton
             || e is Picker || e is DatePicker || e is TimePicker || e is Slider || e is Stepper
-            || IsType(e, "Xamarin.Forms.Maps.Map") || IsType(e, "Microcharts.Forms.ChartView");
+            || e is Map || e is ChartView;
 
         static bool HasControls(Element e) =>
             Children(e).Any(c => Visible(c) && (IsControl(c) || c is ListView || c is ItemsView || HasControls(c)));
-
-        static bool IsType(object o, string fullName)
-        {
-            for (var t = o?.GetType(); t != null; t = t.BaseType)
-                if (t.FullName == fullName) return true;
-            return false;
-        }
 
         /// <summary>Visits an element. collect != null: inside a list item or a tap area, where
         /// plain texts join the item's line and controls get their own lines.</summary>
@@ -245,14 +240,15 @@ namespace Phone
                     return a.IsRunning ? "(loading...)" : null;
                 case ProgressBar p:
                     return "progress " + Math.Round(p.Progress * 100) + "%";
-                case View v when v.GetType().Name.EndsWith("Image") && v.GetType().GetProperty("Source")?.GetValue(v) is ImageSource src:
-                    var s = Source(src);
-                    return s == null ? null : "[image " + s + "]";
+                case Image i:
+                    return ImageText(i.Source);
+                case CachedImage ci:
+                    return ImageText(ci.Source);
             }
             return null;
         }
 
-        static string Prop(object o, string name) => o?.GetType().GetProperty(name)?.GetValue(o)?.ToString();
+        static string ImageText(ImageSource src) => Source(src) is string s ? "[image " + s + "]" : null;
 
         static string Describe(Element e)
         {
@@ -288,23 +284,12 @@ namespace Phone
                     return "Slider = " + sl.Value.ToString(CultureInfo.InvariantCulture) + " (" + sl.Minimum + ".." + sl.Maximum + ")" + off;
                 case Stepper st:
                     return "Stepper = " + st.Value.ToString(CultureInfo.InvariantCulture) + off;
+                case Map map:
+                    var pins = map.Pins.Select(pin => "\"" + pin.Label + "\"" + (string.IsNullOrEmpty(pin.Address) ? "" : " " + pin.Address)
+                        + " (" + pin.Position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + pin.Position.Longitude.ToString(CultureInfo.InvariantCulture) + ")").ToList();
+                    return "Map: " + (pins.Count > 0 ? string.Join("; ", pins) : "no pins") + off;
             }
-            if (IsType(e, "Xamarin.Forms.Maps.Map"))
-            {
-                var pins = ((IEnumerable)e.GetType().GetProperty("Pins").GetValue(e)).Cast<object>().Select(pin =>
-                {
-                    object pos = pin.GetType().GetProperty("Position").GetValue(pin);
-                    string lat = ((double)pos.GetType().GetProperty("Latitude").GetValue(pos)).ToString(CultureInfo.InvariantCulture);
-                    string lng = ((double)pos.GetType().GetProperty("Longitude").GetValue(pos)).ToString(CultureInfo.InvariantCulture);
-                    string address = Prop(pin, "Address");
-                    return "\"" + Prop(pin, "Label") + "\"" + (string.IsNullOrEmpty(address) ? "" : " " + address) + " (" + lat + "," + lng + ")";
-                }).ToList();
-                return "Map: " + (pins.Count > 0 ? string.Join("; ", pins) : "no pins") + off;
-            }
-            // Microcharts.Forms.ChartView
-            object chart = e.GetType().GetProperty("Chart")?.GetValue(e);
-            var entries = (chart?.GetType().GetProperty("Entries")?.GetValue(chart) as IEnumerable)?.Cast<object>()
-                .Select(x => Prop(x, "Label") + " = " + (Prop(x, "ValueLabel") ?? Prop(x, "Value")) + " (" + Prop(x, "Value") + ")").ToList();
+            var entries = ((ChartView)e).Chart?.Entries?.Select(x => x.Label + " = " + (x.ValueLabel ?? x.Value.ToString()) + " (" + x.Value + ")").ToList();
             return "Chart: " + (entries == null || entries.Count == 0 ? "no entries" : string.Join("; ", entries));
         }
 
