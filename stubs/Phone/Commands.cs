@@ -94,19 +94,13 @@ namespace Phone
             return t;
         }
 
-        Page Top()
-        {
-            var modals = App.NavigationProxy.ModalStack;
-            return modals.Count > 0 ? modals[modals.Count - 1] : App.MainPage;
-        }
-
         string Back()
         {
             var popups = PopupPages();
             if (popups.Count > 0) { PopupBack(popups[popups.Count - 1]); return null; }
-            var flyout = Chain(Top()).OfType<FlyoutPage>().LastOrDefault();
+            var flyout = Chain(Top(App)).OfType<FlyoutPage>().LastOrDefault();
             if (flyout != null && flyout.IsPresented) { flyout.IsPresented = false; return null; }
-            if (Top().SendBackButtonPressed()) return null;
+            if (Top(App).SendBackButtonPressed()) return null;
             if (App.NavigationProxy.ModalStack.Count > 0) { _ = App.NavigationProxy.PopModalAsync(); return null; }
             background = true;
             App.SendSleep();
@@ -115,7 +109,7 @@ namespace Phone
 
         string Menu()
         {
-            var flyout = Chain(Top()).OfType<FlyoutPage>().LastOrDefault();
+            var flyout = Chain(Top(App)).OfType<FlyoutPage>().LastOrDefault();
             if (flyout == null) return "there is no menu here";
             flyout.IsPresented = !flyout.IsPresented;
             return null;
@@ -129,8 +123,14 @@ namespace Phone
             return true;
         }
 
-        static void Focus(VisualElement v, bool focused) =>
-            ((IElementController)v).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
+        /// <summary>What a user's edit does: focus, the new value, unfocus.</summary>
+        static void Enter(VisualElement v, BindableProperty property, object value)
+        {
+            var controller = (IElementController)v;
+            controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            controller.SetValueFromRenderer(property, value);
+            controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+        }
 
         string Tap(Target t, string arg)
         {
@@ -215,9 +215,7 @@ namespace Phone
             if (!input.IsEnabled) return t.Number + " is disabled";
             if (input.IsReadOnly) return t.Number + " is read-only";
             if (text.Length > input.MaxLength) text = text.Substring(0, input.MaxLength);
-            Focus(input, true);
-            ((IElementController)input).SetValueFromRenderer(InputView.TextProperty, text);
-            Focus(input, false);
+            Enter(input, InputView.TextProperty, text);
             if (input is SearchBar search) search.OnSearchButtonPressed();
             return null;
         }
@@ -245,7 +243,6 @@ namespace Phone
         {
             var e = t.Element as VisualElement;
             if (e != null && !e.IsEnabled) return t.Number + " is disabled";
-            var controller = (IElementController)e;
             value = value.Trim();
             switch (e)
             {
@@ -257,9 +254,7 @@ namespace Phone
                         if (like.Count != 1) return "pick one of: " + string.Join(" | ", p.Items);
                         index = p.Items.IndexOf(like[0]);
                     }
-                    Focus(p, true);
-                    controller.SetValueFromRenderer(Picker.SelectedIndexProperty, index);
-                    Focus(p, false);
+                    Enter(p, Picker.SelectedIndexProperty, index);
                     return null;
                 case DatePicker d:
                     if (!DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)
@@ -267,20 +262,16 @@ namespace Phone
                         return "pick " + t.Number + " yyyy-MM-dd";
                     if (date < d.MinimumDate || date > d.MaximumDate)
                         return "pick a date from " + d.MinimumDate.ToString("yyyy-MM-dd") + " to " + d.MaximumDate.ToString("yyyy-MM-dd");
-                    Focus(d, true);
-                    controller.SetValueFromRenderer(DatePicker.DateProperty, date.Date);
-                    Focus(d, false);
+                    Enter(d, DatePicker.DateProperty, date.Date);
                     return null;
                 case TimePicker tp:
                     if (!TimeSpan.TryParse(value, CultureInfo.InvariantCulture, out var time)) return "pick " + t.Number + " HH:mm";
-                    Focus(tp, true);
-                    controller.SetValueFromRenderer(TimePicker.TimeProperty, time);
-                    Focus(tp, false);
+                    Enter(tp, TimePicker.TimeProperty, time);
                     return null;
                 case Slider _:
                 case Stepper _:
                     if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double number)) return "pick " + t.Number + " NUMBER";
-                    controller.SetValueFromRenderer(e is Slider ? Slider.ValueProperty : Stepper.ValueProperty, number);
+                    ((IElementController)e).SetValueFromRenderer(e is Slider ? Slider.ValueProperty : Stepper.ValueProperty, number);
                     return null;
             }
             return t.Number + " is not a picker";

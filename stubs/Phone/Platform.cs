@@ -104,6 +104,13 @@ namespace Phone
                 yield return p;
         }
 
+        /// <summary>The page on top: the last modal page, else MainPage.</summary>
+        internal static Page Top(Application app)
+        {
+            var modals = app.NavigationProxy.ModalStack;
+            return modals.Count > 0 ? modals[modals.Count - 1] : app.MainPage;
+        }
+
         // Pages attached to the window: on Android a flyout page holds its flyout and its detail.
         static IEnumerable<Page> Attached(Page p)
         {
@@ -127,7 +134,7 @@ namespace Phone
             foreach (var page in new[] { app.MainPage }.Concat(modals).Concat(PopupPages()).Where(p => p != null).SelectMany(AllPages))
                 if (!page.IsPlatformEnabled) { page.IsPlatformEnabled = true; changed = true; }
 
-            var shown = Attached(modals.Count > 0 ? modals[modals.Count - 1] : app.MainPage).ToList();
+            var shown = Attached(Top(app)).ToList();
             foreach (var page in appeared.Where(p => !shown.Contains(p)).Reverse().ToList())
             {
                 appeared.Remove(page);
@@ -144,7 +151,7 @@ namespace Phone
         }
 
         /// <summary>Rg popup pages shown above the page, bottom first.</summary>
-        internal static IReadOnlyList<Page> PopupPages() => PopupNavigation.Instance.PopupStack;
+        internal static IReadOnlyList<Page> PopupPages() => PopupNavigation.Instance.PopupStack.ToList();
 
         /// <summary>Back on a popup: a popup that overrides OnBackButtonPressed may keep itself,
         /// else it is popped.</summary>

@@ -33,7 +33,6 @@ namespace Phone
         }
 
         public bool TryTake(out Action work, int millisecondsTimeout) => queue.TryTake(out work, millisecondsTimeout);
-        public int Pending => queue.Count;
         public void Close() => queue.CompleteAdding();
 
         public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));

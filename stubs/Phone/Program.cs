@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -23,10 +22,6 @@ namespace Phone
 {
     public sealed partial class Phone : IDisposable
     {
-        /// <summary>Makes the app the phone runs from the launch action (tests may set their own).</summary>
-        public static Func<string, Application> CreateApp = action =>
-            new zenvevan.App(action);
-
         const int QuietMs = 150, HttpPatienceMs = 5000, SettleTimeoutMs = 30000, BackgroundPrintMs = 500;
 
         readonly MainLoop loop = new MainLoop();
@@ -38,15 +33,12 @@ namespace Phone
         DateTime lastPrint;
         List<Target> shown = new List<Target>();
         readonly List<string> notices = new List<string>(), newNotices = new List<string>();
-        readonly List<Exception> errors = new List<Exception>();
         internal readonly ConcurrentDictionary<Timer, bool> Timers = new ConcurrentDictionary<Timer, bool>();
 
         public Application App { get; private set; }
         public bool Stopped { get; private set; }
         /// <summary>Everything the stand-ins showed (notifications, toasts, opened URLs) and app errors.</summary>
         public IReadOnlyList<string> Notices { get { lock (gate) return notices.ToList(); } }
-        /// <summary>Exceptions that escaped the app's code on the main thread (a device would crash).</summary>
-        public IReadOnlyList<Exception> Errors { get { lock (gate) return errors.ToList(); } }
 
         Phone(TextWriter output) { this.output = output; }
 
@@ -111,7 +103,7 @@ namespace Phone
                 ListenToStandIns();
                 if (api != null) SetApi(api);
                 RegisterPush();
-                App = CreateApp(action);
+                App = new zenvevan.App(action);
                 App.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) DropModals(); };
                 App.SendStart();
             }, true);
@@ -252,7 +244,6 @@ namespace Phone
 
         void Crash(Exception e)
         {
-            lock (gate) errors.Add(e);
             Notice("app error: " + e.GetType().Name + ": " + e.Message);
             if (output != null) Console.Error.WriteLine(e);
         }

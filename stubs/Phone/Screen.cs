@@ -65,8 +65,7 @@ namespace Phone
                     inPopup = true; Visit(popup, null, 0, null, false); inPopup = false;
                 }
                 var modals = app.NavigationProxy.ModalStack;
-                Page top = modals.Count > 0 ? modals[modals.Count - 1] : app.MainPage;
-                var chain = Phone.Chain(top).ToList();
+                var chain = Phone.Chain(Phone.Top(app)).ToList();
                 Page leaf = chain.Last();
 
                 FindPopups(leaf);
