@@ -4,7 +4,7 @@ namespace zenvevan.Server;
 
 public static partial class Api
 {
-    record NotificationIn(int? Id, string? Code, string? Title, string? Message, bool? WithResponse, List<DocIn>? DocumentList);
+    record NotificationIn(int? Id, string? Title, string? Message, bool? WithResponse, List<DocIn>? DocumentList);
     record SendIn(int? SendMethod, int? SendTo, List<IdIn>? UserList, List<IdIn>? GroupList);
     record ResponseIn(bool? Response);
 

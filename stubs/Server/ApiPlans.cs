@@ -15,17 +15,17 @@ public static partial class Api
     {
         app.MapGet("/clients/{clientId:int}/plans/inactive", (HttpContext c, Store db, int clientId) =>
         {
-            lock (db) return Json(db.Plans.Where(p => p.ClientId == clientId && p.ClientId == Me(c).ClientId && !p.Deleted
+            lock (db) return Json(db.Plans.Where(p => p.ClientId == clientId && p.ClientId == Me(c).ClientId
                 && !db.APlans.Any(a => a.PlanId == p.Id && a.Status == 1)).OrderBy(p => p.Order).Select(db.PlanJ).ToList());
         });
         app.MapGet("/plans/{id:int}", (Store db, int id) => { lock (db) return Json(db.PlanJ(db.Plan(id))); });
         app.MapGet("/plans/{id:int}/tasks/automated", (Store db, int id) =>
         {
-            lock (db) return Json(db.PlannedTasks.Where(t => t.PlanId == db.Plan(id).Id && !t.Deleted && t.AutoActivate).Select(db.PlannedJ).ToList());
+            lock (db) return Json(db.PlannedTasks.Where(t => t.PlanId == db.Plan(id).Id && t.AutoActivate).Select(db.PlannedJ).ToList());
         });
         app.MapGet("/plans/{id:int}/tasks/nonAutomated", (Store db, int id) =>
         {
-            lock (db) return Json(db.PlannedTasks.Where(t => t.PlanId == db.Plan(id).Id && !t.Deleted && !t.AutoActivate).Select(db.PlannedJ).ToList());
+            lock (db) return Json(db.PlannedTasks.Where(t => t.PlanId == db.Plan(id).Id && !t.AutoActivate).Select(db.PlannedJ).ToList());
         });
         app.MapPost("/plans/{id:int}/activate", (HttpContext c, Store db, int id) =>
         {
@@ -39,7 +39,7 @@ public static partial class Api
         app.MapGet("/plans/{id:int}/history", (HttpContext c, Store db, int id) => { lock (db) return History(c, db, $"plan:{id}"); });
         app.MapGet("/plans/{id:int}/groups", (Store db, int id) =>
         {
-            lock (db) return Json(db.PlannedTasks.Where(t => t.PlanId == id && !t.Deleted).SelectMany(t => t.Groups).Distinct()
+            lock (db) return Json(db.PlannedTasks.Where(t => t.PlanId == id).SelectMany(t => t.Groups).Distinct()
                 .Select(db.GroupOrNull).Where(g => g != null).Select(g => db.GroupJ(g!)).ToList());
         });
 

@@ -91,23 +91,22 @@ public static partial class Api
             {
                 var r = new Registration { Id = Guid.NewGuid().ToString("N"), Hub = hub, Tags = b?.Tags ?? [], Updated = db.Now };
                 db.Registrations.Add(r);
-                return Json(new { registrationId = r.Id, tags = r.Tags });
+                return RegistrationJ(r);
             }
         });
         app.MapGet("/nh/{hub}/registrations/{id}", (Store db, string hub, string id) =>
         {
             lock (db)
-                return db.Registrations.FirstOrDefault(r => r.Hub == hub && r.Id == id) is { } r ? Json(new { registrationId = r.Id, tags = r.Tags }) : Results.NotFound();
+                return db.Registrations.FirstOrDefault(r => r.Hub == hub && r.Id == id) is { } r ? RegistrationJ(r) : Results.NotFound();
         });
         app.MapPut("/nh/{hub}/registrations/{id}", async (HttpContext c, Store db, string hub, string id) =>
         {
             var b = await Body<RegistrationIn>(c);
             lock (db)
             {
-                var r = db.Registrations.FirstOrDefault(r => r.Hub == hub && r.Id == id);
-                if (r == null) db.Registrations.Add(r = new Registration { Id = id, Hub = hub });
+                if (db.Registrations.FirstOrDefault(r => r.Hub == hub && r.Id == id) is not { } r) return Results.NotFound();
                 (r.Tags, r.Updated) = (b?.Tags ?? [], db.Now);
-                return Json(new { registrationId = r.Id, tags = r.Tags });
+                return RegistrationJ(r);
             }
         });
 
@@ -125,4 +124,6 @@ public static partial class Api
             lock (db) return Json(db.Groups.Where(g => g.ClientId == clientId && g.ClientId == Me(c).ClientId).Select(g => db.GroupJ(g)).ToList());
         });
     }
+
+    static IResult RegistrationJ(Registration r) => Json(new { registrationId = r.Id, tags = r.Tags });
 }

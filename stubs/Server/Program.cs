@@ -9,15 +9,13 @@ public static class Program
 {
     public static void Main(string[] args) => Build(args).Run();
 
-    // Options: --urls (default http://127.0.0.1:5080), --seed FILE (default seed.json beside the
-    // assembly), --blob URL (where the app's chat files are uploaded: the Azurite "chat" container).
+    // Option: --urls (default http://127.0.0.1:5080).
     public static WebApplication Build(string[] args)
     {
         var b = WebApplication.CreateBuilder(args);
         if (string.IsNullOrEmpty(b.Configuration["urls"])) b.WebHost.UseUrls("http://127.0.0.1:5080");
         b.Logging.SetMinimumLevel(LogLevel.Warning);
-        b.Services.AddSingleton(new Store(b.Configuration["seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"),
-            b.Configuration["blob"] ?? "http://127.0.0.1:10000/devstoreaccount1/chat"));
+        b.Services.AddSingleton(new Store(Path.Combine(AppContext.BaseDirectory, "seed.json")));
         b.Services.AddSignalR();
         b.Services.AddHostedService<Ticker>();
         var app = b.Build();
@@ -39,13 +37,8 @@ public static class Program
         app.UseRouting();
         app.Use(async (c, next) =>
         {
-            var path = c.Request.Path.Value!.ToLowerInvariant();
-            if (path.StartsWith("/hubs/"))
-            {
-                var token = c.Request.Query["access_token"].FirstOrDefault() ?? c.Request.Headers.Authorization.FirstOrDefault()?.Replace("Bearer ", "");
-                lock (db) if (token == null || !db.HubTokens.ContainsKey(token)) throw new ApiError(401, "Invalid access token");
-            }
-            else if (!Open.Any(path.StartsWith))
+            // The hub checks its own access token (TasksHub.OnConnectedAsync).
+            if (!Open.Any(c.Request.Path.Value!.ToLowerInvariant().StartsWith))
                 lock (db) c.Items["me"] = db.UserByToken(c.Request.Headers.Authorization.FirstOrDefault()) ?? throw new ApiError(401, "Session expired");
             await next();
         });
@@ -58,7 +51,7 @@ public static class Program
         return app;
     }
 
-    static readonly string[] Open = ["/login", "/users/passwordreset", "/nh/", "/api/", "/files/"];
+    static readonly string[] Open = ["/login", "/users/passwordreset", "/nh/", "/api/", "/files/", "/hubs/"];
 }
 
 // Runs what is due: scheduled activations and repetitions.
@@ -79,7 +72,7 @@ public static partial class Api
     static readonly JsonSerializerOptions Out = new() { PropertyNamingPolicy = null, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     public record IdIn(int? Id, int? ItemId) { public int Value => Id ?? ItemId ?? 0; }
-    public record FileIn(int? Id, string? MimeType, string? Extension, string? Data);
+    public record FileIn(string? MimeType, string? Extension, string? Data);
     public record DocIn(int? Id, string? Name, FileIn? File);
 
     public static User Me(HttpContext c) => (User)c.Items["me"]!;

@@ -32,7 +32,7 @@ public partial class Store
     {
         id = p.Id, name = p.Name, description = p.Description, type = p.Type, creationDate = p.Created, client = ClientJ(p.ClientId),
         creator = new { id = p.CreatorId, name = UserOrNull(p.CreatorId)?.FullName }, documentList = DocsJ(p.Docs),
-        taskCount = PlannedTasks.Count(t => t.PlanId == p.Id && !t.Deleted), Deleted = p.Deleted, order = p.Order,
+        taskCount = PlannedTasks.Count(t => t.PlanId == p.Id), order = p.Order,
     };
 
     Dictionary<string, object?> TaskBaseJ(TaskBase t) => new()
@@ -53,7 +53,7 @@ public partial class Store
     {
         var j = TaskBaseJ(t);
         j["plan"] = new { id = t.PlanId, name = Plans.FirstOrDefault(p => p.Id == t.PlanId)?.Name };
-        (j["plannedTaskId"], j["isPlanned"], j["status"], j["deleted"], j["repetitiveInstance"], j["isOverdue"]) = (t.Id, true, 1, t.Deleted, false, false);
+        (j["plannedTaskId"], j["isPlanned"], j["status"]) = (t.Id, true, 1);
         return j;
     }
 
@@ -101,7 +101,7 @@ public partial class Store
             completionElapsedTime = ap.CompletionDate != null ? Elapsed(ap.CompletionDate.Value - ap.ActivationDate) : null,
             cancellationElapsedTime = ap.CancellationDate != null ? Elapsed(ap.CancellationDate.Value - ap.ActivationDate) : null,
             activeTime = (int)(end - ap.ActivationDate).TotalMinutes,
-            repetitive = ts.Any(t => t.Repetitive), repetitiveInstance = false, periodicity = (string?)null, repeatAt = (string?)null,
+            repetitive = ts.Any(t => t.Repetitive),
             repeatEnabled = ts.Any(t => t.Repetitive && !t.RepetitiveInstance && t.RepeatEnabled),
         };
         // The app reads both "TasksCount" and "tasksCount", which one anonymous type can't serialize.
@@ -128,7 +128,7 @@ public partial class Store
         notification = NotificationJ(Notifications.First(n => n.Id == s.NotificationId)), sendMethod = s.Method, sendTo = s.To,
         documentList = DocsJ(s.Docs), groupList = s.Groups.Select(GroupOrNull).Where(g => g != null).Select(g => GroupJ(g!)).ToList(),
         userList = s.Users.Select(id => UserOrNull(id)).Where(u => u != null).Select(u => UserJ(u)).ToList(),
-        notificationSendUserList = Inbox.Where(i => i.SendId == s.Id).Select(SendUserJ).ToList(), readDate = (DateTimeOffset?)null,
+        notificationSendUserList = Inbox.Where(i => i.SendId == s.Id).Select(SendUserJ).ToList(),
     };
 
     // One recipient of a send; its date and message are those of the recipient's last step (sent, read,

@@ -32,7 +32,7 @@ public class TaskBase
     public string? Location; public double? Latitude, Longitude;
     public List<int> Users = [], Groups = [], Docs = []; public List<string> Tags = [];
     public DateTimeOffset? Schedule;
-    public bool Repetitive, RepeatEnabled, Deleted; public string? Periodicity, RepeatAt;
+    public bool Repetitive, RepeatEnabled; public string? Periodicity, RepeatAt;
 }
 public class PlannedTask : TaskBase { public int PlanId; }
 public class TaskItem : TaskBase
@@ -44,7 +44,7 @@ public class TaskItem : TaskBase
 public class Plan
 {
     public int Id, ClientId, CreatorId, Order; public int? Type; public string Name = "", Description = "";
-    public List<int> Docs = []; public bool Deleted; public DateTimeOffset Created = DateTimeOffset.UtcNow;
+    public List<int> Docs = []; public DateTimeOffset Created = DateTimeOffset.UtcNow;
     public List<PlannedTask> Tasks = [];
 }
 public class APlan
@@ -85,13 +85,13 @@ public partial class Store
     public Dictionary<string, HashSet<string>> UserGroups = [];
     // What the real backend would e-mail (the temporary password of a reset): (to, text).
     public List<(string To, string Text)> Mails = [];
-    public Func<DateTimeOffset> Clock = () => DateTimeOffset.UtcNow;
-    public string Base = "http://127.0.0.1:5080/", BlobBase;
+    public string Base = "http://127.0.0.1:5080/";
+    // Where the app uploads chat files: the Azurite "chat" container.
+    const string BlobBase = "http://127.0.0.1:10000/devstoreaccount1/chat";
     int nextId = 1000;
 
-    public Store(string seedPath, string blobBase)
+    public Store(string seedPath)
     {
-        BlobBase = blobBase.TrimEnd('/');
         var o = new JsonSerializerOptions(JsonSerializerDefaults.Web) { IncludeFields = true };
         var s = JsonSerializer.Deserialize<Seed>(File.ReadAllText(seedPath), o)!;
         (Clients, Users, Groups, Documents, Plans, Notifications) = (s.Clients, s.Users, s.Groups, s.Documents, s.Plans, s.Notifications);
@@ -99,7 +99,7 @@ public partial class Store
         foreach (var p in Plans) foreach (var t in p.Tasks) { t.PlanId = p.Id; PlannedTasks.Add(t); }
     }
 
-    public DateTimeOffset Now => Clock().ToUniversalTime();
+    public DateTimeOffset Now => DateTimeOffset.UtcNow;
     public int NewId() => nextId++;
     public static string Code() => Guid.NewGuid().ToString("N")[..10];
 
@@ -113,10 +113,10 @@ public partial class Store
         return t != null && Tokens.TryGetValue(t, out var id) ? UserOrNull(id) : null;
     }
     public string NewToken(User u) { var t = Guid.NewGuid().ToString("N"); Tokens[t] = u.Id; return t; }
-    public Plan Plan(int id) => Find(Plans.FirstOrDefault(p => p.Id == id && !p.Deleted), "Plan");
+    public Plan Plan(int id) => Find(Plans.FirstOrDefault(p => p.Id == id), "Plan");
     public APlan APlan(int id) => Find(APlans.FirstOrDefault(p => p.Id == id), "Plan");
     public TaskItem Task(int id) => Find(Tasks.FirstOrDefault(t => t.Id == id), "Task");
-    public PlannedTask PlannedTask(int id) => Find(PlannedTasks.FirstOrDefault(t => t.Id == id && !t.Deleted), "Task");
+    public PlannedTask PlannedTask(int id) => Find(PlannedTasks.FirstOrDefault(t => t.Id == id), "Task");
     public Group? GroupOrNull(int id) => Groups.FirstOrDefault(g => g.Id == id);
     public Doc? DocOrNull(int? id) => Documents.FirstOrDefault(d => d.Id == id);
     // Who a task is for: a template task's users and its groups' members; an activated task's users
@@ -175,7 +175,7 @@ public partial class Store
         var ap = new APlan { Id = NewId(), PlanId = p.Id, ClientId = p.ClientId, Name = p.Name, Description = p.Description, Type = p.Type, ActivatedBy = me.Id, ActivationDate = Now, Docs = [.. p.Docs] };
         APlans.Add(ap);
         Log(me.Id, 1, $"{me.FullName} activated the plan {p.Name}", $"plan:{p.Id}", $"aplan:{ap.Id}");
-        foreach (var pt in PlannedTasks.Where(t => t.PlanId == p.Id && !t.Deleted).ToList())
+        foreach (var pt in PlannedTasks.Where(t => t.PlanId == p.Id).ToList())
         {
             var t = Copy(pt, new TaskItem { Id = NewId(), APlanId = ap.Id, PlannedTaskId = pt.Id });
             t.Users = Members(pt).Where(id => UserOrNull(id)?.Active == true).ToList();
