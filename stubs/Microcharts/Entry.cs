@@ -1,4 +1,4 @@
-// Stands in for Microcharts.Entry: one value of a chart, with its colour and labels.
+// Stands in for Microcharts.Entry: one value of a chart, with its colour.
 using SkiaSharp;
 
 namespace Microcharts
@@ -11,10 +11,6 @@ namespace Microcharts
         }
 
         public float Value { get; }
-
-        public string Label { get; set; }
-
-        public string ValueLabel { get; set; }
 
         public SKColor Color { get; set; }
     }

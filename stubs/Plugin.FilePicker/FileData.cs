@@ -7,7 +7,6 @@ namespace Plugin.FilePicker.Abstractions
     public class FileData : IDisposable
     {
         readonly string filePath;
-        bool isDisposed;
 
         public FileData(string filePath)
         {
@@ -16,16 +15,11 @@ namespace Plugin.FilePicker.Abstractions
 
         public string FileName => Path.GetFileName(filePath);
 
-        public Stream GetStream()
-        {
-            if (isDisposed)
-                throw new ObjectDisposedException(nameof(FileData));
-            return File.OpenRead(filePath);
-        }
+        public Stream GetStream() => File.OpenRead(filePath);
 
+        // Nothing is held open: each GetStream opens its own stream.
         public void Dispose()
         {
-            isDisposed = true;
         }
     }
 }

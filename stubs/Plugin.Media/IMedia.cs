@@ -7,14 +7,10 @@ namespace Plugin.Media.Abstractions
     {
         Task<bool> Initialize();
 
-        bool IsCameraAvailable { get; }
-
         bool IsTakePhotoSupported { get; }
 
         bool IsPickPhotoSupported { get; }
 
         Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);
-
-        Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
     }
 }

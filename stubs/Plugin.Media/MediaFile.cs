@@ -6,8 +6,6 @@ namespace Plugin.Media.Abstractions
 {
     public sealed class MediaFile : IDisposable
     {
-        bool isDisposed;
-
         public MediaFile(string path)
         {
             Path = path;
@@ -15,16 +13,11 @@ namespace Plugin.Media.Abstractions
 
         public string Path { get; }
 
-        public Stream GetStream()
-        {
-            if (isDisposed)
-                throw new ObjectDisposedException(nameof(MediaFile));
-            return File.OpenRead(Path);
-        }
+        public Stream GetStream() => File.OpenRead(Path);
 
+        // Nothing is held open: each GetStream opens its own stream.
         public void Dispose()
         {
-            isDisposed = true;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Part of the Plugin.Media stand-in: picking and taking a photo both ask the Phone's user for the path of an image file
+// Part of the Plugin.Media stand-in: picking a photo asks the Phone's user for the path of an image file
 // (the Phone answers DisplayPromptAsync); an empty answer, a cancel or a missing file means nothing was picked.
 using System.IO;
 using System.Threading.Tasks;
@@ -11,21 +11,13 @@ namespace Plugin.Media
     {
         public Task<bool> Initialize() => Task.FromResult(true);
 
-        public bool IsCameraAvailable => true;
-
         public bool IsTakePhotoSupported => true;
 
         public bool IsPickPhotoSupported => true;
 
-        public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null) =>
-            AskForFileAsync("Pick photo");
-
-        public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) =>
-            AskForFileAsync("Take photo");
-
-        static async Task<MediaFile> AskForFileAsync(string title)
+        public async Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null)
         {
-            var path = await Application.Current.MainPage.DisplayPromptAsync(title, "Path of the image file");
+            var path = await Application.Current.MainPage.DisplayPromptAsync("Pick photo", "Path of the image file");
             if (string.IsNullOrWhiteSpace(path) || !File.Exists(path.Trim()))
                 return null;
             return new MediaFile(Path.GetFullPath(path.Trim()));

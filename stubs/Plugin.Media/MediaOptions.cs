@@ -1,22 +1,7 @@
-// Stands in for the Plugin.Media.Abstractions options: PickMediaOptions, StoreCameraMediaOptions and PhotoSize.
+// Stands in for Plugin.Media.Abstractions.PickMediaOptions: the options of a pick (the app passes none).
 namespace Plugin.Media.Abstractions
 {
-    public enum PhotoSize
-    {
-        Medium
-    }
-
     public class PickMediaOptions
     {
-        public PhotoSize PhotoSize { get; set; }
-
-        public int CompressionQuality { get; set; }
-    }
-
-    public class StoreCameraMediaOptions
-    {
-        public string Directory { get; set; }
-
-        public bool SaveToAlbum { get; set; }
     }
 }

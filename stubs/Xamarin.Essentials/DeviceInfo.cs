@@ -23,8 +23,6 @@ namespace Xamarin.Essentials
         public override bool Equals(object obj) => obj is DevicePlatform other && other.name == name;
 
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
-
-        public override string ToString() => name ?? string.Empty;
     }
 
     public static class DeviceInfo

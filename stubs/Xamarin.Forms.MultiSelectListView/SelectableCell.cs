@@ -1,6 +1,5 @@
 // Stands in for Xamarin.Forms.MultiSelectListView.SelectableCell: a row showing DataView, with CheckView shown while the
 // row's item is selected. A selectable item's Data is the DataView's binding context.
-using System.Collections.Specialized;
 using System.ComponentModel;
 
 namespace Xamarin.Forms.MultiSelectListView
@@ -15,7 +14,6 @@ namespace Xamarin.Forms.MultiSelectListView
 
         readonly Grid grid = new Grid();
         INotifyPropertyChanged selectableItem;
-        MultiSelectListView multiSelectListView;
 
         public SelectableCell()
         {
@@ -60,20 +58,7 @@ namespace Xamarin.Forms.MultiSelectListView
             Update();
         }
 
-        protected override void OnParentSet()
-        {
-            base.OnParentSet();
-            if (multiSelectListView != null)
-                multiSelectListView.SelectedItems.CollectionChanged -= OnSelectedItemsChanged;
-            multiSelectListView = Parent as MultiSelectListView;
-            if (multiSelectListView != null)
-                multiSelectListView.SelectedItems.CollectionChanged += OnSelectedItemsChanged;
-            Update();
-        }
-
         void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e) => Update();
-
-        void OnSelectedItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => Update();
 
         void Update()
         {
@@ -81,9 +66,7 @@ namespace Xamarin.Forms.MultiSelectListView
             if (DataView != null)
                 DataView.BindingContext = item != null ? item.Data : BindingContext;
             if (CheckView != null)
-                CheckView.IsVisible = item != null
-                    ? item.IsSelected
-                    : multiSelectListView != null && BindingContext != null && multiSelectListView.SelectedItems.Contains(BindingContext);
+                CheckView.IsVisible = item != null && item.IsSelected;
         }
     }
 }
