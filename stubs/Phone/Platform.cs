@@ -191,16 +191,14 @@ namespace Phone
                 var parts = new[] { r?.Title, r?.Description }.Where(t => !string.IsNullOrEmpty(t)).ToList();
                 Notice("notification: " + (parts.Count > 0 ? string.Join(" - ", parts) : r?.ToString()));
             };
-            Action<string> toast = t => Notice("toast: " + t), opened = t => Notice("opened: " + t), openedMap = t => Notice("opened map: " + t);
+            Action<string> toast = t => Notice("toast: " + t), openedMap = t => Notice("opened map: " + t);
             NotificationCenter.Shown += notification;
             CrossToastPopUp.Shown += toast;
-            Launcher.Opened += opened;
             Map.Opened += openedMap;
             stopListening = () =>
             {
                 NotificationCenter.Shown -= notification;
                 CrossToastPopUp.Shown -= toast;
-                Launcher.Opened -= opened;
                 Map.Opened -= openedMap;
             };
         }

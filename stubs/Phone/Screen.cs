@@ -288,8 +288,9 @@ namespace Phone
                         + " (" + pin.Position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + pin.Position.Longitude.ToString(CultureInfo.InvariantCulture) + ")").ToList();
                     return "Map: " + (pins.Count > 0 ? string.Join("; ", pins) : "no pins") + off;
             }
-            var entries = ((ChartView)e).Chart?.Entries?.Select(x => x.Label + " = " + (x.ValueLabel ?? x.Value.ToString()) + " (" + x.Value + ")").ToList();
-            return "Chart: " + (entries == null || entries.Count == 0 ? "no entries" : string.Join("; ", entries));
+            var chart = ((ChartView)e).Chart;
+            var entries = chart?.Entries?.Select(x => x.Value.ToString(CultureInfo.InvariantCulture)).ToList();
+            return "Chart: " + (entries == null || entries.Count == 0 ? "no entries" : string.Join("; ", entries) + " of " + chart.MaxValue.ToString(CultureInfo.InvariantCulture));
         }
 
         // ListView: its cells come from Forms' own templated items, as a renderer's do.

@@ -116,10 +116,10 @@ namespace zenvevan.Tests
             Open(s, "Opening routine");
             s.Tap("Tablero (tap)");
             var screen = s.WaitFor("Por vencer");
-            Assert.Matches(@"Terminada\n\d+\. Chart:  = 1 \(1\)\n\d+\. 50 ?%\n\d+\. 1/2", screen);
-            Assert.Matches(@"Sin iniciar\n\d+\. Chart:  = 0 \(0\)\n\d+\. 0 %\n\d+\. 0/2", screen);
-            Assert.Matches(@"En progreso\n\d+\. Chart:  = 1 \(1\)\n\d+\. 50 ?%\n\d+\. 1/2", screen);
-            Assert.Matches(@"Por vencer\n\d+\. Chart:  = 0 \(0\)\n\d+\. 0 ?%\n\d+\. 0/1", screen);
+            Assert.Matches(@"Terminada\n\d+\. Chart: 1 of 2\n\d+\. 50 ?%\n\d+\. 1/2", screen);
+            Assert.Matches(@"Sin iniciar\n\d+\. Chart: 0 of 2\n\d+\. 0 %\n\d+\. 0/2", screen);
+            Assert.Matches(@"En progreso\n\d+\. Chart: 1 of 2\n\d+\. 50 ?%\n\d+\. 1/2", screen);
+            Assert.Matches(@"Por vencer\n\d+\. Chart: 0 of 1\n\d+\. 0 ?%\n\d+\. 0/1", screen);
         }
 
         [Fact]
