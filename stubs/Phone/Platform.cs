@@ -11,6 +11,7 @@ using Plugin.Toast;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using zenvevan.Core.Helpers;
 using Xamarin.Forms.Internals;
 
 namespace Phone
@@ -171,6 +172,10 @@ namespace Phone
                 _ = proxy.PopModalAsync(false);
         }
 
+        /// <summary>The session values Settings keeps in memory, as a new process has them.</summary>
+        static readonly Dictionary<FieldInfo, object> settingsAtStart =
+            typeof(Settings).GetFields(BindingFlags.NonPublic | BindingFlags.Static).ToDictionary(f => f, f => f.GetValue(null));
+
         /// <summary>The phone's process ends: the app's subscriptions (MessagingCenter, the
         /// Connectivity event) go with it, and the network is back for the next phone.</summary>
         static void ForgetApp()
@@ -179,8 +184,11 @@ namespace Phone
             typeof(MessagingCenter).GetMethod("ClearSubscribers", hidden).Invoke(null, null);
             typeof(Connectivity).GetField(nameof(Connectivity.ConnectivityChanged), hidden).SetValue(null, null);
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
-            // A new process opens its own database: App.Database is made again on first use.
-            typeof(zenvevan.App).GetField("database", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
+            // A new process opens its own database (App.Database is made again on first use) and
+            // starts with Settings' in-memory values as they were at the first start.
+            typeof(zenvevan.App).GetField("database", hidden).SetValue(null, null);
+            foreach (var f in settingsAtStart)
+                f.Key.SetValue(null, f.Value);
         }
 
         /// <summary>Prints what the stand-ins show the user (their public static events).</summary>
