@@ -1,25 +1,11 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace zenvevan.Tests
 {
     public class ActivePlanTests
     {
-        /// <summary>The number of the first line holding text that comes after the line holding anchor.</summary>
-        static int After(Session s, string anchor, string text)
-        {
-            bool seen = false;
-            foreach (var line in s.Screen.Split('\n'))
-            {
-                seen |= line.Contains(anchor);
-                var m = Regex.Match(line, @"^\s*(\d+)\. (.*)$");
-                if (seen && m.Success && m.Groups[2].Value.Contains(text)) return int.Parse(m.Groups[1].Value);
-            }
-            throw new Xunit.Sdk.XunitException($"'{text}' after '{anchor}' is not on the screen:\n{s.Screen}");
-        }
-
         /// <summary>Signs in as the supervisor and activates the templates on the home page; ends on the active plans.</summary>
         static void SignInAndActivate(Session s, params string[] templates)
         {
@@ -27,7 +13,7 @@ namespace zenvevan.Tests
             s.WaitFor("Fire drill");
             foreach (var name in templates)
             {
-                s.Do($"tap {After(s, name, "Switch off")}");
+                s.Do($"tap {s.After(name, "Switch off")}");
                 s.Tap("[ACTIVAR]");
                 s.WaitFor("Plan activado correctamente");
                 s.Tap("[CERRAR]");
@@ -38,7 +24,7 @@ namespace zenvevan.Tests
 
         static string Open(Session s, string plan)
         {
-            s.Do($"tap {After(s, plan, "[>]")}");
+            s.Do($"tap {s.After(plan, "[>]")}");
             return s.WaitFor("Completar plan");
         }
 
@@ -83,7 +69,7 @@ namespace zenvevan.Tests
             Assert.Contains("No se seleccionó ninguna tarea", s.Tap("[ACTIVAR]"));
             s.Tap("[CERRAR]");
 
-            s.Do($"tap {After(s, "Clean lobby", "check box")}");
+            s.Do($"tap {s.After("Clean lobby", "check box")}");
             s.Tap("Programar (tap)");
             var day = DateTime.Today.AddDays(1);
             s.Do($"pick {s.N("Date =")} {day:yyyy-MM-dd}");
@@ -96,7 +82,7 @@ namespace zenvevan.Tests
 
             s.Tap("[Inactive tasks]");
             s.WaitFor("Clean lobby");
-            s.Do($"tap {After(s, "Clean lobby", "check box")}");
+            s.Do($"tap {s.After("Clean lobby", "check box")}");
             s.Tap("Activar (tap)");
             s.Tap("[ACTIVAR]");
             s.WaitFor("Tarea activada correctamente");
@@ -156,7 +142,7 @@ namespace zenvevan.Tests
             lock (s.Store) s.Store.ClosePlan(s.Store.APlans.Single(), s.Store.User(1), "Drill postponed");
             s.Tap("Planes (tap)");
             s.WaitFor("Fire drill | Activar");
-            s.Do($"tap {After(s, "Fire drill", "[>]")}");
+            s.Do($"tap {s.After("Fire drill", "[>]")}");
             s.WaitFor("[Manual tasks]");
             s.Tap("Historial (tap)");
             var screen = s.WaitFor("cancelled the plan Fire drill: Drill postponed");
@@ -182,7 +168,7 @@ namespace zenvevan.Tests
             s.Tap("[image search.png]");
             Assert.DoesNotContain("Opening routine", s.Type("Search (", "fire"));
             s.Type("Search (", "open");
-            s.Do($"tap {After(s, "Opening routine", "[>]")}");
+            s.Do($"tap {s.After("Opening routine", "[>]")}");
             s.WaitFor("Check alarms");
             s.Tap("Unlock doors");
             s.WaitFor("Unlock the main and side doors");
@@ -190,7 +176,7 @@ namespace zenvevan.Tests
             s.Do("menu");
             s.Tap("Planes cancelados");
             s.WaitFor("Cancelado por Sara Soler");
-            s.Do($"tap {After(s, "Fire drill", "[>]")}");
+            s.Do($"tap {s.After("Fire drill", "[>]")}");
             s.WaitFor("Sound the alarm");
             s.Tap("Sound the alarm");
             s.WaitFor("Esta tarea no tiene ubicación");
@@ -211,7 +197,7 @@ namespace zenvevan.Tests
             s.Do("menu");
             s.Tap("Planes completados");
             s.WaitFor("Completado por Sara Soler");
-            s.Do($"tap {After(s, "Opening routine", "[>]")}");
+            s.Do($"tap {s.After("Opening routine", "[>]")}");
             var screen = s.WaitFor("Check alarms");
             Assert.Contains("Unlock doors", screen);
             Assert.DoesNotContain("Clean lobby", screen);

@@ -170,7 +170,7 @@ namespace zenvevan.Tests
         public void J30_UserOpensTheTaskOfANotification_OnlyWhileTheTaskIsOpen()
         {
             using var s = new Session();
-            lock (s.Store) s.Store.ActivatePlan(s.Store.Plans.Single(p => p.Name == "Opening routine"), s.Store.User(1), null);
+            s.Activate(21);
             User1Inbox(s, "Unlock doors");
             s.Tap("Unlock doors");
             s.WaitFor("[Iniciar tarea]");

@@ -1,20 +1,10 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace zenvevan.Tests
 {
     public class PlanTemplateTests
     {
-        /// <summary>The number of the first element holding what, on or after the line holding item.</summary>
-        static int After(Session s, string item, string what)
-        {
-            var lines = s.Screen.Split('\n');
-            int from = System.Array.FindIndex(lines, l => l.Contains(item));
-            var line = lines.Skip(from).First(l => l.Contains(what));
-            return int.Parse(Regex.Match(line, @"^\s*(\d+)\.").Groups[1].Value);
-        }
-
         static Server.TaskItem Task(Session s, string title) => s.Store.Tasks.First(t => t.Title == title);
 
         static string Supervisor(Session s, string home = "Fire drill")
@@ -50,7 +40,7 @@ namespace zenvevan.Tests
             Assert.Contains("Fire drill", screen);
             Assert.DoesNotContain("Opening routine", screen);
 
-            lock (s.Store) s.Store.ActivatePlan(s.Store.Plan(22), s.Store.User(1), null);
+            s.Activate(22);
             screen = s.Do($"refresh {s.N("List:")}");
             Assert.Contains("Opening routine", screen);
             Assert.DoesNotContain("Fire drill", screen);
@@ -61,11 +51,11 @@ namespace zenvevan.Tests
         {
             using var s = new Session();
             Supervisor(s);
-            s.Do($"tap {After(s, "Opening routine", "[>]")}");
+            s.Do($"tap {s.After("Opening routine", "[>]")}");
             s.WaitFor("[Manual tasks]");
             s.Tap("[Manual tasks]");
             s.WaitFor("Clean lobby");
-            s.Do($"tap {After(s, "00:30:00", "check box")}");
+            s.Do($"tap {s.After("00:30:00", "check box")}");
             s.Tap("Switch off");
             s.Tap("[ACTIVAR]");
             s.WaitFor("Plan activado correctamente");
@@ -85,12 +75,12 @@ namespace zenvevan.Tests
         {
             using var s = new Session();
             Supervisor(s);
-            s.Do($"tap {After(s, "Fire drill", "Switch off")}");
+            s.Do($"tap {s.After("Fire drill", "Switch off")}");
             s.Tap("[CANCELAR]");
             Assert.Contains("Fire drill | Activar | Evacuation practice", s.Screen);
             Assert.Empty(s.Store.APlans);
 
-            s.Do($"tap {After(s, "Fire drill", "Switch off")}");
+            s.Do($"tap {s.After("Fire drill", "Switch off")}");
             s.Tap("[ACTIVAR]");
             s.WaitFor("Plan activado correctamente");
             Assert.DoesNotContain("Fire drill", s.Tap("[CERRAR]"));
@@ -103,7 +93,7 @@ namespace zenvevan.Tests
         {
             using var s = new Session();
             Supervisor(s);
-            s.Do($"tap {After(s, "Opening routine", "[>]")}");
+            s.Do($"tap {s.After("Opening routine", "[>]")}");
             var screen = s.WaitFor("Unlock doors");
             Assert.Contains("Check alarms | Check the alarm panel | 1", screen);
             Assert.DoesNotContain("Clean lobby", screen);
@@ -141,11 +131,7 @@ namespace zenvevan.Tests
         public void J11_MenuPlansListsTheActivePlansSearchesAndRefreshes()
         {
             using var s = new Session();
-            lock (s.Store)
-            {
-                s.Store.ActivatePlan(s.Store.Plan(21), s.Store.User(1), null);
-                s.Store.ActivatePlan(s.Store.Plan(22), s.Store.User(1), null);
-            }
+            s.Activate(21, 22);
             Supervisor(s, "List: (empty)");
             s.Do("menu");
             s.Tap("Planes");
@@ -167,7 +153,7 @@ namespace zenvevan.Tests
         public void J12_AnActivePlanShowsItsActiveAndInactiveTasksByTagAndOpensATask()
         {
             using var s = new Session();
-            lock (s.Store) s.Store.ActivatePlan(s.Store.Plan(21), s.Store.User(1), null);
+            s.Activate(21);
             var screen = OpenActivePlan(s);
             Assert.Contains("2 tareas", screen);
             Assert.Contains("Unlock doors", screen);

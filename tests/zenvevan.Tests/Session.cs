@@ -51,6 +51,27 @@ namespace zenvevan.Tests
             throw new Xunit.Sdk.XunitException($"'{text}' is not on the screen:\n{screen ?? Phone.Screen}");
         }
 
+        /// <summary>The number of the first element holding text, on or after the line holding anchor.</summary>
+        public int After(string anchor, string text)
+        {
+            bool seen = false;
+            foreach (var line in Phone.Screen.Split('\n'))
+            {
+                seen |= line.Contains(anchor);
+                var m = Regex.Match(line, @"^\s*(\d+)\. (.*)$");
+                if (seen && m.Success && m.Groups[2].Value.Contains(text)) return int.Parse(m.Groups[1].Value);
+            }
+            throw new Xunit.Sdk.XunitException($"'{text}' after '{anchor}' is not on the screen:\n{Phone.Screen}");
+        }
+
+        /// <summary>The supervisor activates the plan templates, on the server.</summary>
+        public void Activate(params int[] plans)
+        {
+            lock (Store)
+                foreach (var id in plans)
+                    Store.ActivatePlan(Store.Plan(id), Store.User(1), null);
+        }
+
         public string Do(string command) => Phone.Do(command);
         public string Tap(string text) => Do($"tap {N(text)}");
         public string Type(string field, string value) => Do($"type {N(field)} {value}");

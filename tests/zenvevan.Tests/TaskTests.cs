@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -17,29 +16,10 @@ namespace zenvevan.Tests
     // J18-J24: a task's page, its start and completion, assistance, edits, repetition, users and history.
     public class TaskTests
     {
-        /// <summary>Activates a template as the supervisor, on the server.</summary>
-        static void Activate(Session s, int plan)
-        {
-            lock (s.Store) s.Store.ActivatePlan(s.Store.Plan(plan), s.Store.User(1), null);
-        }
-
         /// <summary>The activated task of that title (not a repetition's instance).</summary>
         static TaskItem TaskOf(Session s, string title)
         {
             lock (s.Store) return s.Store.Tasks.First(t => t.Title == title && !t.RepetitiveInstance);
-        }
-
-        /// <summary>The number of the first line holding text that comes after the line holding anchor.</summary>
-        static int After(Session s, string anchor, string text)
-        {
-            bool seen = false;
-            foreach (var line in s.Screen.Split('\n'))
-            {
-                seen |= line.Contains(anchor);
-                var m = Regex.Match(line, @"^\s*(\d+)\. (.*)$");
-                if (seen && m.Success && m.Groups[2].Value.Contains(text)) return int.Parse(m.Groups[1].Value);
-            }
-            throw new Xunit.Sdk.XunitException($"'{text}' after '{anchor}' is not on the screen:\n{s.Screen}");
         }
 
         /// <summary>The supervisor opens a task of the active plan: active plans, the plan, the task's row.</summary>
@@ -60,7 +40,7 @@ namespace zenvevan.Tests
         {
             s.SignIn(Session.Supervisor, "super123");
             s.WaitFor("Fire drill");
-            s.Do($"tap {After(s, "Fire drill", "[>]")}");
+            s.Do($"tap {s.After("Fire drill", "[>]")}");
             s.WaitFor("[Manual tasks]");
             s.Tap("[Manual tasks]");
             s.WaitFor("Count staff");
@@ -120,7 +100,7 @@ namespace zenvevan.Tests
         public void UserOpensATaskFromTheHomePageAndFromTheInbox()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var lobby = TaskOf(s, "Clean lobby");
             lock (s.Store) s.Store.ManualActivate(lobby, s.Store.User(1));
             s.SignIn(Session.User2, "user123");
@@ -145,7 +125,7 @@ namespace zenvevan.Tests
         public void SupervisorStartsATaskAndCompletesIt()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Unlock doors");
             OpenAsSupervisor(s, "Unlock doors", "Main entrance");
 
@@ -168,7 +148,7 @@ namespace zenvevan.Tests
         public void AUserStartsATaskThenUnassignedGetsTheServersRefusalAndThePageCloses()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Unlock doors");
             s.SignIn(Session.User1, "user123");
             s.WaitFor("Unlock doors");
@@ -195,7 +175,7 @@ namespace zenvevan.Tests
         public void SupervisorAsksForAssistanceWithAChatAndAGroupMessage()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Unlock doors");
             lock (s.Store) s.Store.Start(task, s.Store.User(2));
             var group = WatchGroup(s, $"group-{task.APlanId}-{task.Id}");
@@ -217,7 +197,7 @@ namespace zenvevan.Tests
         public void UserWithdrawsTheAssistanceRequest()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Unlock doors");
             lock (s.Store) { s.Store.Start(task, s.Store.User(2)); s.Store.Assistance(task, s.Store.User(2), true); }
             s.SignIn(Session.User1, "user123");
@@ -238,7 +218,7 @@ namespace zenvevan.Tests
         public void SupervisorEditsAnActiveTasksDescriptionAndPicksItsLocationOnTheMap()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Unlock doors");
             OpenAsSupervisor(s, "Unlock doors", "Main entrance");
 
@@ -249,7 +229,7 @@ namespace zenvevan.Tests
             s.Tap("[CERRAR]");
             lock (s.Store) Assert.Equal("Unlock every door", task.Description);
 
-            s.Do($"tap {After(s, "Main entrance", "Editar (tap)")}");
+            s.Do($"tap {s.After("Main entrance", "Editar (tap)")}");
             s.Do($"tap {s.N("Map:")} 40.42,-3.71");
             s.Tap("[Nueva ubicación]");
             Assert.Contains("Campo requerido", s.Tap("[Actualizar]"));
@@ -265,7 +245,7 @@ namespace zenvevan.Tests
             using var s = new Session();
             OpenPlannedTask(s);
 
-            s.Do($"tap {After(s, "Meeting point", "Editar (tap)")}");
+            s.Do($"tap {s.After("Meeting point", "Editar (tap)")}");
             s.Tap("[Quitar]");
             s.WaitFor("Esta tarea no tiene ubicación");
             lock (s.Store) Assert.Null(s.Store.PlannedTask(36).Latitude);
@@ -275,7 +255,7 @@ namespace zenvevan.Tests
         public void SupervisorStopsAndRestartsARepetitiveTask()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Water plants");
             lock (s.Store) s.Store.ManualActivate(task, s.Store.User(1));
             var screen = OpenAsSupervisor(s, "Water plants", "Detener repetición (tap)");
@@ -298,7 +278,7 @@ namespace zenvevan.Tests
         public void SupervisorAddsAndRemovesUsersAndAddsAGroupOnAnActiveTask()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Check alarms");
             OpenAsSupervisor(s, "Check alarms", "Check the alarm panel");
             s.Tap("Usuarios (tap)");
@@ -321,7 +301,7 @@ namespace zenvevan.Tests
 
             s.Tap("[Grupos]");
             s.WaitFor("Morning shift");
-            s.Do($"tap {After(s, "Morning shift", "Agregar (tap)")}");
+            s.Do($"tap {s.After("Morning shift", "Agregar (tap)")}");
             s.WaitFor("Grupo agregado correctamente");
             lock (s.Store) Assert.Equal(new[] { 2, 3 }, task.Users.OrderBy(u => u));
         }
@@ -344,7 +324,7 @@ namespace zenvevan.Tests
         public void AFinishedTasksUsersAreReadOnly()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Unlock doors");
             lock (s.Store) s.Store.Complete(task, s.Store.User(2));
             OpenAsSupervisor(s, "Unlock doors", "Ver mapa (tap)");
@@ -361,7 +341,7 @@ namespace zenvevan.Tests
             using var s = new Session();
             s.SignIn(Session.Supervisor, "super123");
             s.WaitFor("Fire drill");
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Check alarms");
             lock (s.Store) Assert.Contains(3, task.Users);
 
@@ -377,7 +357,7 @@ namespace zenvevan.Tests
         public void SupervisorReadsAnActiveTasksHistoryByDayGroupAndSearchAndGoesToItsChat()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Unlock doors");
             lock (s.Store) { s.Store.Start(task, s.Store.User(2)); s.Store.Assistance(task, s.Store.User(1), true); }
             OpenAsSupervisor(s, "Unlock doors", "Main entrance");
@@ -413,7 +393,7 @@ namespace zenvevan.Tests
         public void UserReadsATasksHistoryAndGoesBackToTheTask()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             s.SignIn(Session.User1, "user123");
             s.WaitFor("Unlock doors");
             s.Tap("Unlock doors");
@@ -439,7 +419,7 @@ namespace zenvevan.Tests
         public void SupervisorReadsTheHistoryOfACompletedPlansTaskFromTheInbox()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             var task = TaskOf(s, "Unlock doors");
             lock (s.Store)
             {

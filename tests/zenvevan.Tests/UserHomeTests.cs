@@ -5,18 +5,11 @@ namespace zenvevan.Tests
 {
     public class UserHomeTests
     {
-        static void Activate(Session s, params int[] plans)
-        {
-            lock (s.Store)
-                foreach (var id in plans)
-                    s.Store.ActivatePlan(s.Store.Plan(id), s.Store.User(1), null);
-        }
-
         [Fact]
         public void UserSeesTheActivatedPlansFiltersThemByStatusAndOpensATask()
         {
             using var s = new Session();
-            Activate(s, 21, 22);
+            s.Activate(21, 22);
             lock (s.Store) s.Store.Start(s.Store.Tasks.Single(t => t.Title == "Sound the alarm"), s.Store.User(2));
             s.SignIn(Session.User1, "user123");
 
@@ -40,7 +33,7 @@ namespace zenvevan.Tests
         public void ACollapsedPlanStaysCollapsedWhenTheFilterChanges()
         {
             using var s = new Session();
-            Activate(s, 21);
+            s.Activate(21);
             s.SignIn(Session.User1, "user123");
             s.WaitFor("Unlock doors");
 
