@@ -19,11 +19,11 @@ namespace zenvevan.Views
         MainPage RootPage { get => Application.Current.MainPage as MainPage; }
         public MenuPage()
         {
+            // The culture is set before the header and menu titles are read, so they come out in
+            // the user's language.
+            zenvevan.Resources.AppResources.Culture = Settings.CultureInfo;
             InitializeComponent();
             LoadProfile();
-            // The culture is set before the menu titles are read, so they come out in the user's
-            // language.
-            zenvevan.Resources.AppResources.Culture = Settings.CultureInfo;
             menuItems = new List<HomeMenuItem>
             {
                 new HomeMenuItem { Id = MenuItemType.Home, Title = zenvevan.Resources.AppResources.homeTitle, Icon = Models.Constants.ApiConstants.IconHome}, 

@@ -41,7 +41,9 @@ namespace zenvevan.Tests
             lock (s.Store) Assert.Contains(s.Store.Registrations, r => r.Tags.Contains("userId-" + user.Id));
 
             s.Restart();
-            Assert.Contains("Luis Lopez", s.WaitFor("[menu]") + s.Do("menu"));
+            var screen = s.WaitFor("[menu]") + s.Do("menu");
+            Assert.Contains("Luis Lopez", screen);
+            Assert.Contains("Cerrar sesión", screen);
 
             // Without the push registration the splash page signs in with the stored password.
             int tokens;

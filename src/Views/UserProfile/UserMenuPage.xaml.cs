@@ -19,14 +19,14 @@ namespace zenvevan.Views.UserProfile
         UserMainPage RootPage => Application.Current.MainPage as UserMainPage;
         public UserMenuPage()
         {
+            // Culture is set before the header and menu titles are read, so they come out in the
+            // saved language.
+            zenvevan.Resources.AppResources.Culture = Core.Helpers.Settings.CultureInfo;
             InitializeComponent();
             // Runs after InitializeComponent, so this view model replaces the one the XAML sets as
             // BindingContext; the header labels bind to the Settings values instead of an empty
             // model.
             LoadProfile();
-            // Culture is set before the menu titles are read, so they come out in the saved
-            // language.
-            zenvevan.Resources.AppResources.Culture = Core.Helpers.Settings.CultureInfo;
             menuItems = new List<HomeMenuItem>
             {
                 new HomeMenuItem { Id = MenuItemType.Home, Title = zenvevan.Resources.AppResources.homeTitle, Icon = ApiConstants.IconHome },
