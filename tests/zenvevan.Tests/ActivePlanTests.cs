@@ -118,12 +118,13 @@ namespace zenvevan.Tests
             s.Tap("Historial (tap)");
             s.WaitFor("activated the plan Opening routine");
 
-            Assert.DoesNotContain("activated the", s.Tap("[Día siguiente]"));
-            var screen = s.Tap("[Día anterior]");
-            Assert.Contains("Luis Lopez started the task Unlock doors", screen);
-            screen = s.Do($"pick {s.N("Picker (")} Morning shift");
+            // The groups are offered as soon as the history opens.
+            var screen = s.Do($"pick {s.N("Picker (")} Morning shift");
             Assert.Contains("Luis Lopez started the task Unlock doors", screen);
             Assert.DoesNotContain("activated the", screen);
+            Assert.DoesNotContain("activated the", s.Tap("[Día siguiente]"));
+            screen = s.Tap("[Día anterior]");
+            Assert.Contains("Luis Lopez started the task Unlock doors", screen);
             screen = s.Do($"pick {s.N("Picker (")} Supervisors");
             Assert.Contains("activated the plan", screen);
             Assert.DoesNotContain("Luis Lopez", screen);
@@ -147,6 +148,11 @@ namespace zenvevan.Tests
             s.Tap("Historial (tap)");
             var screen = s.WaitFor("cancelled the plan Fire drill: Drill postponed");
             Assert.Contains("activated the plan Fire drill", screen);
+            Assert.Contains("{Todos los grupos | Supervisors}", screen);
+
+            // A template has no dashboard: Tablero leaves its history as it is.
+            Assert.Contains("Drill postponed", s.Tap("Tablero"));
+            Assert.DoesNotContain(s.Phone.Notices, n => n.StartsWith("app error"));
         }
 
         [Fact]

@@ -217,6 +217,7 @@ namespace zenvevan.Views.Plans
                     logHistoryViewModel.History = await PlanServiceRequester.GetHistoryActivatedPlanById(IdPlan, StartDay.Date, StartDay.Date.AddHours(23).AddMinutes(59).AddSeconds(59), 0);
                 }
                 logHistoryViewModel.HistoryToShow = logHistoryViewModel.History;
+                UpdateGroups();
                 try
                 {
                     // The date is set again before the range is applied, so it already lies within
@@ -324,30 +325,36 @@ namespace zenvevan.Views.Plans
             // The group list is rebuilt only for an unfiltered load, so choosing a group keeps the
             // full list of choices that came from the whole day.
             if (idGroup == 0)
-            {
-                // Groups are made distinct by the pair of id and name, keeping the first
-                // occurrence; the same id under two different names yields two entries.
-                var lstGroups = logHistoryViewModel.History.SelectMany(x => x.GroupList).GroupBy(x => new { x.Id, x.Name }).Select(x => x.FirstOrDefault());
-                Groups = lstGroups.Select(g => new GroupViewModel()
-                {
-                    Id = g.Id,
-                    GroupName = g.Name,
-                    IsSelected = false,
-                }).ToList();
-                // The "all groups" entry uses id 0, the value that means no filter, and sorting by
-                // id places it first as long as real group ids are positive.
-                Groups.Add(new GroupViewModel()
-                {
-                    Id = 0,
-                    GroupName = AppResources.lblAllGroups,
-                });
-                Groups = Groups
-                        .OrderBy(g => g.Id).ToList();
-
-                logHistoryViewModel.Groups = Groups;
-            }
+                UpdateGroups();
             logHistoryViewModel.HistoryToShow = logHistoryViewModel.History;
             IsBusy = false;
+        }
+
+        /// <summary>
+        /// Builds the group choices from the groups of the loaded history.
+        /// </summary>
+        private void UpdateGroups()
+        {
+            // Groups are made distinct by the pair of id and name, keeping the first
+            // occurrence; the same id under two different names yields two entries.
+            var lstGroups = logHistoryViewModel.History.SelectMany(x => x.GroupList).GroupBy(x => new { x.Id, x.Name }).Select(x => x.FirstOrDefault());
+            Groups = lstGroups.Select(g => new GroupViewModel()
+            {
+                Id = g.Id,
+                GroupName = g.Name,
+                IsSelected = false,
+            }).ToList();
+            // The "all groups" entry uses id 0, the value that means no filter, and sorting by
+            // id places it first as long as real group ids are positive.
+            Groups.Add(new GroupViewModel()
+            {
+                Id = 0,
+                GroupName = AppResources.lblAllGroups,
+            });
+            Groups = Groups
+                    .OrderBy(g => g.Id).ToList();
+
+            logHistoryViewModel.Groups = Groups;
         }
 
         /// <summary>
@@ -384,8 +391,12 @@ namespace zenvevan.Views.Plans
 
         private async void ViewDashboard_Tapped(object sender, EventArgs e)
         {
-            IsBusy = true;
             RootPage.IsPresented = false;
+            // A template plan has no activated plan to show; as on its own page, the tap only
+            // closes the menu.
+            if (TypePlanDetail == TypePlanDetail.InactivePlan)
+                return;
+            IsBusy = true;
             // The plan is fetched again so the dashboard gets current data, and this page is
             // removed before the push so going back skips it.
             Plan = await PlanServiceRequester.GetActivePlanByIdAsync(IdPlan);
