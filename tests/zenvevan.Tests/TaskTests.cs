@@ -272,6 +272,15 @@ namespace zenvevan.Tests
             s.Tap("[ACTIVAR]");
             s.WaitFor("Detener repetición (tap)");
             lock (s.Store) Assert.True(task.RepeatEnabled);
+
+            // The pending repetition shows its days, but the repetition is turned on and off on
+            // the repetitive task only.
+            s.Do("back");
+            s.Tap("[Inactive tasks]");
+            s.Tap("Water plants |");
+            screen = s.WaitFor("Esta tarea se activará");
+            Assert.Contains("Lu, Mi, Vi a las 08:00", screen);
+            Assert.DoesNotContain("repetición (tap)", screen);
         }
 
         [Fact]
