@@ -58,8 +58,8 @@ namespace zenvevan.Core.ApiServices
                 notification.WithResponse = result.WithResponse;
                 // Only the first attached document is carried into the view model; with no
                 // documents the URL is empty and the id is 0.
-                notification.ImageUrl = (result.DocumentList.Count > 0) ? result.DocumentList.First().FileUrl : string.Empty;
-                notification.DocumentImageId = (result.DocumentList.Count > 0) ? result.DocumentList.First().Id : 0;
+                notification.ImageUrl = (result.DocumentList != null && result.DocumentList.Count > 0) ? result.DocumentList.First().FileUrl : string.Empty;
+                notification.DocumentImageId = (result.DocumentList != null && result.DocumentList.Count > 0) ? result.DocumentList.First().Id : 0;
                 // The image already lives on the server, so nothing is queued for upload when this
                 // model is saved.
                 notification.HasImageToUpload = false;
@@ -123,10 +123,9 @@ namespace zenvevan.Core.ApiServices
                 var resultMin = new List<NotificationSendUser>();
                 if (result != null && result.Count > 0)
                 {
-                    // Keeps only entries whose day of month matches the UTC start day; month and
-                    // year are not compared, so a range over several months keeps matching days
-                    // from each.
-                    resultMin.AddRange(result.FindAll(notification => notification.Date.Day == dateFrom.Day));
+                    // Keeps only entries whose UTC date falls between the UTC start and end of the
+                    // requested range.
+                    resultMin.AddRange(result.FindAll(notification => notification.Date.ToUniversalTime() >= dateFrom && notification.Date.ToUniversalTime() <= dateTo));
                 }
                 var sd = resultMin.Select(l => new LogNotificationViewModel
                 {
