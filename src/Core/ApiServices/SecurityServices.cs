@@ -149,7 +149,9 @@ namespace zenvevan.Core.ApiServices
                 switch (response.StatusCode)
                 {
                     case HttpStatusCode.OK:
-                        var userToken = JsonConvert.DeserializeObject<UserToken>(await response.Content.ReadAsStringAsync());
+                        var jsonUserToken = await response.Content.ReadAsStringAsync();
+                        var userToken = JsonConvert.DeserializeObject<UserToken>(jsonUserToken);
+                        await App.Database.SaveJsonTokenUserAsync(jsonUserToken, userToken.User.Id);
                         await LoadProfile(userToken);
                         return true;
                     case HttpStatusCode.InternalServerError:
