@@ -34,6 +34,7 @@ namespace zenvevan.Core.ApiServices
                 if (client == null)
                     client = new HttpClient();
 
+                client.DefaultRequestHeaders.Remove("x-ms-client-principal-id");
                 client.DefaultRequestHeaders.Add("x-ms-client-principal-id", userId);
 
                 var response = await client.GetStringAsync(ApiConstants.HostName+"/api/negotiate");
@@ -138,7 +139,7 @@ namespace zenvevan.Core.ApiServices
                 if (client == null)
                     client = new HttpClient();
 
-                await client.PostAsync(ApiConstants.HostName + $"/api/sendMessage/group/{groupName}", sendMessage).ConfigureAwait(false);
+                (await client.PostAsync(ApiConstants.HostName + $"/api/sendMessage/group/{groupName}", sendMessage).ConfigureAwait(false)).EnsureSuccessStatusCode();
             }
             catch (Exception e)
             {
@@ -169,7 +170,7 @@ namespace zenvevan.Core.ApiServices
             if (client == null)
                 client = new HttpClient();
 
-            await client.PostAsync(ApiConstants.HostName + $"/api/sendMessage/group/{groupName}", sendMessage);
+            (await client.PostAsync(ApiConstants.HostName + $"/api/sendMessage/group/{groupName}", sendMessage)).EnsureSuccessStatusCode();
         }
 
         public static string GetGroupChatName(int idPlan, int idTask)
