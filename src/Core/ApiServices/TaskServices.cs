@@ -9,6 +9,7 @@ using zenvevan.Resources;
 using zenvevan.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -75,14 +76,13 @@ namespace zenvevan.Core.ApiServices
                             // unparsable half falls back to the ApiConstants default, yet
                             // HasLocation stays true.
                             var location = fullTask.Coordinates.Split(',');
-                            // double.TryParse uses the current culture. On a device whose decimal
-                            // separator is a comma, "12.5" fails to parse and the default is used,
-                            // or the value is split wrongly at the comma.
-                            if (!double.TryParse(location[0], out lat))
+                            // double.TryParse uses the invariant culture, so dot-decimal values
+                            // parse the same on every device.
+                            if (!double.TryParse(location[0], NumberStyles.Float, CultureInfo.InvariantCulture, out lat))
                             {
                                 lat = ApiConstants.DefaultLatitude;
                             }
-                            if (!double.TryParse(location[1], out lng))
+                            if (!double.TryParse(location[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lng))
                             {
                                 lng = ApiConstants.DefaultLongitude;
                             }
@@ -205,11 +205,11 @@ namespace zenvevan.Core.ApiServices
                         if (!string.IsNullOrEmpty(fullTask.Coordinates))
                         {
                             var location = fullTask.Coordinates.Split(',');
-                            if (!double.TryParse(location[0], out lat))
+                            if (!double.TryParse(location[0], NumberStyles.Float, CultureInfo.InvariantCulture, out lat))
                             {
                                 lat = ApiConstants.DefaultLatitude;
                             }
-                            if (!double.TryParse(location[1], out lng))
+                            if (!double.TryParse(location[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lng))
                             {
                                 lng = ApiConstants.DefaultLongitude;
                             }
@@ -650,10 +650,9 @@ namespace zenvevan.Core.ApiServices
 
                 var logs = new List<LogModel>();
                 var fullListLogs = JsonConvert.DeserializeObject<List<LogModel>>(jsonListLog, jsonSerializerSettings);
-                // Only entries whose day of month equals dateFrom's day are kept, after dateFrom
-                // was shifted to UTC. Month and year are not compared, so a range of 1 to 3 March
-                // keeps only entries dated on the 1st of any month in the response.
-                logs.AddRange(fullListLogs.FindAll(item => item.Date.Day == dateFrom.Day));
+                // Only entries whose UTC time falls between dateFrom and dateTo, both shifted to
+                // UTC, are kept.
+                logs.AddRange(fullListLogs.FindAll(item => item.Date.ToUniversalTime() >= dateFrom && item.Date.ToUniversalTime() <= dateTo));
 
                 return logs.Select(l => new LogViewModel
                 {
@@ -699,9 +698,10 @@ namespace zenvevan.Core.ApiServices
                 {
                     SetToken();
                     // The query uses dateFrom and dateTo from above with
-                    // ApiConstants.ShortDateString. The filterRequest built above is never sent,
-                    // so groupId has no effect on this call.
-                    var response = await Client.GetAsync(GetUrlApi($"plannedTasks/{id}/history?dateFrom={dateFrom.ToString(ApiConstants.ShortDateString)}&dateTo={dateTo.ToString(ApiConstants.ShortDateString)}"));
+                    // ApiConstants.ShortDateString. The filterRequest built above is never sent;
+                    // a positive groupId is added to the query as GroupId.
+                    var groupQuery = groupId > 0 ? $"&GroupId={groupId}" : string.Empty;
+                    var response = await Client.GetAsync(GetUrlApi($"plannedTasks/{id}/history?dateFrom={dateFrom.ToString(ApiConstants.ShortDateString)}&dateTo={dateTo.ToString(ApiConstants.ShortDateString)}{groupQuery}"));
                     ChechSession(response.StatusCode);
                     if (response.StatusCode == HttpStatusCode.InternalServerError)
                     {
