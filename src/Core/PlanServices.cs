@@ -641,10 +641,9 @@ namespace zenvevan.Core
                 }
                 var listBefore = new List<LogModel>();
                 var result = JsonConvert.DeserializeObject<List<LogModel>>(jsonListLog, jsonSerializerSettings);
-                // Only log entries whose Date falls on the same day-of-month as the UTC start date
-                // are kept. The month and year are not compared. The dateTo bound is applied by
-                // the server query alone.
-                listBefore.AddRange(result.FindAll(item => item.Date.Day == dateFrom.Day));
+                // Only entries whose UTC time falls between dateFrom and dateTo, both shifted to
+                // UTC, are kept.
+                listBefore.AddRange(result.FindAll(item => item.Date.ToUniversalTime() >= dateFrom && item.Date.ToUniversalTime() <= dateTo));
                 return listBefore.Select(l => new LogViewModel
                 {
                     Id = l.Id,
