@@ -18,7 +18,7 @@ namespace zenvevan.Models.Chat
                 if (Url == null)
                     return string.Empty;
                 var values = Url.PathAndQuery.Substring(0, Url.PathAndQuery.IndexOf("?"));
-                return Url.Scheme + "://" + Url.Host + values;
+                return Url.Scheme + "://" + Url.Authority + values;
             }
         }
 
