@@ -286,7 +286,7 @@ namespace zenvevan.ViewModels
                     {
                         time = zenvevan.Resources.AppResources.lblInProgress;
                     }
-                    else
+                    else if (CompletionTime != null)
                     {
                         if (this.StartTime != null)
                         {
@@ -424,17 +424,15 @@ namespace zenvevan.ViewModels
                             {
                                 var timeToGoneEmp = this.PlanEndTime.Value.Subtract(this.StartTime.Value);
 
-                                var comTimeSeconds = CompletionTime * 60;
-
 
                                 // The three checks run in order and later matches overwrite
                                 // earlier ones; when CompletionTime equals the plan span in
                                 // minutes none match and the label stays empty.
-                                if (CompletionTime > timeToGoneEmp.TotalMinutes && comTimeSeconds < resultCompl75)
+                                if (CompletionTime > timeToGoneEmp.TotalMinutes && timeToGoneEmp.TotalSeconds < resultCompl75)
                                 {
                                     labelText = zenvevan.Resources.AppResources.lblRemaining;
                                 }
-                                if (CompletionTime > timeToGoneEmp.TotalMinutes && comTimeSeconds >= resultCompl75)
+                                if (CompletionTime > timeToGoneEmp.TotalMinutes && timeToGoneEmp.TotalSeconds >= resultCompl75)
                                 {
                                     labelText = zenvevan.Resources.AppResources.lblSoonToExpire;
                                 }
