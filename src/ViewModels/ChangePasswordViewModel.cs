@@ -172,13 +172,17 @@ namespace zenvevan.ViewModels
         {
             try
             {
-                // The new and repeated values are compared first and ordinally; a null new value
-                // throws, and the catch turns that into false. Short circuiting means the later
-                // rules are not run once one fails.
-                return newPassword.Value.Equals(repeatNewPassword.Value) &&
-                       Password.Validate() && 
-                       NewPassword.Validate() && 
-                       RepeatNewPassword.Validate();
+                // Every field rule runs so each field shows its message; the new and repeated
+                // values are then compared ordinally.
+                bool isValid = Password.Validate() &
+                               NewPassword.Validate() &
+                               RepeatNewPassword.Validate();
+                bool matches = string.Equals(newPassword.Value, repeatNewPassword.Value, System.StringComparison.Ordinal);
+                if (isValid && !matches)
+                {
+                    Message = AppResources.MessageChangePasswordError;
+                }
+                return isValid && matches;
             }
             catch
             {
