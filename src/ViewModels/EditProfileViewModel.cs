@@ -411,8 +411,9 @@ namespace zenvevan.ViewModels
             }
             catch
             {
-                // Any exception is swallowed here. The loading indicator is hidden, but Message is
-                // not updated.
+                // Any exception is swallowed here. The loading indicator is hidden and a generic
+                // error message is shown.
+                Message = AppResources.MessageGenericError;
                 LoadingIndicatorVisible = false;
             }
         }
