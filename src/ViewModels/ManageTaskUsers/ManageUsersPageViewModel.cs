@@ -328,9 +328,9 @@ namespace zenvevan.ViewModels.ManageTaskUsers
                     (groupsUsersExpandableGroup =>
                     { groupsUsersExpandableGroup.GroupsUsers.GroupVisible = !groupsUsersExpandableGroup.GroupsUsers.GroupVisible; });
             AddGroupCommand = new AsyncCommand<GroupsUsersExpandableGroup>(ExecuteAddGroupCommand, onException: OnException);
-            // No onException handler is passed here. A failing remove-group call is not routed to
-            // OnException, so IsBusy and the error banner are left as they were.
-            RemoveGroupCommand = new AsyncCommand<GroupsUsersExpandableGroup>(ExecuteRemoveGroupCommand);
+            // A failing remove-group call is routed to OnException, which clears IsBusy and shows
+            // the error banner.
+            RemoveGroupCommand = new AsyncCommand<GroupsUsersExpandableGroup>(ExecuteRemoveGroupCommand, onException: OnException);
             RefreshCommand = new AsyncCommand(ExecuteRefreshCommand, onException: OnException);
         }
 
