@@ -492,6 +492,8 @@ namespace zenvevan.ViewModels
         {
             // An empty filter shows the full list as loaded, in server order rather than sorted by
             // received time.
+            if (Notifications == null) return;
+
             NotificationsToShow = string.IsNullOrEmpty(Filter)
                 ? Notifications
                 : new List<NotificationHistoryViewModel>(Notifications.Where(p => p.Title.Contains(Filter, StringComparison.InvariantCultureIgnoreCase)));
