@@ -103,8 +103,15 @@ namespace zenvevan.ViewModels
         }
         private async Task Search()
         {
-            var result = await DoFilter();
-            BindFilterResult(result);
+            try
+            {
+                var result = await DoFilter();
+                BindFilterResult(result);
+            }
+            catch (Exception e)
+            {
+                OnError(e);
+            }
         }
         /// <summary>
         /// Choosing the filter that is already selected clears it, so the same status button
@@ -112,15 +119,21 @@ namespace zenvevan.ViewModels
         /// </summary>
         private async Task FilterByStatus(PlanTaskStatusColor? planTaskStatusColor)
         {
-            // Unlike Init and Refresh there is no try/catch here, so an exception would leave
-            // IsBusy set to true.
-            IsBusy = true;
+            // As in Init and Refresh, an exception goes to OnError, which clears IsBusy.
+            try
+            {
+                IsBusy = true;
 
-            this.SelectedFilter = SelectedFilter == planTaskStatusColor ? null : planTaskStatusColor;
-            var result = await DoFilter();
-            BindFilterResult(result);
+                this.SelectedFilter = SelectedFilter == planTaskStatusColor ? null : planTaskStatusColor;
+                var result = await DoFilter();
+                BindFilterResult(result);
 
-            IsBusy = false;
+                IsBusy = false;
+            }
+            catch (Exception e)
+            {
+                OnError(e);
+            }
         }
 
         private void ToggleSearch()
