@@ -159,16 +159,18 @@ namespace zenvevan.Views
             var dateNow = DateTime.Now;
             var signalR = new SignalRService();
             var groupChatName = SignalRService.GetGroupChatName(IdPlan, IdTask);
-            bool result;
+            bool result = false;
 
+            try
+            {
             if (activeTaskViewModel.NeedAssistance)
             {
-                // NeedAssistance is not changed here; the shown code never updates it after either
-                // request.
+                // NeedAssistance is changed only after the request succeeds.
                 result = await taskService.NotNeedAssitenceTaskAsync(IdTask);
 
                 if (result)
                 {
+                    activeTaskViewModel.NeedAssistance = false;
                     lblNeedAssitence.Text = AppResources.chatTaskNoRequireAsistence;
 
                     var responseChat = await serviceChat.SendMessage(
@@ -193,6 +195,7 @@ namespace zenvevan.Views
 
                 if (result)
                 {
+                    activeTaskViewModel.NeedAssistance = true;
                     lblNeedAssitence.Text = AppResources.chatTaskRequireAssistence;
 
                     var responseChat = await serviceChat.SendMessage(
@@ -209,6 +212,10 @@ namespace zenvevan.Views
                             dateNow);
                     }
                 }
+            }
+            }
+            catch (BaseServicesException)
+            {
             }
             activityIndicator.IsRunning = false;
             frmNeedAssistance.IsEnabled = true;
