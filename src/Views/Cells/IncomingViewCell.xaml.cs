@@ -22,6 +22,19 @@ namespace zenvevan.Views.Cells
             downloader.OnFileDownloaded += OnFileDownloaded;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            downloader.OnFileDownloaded -= OnFileDownloaded;
+            downloader.OnFileDownloaded += OnFileDownloaded;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            downloader.OnFileDownloaded -= OnFileDownloaded;
+        }
+
 
         private void DocumentDownload_Tapped(object sender, EventArgs e)
         {
@@ -34,11 +47,11 @@ namespace zenvevan.Views.Cells
                 downloading =(StackLayout) ((StackLayout)tapped.Parent).Children[1];
                 downloading.IsVisible = true;
 
-                // FileInfo is used only to read the extension after the last dot of the URL. The
-                // comparison below is exact, so uppercase extensions, other types or URLs with a
-                // query string start no download.
+                // FileInfo is used only to read the extension after the last dot of the URL. It is
+                // lower-cased, so ".PDF" downloads as ".pdf" does; other types or URLs with a query
+                // string start no download.
                 System.IO.FileInfo fi = new System.IO.FileInfo(((Models.Message)tapped.BindingContext).UrlFile);
-                string ext = fi.Extension;
+                string ext = fi.Extension.ToLowerInvariant();
 
                 if (ext == ".pdf")
                 {
@@ -62,6 +75,10 @@ namespace zenvevan.Views.Cells
                     downloader.DownloadFile(((Models.Message)tapped.BindingContext).UrlFile,
                                                                  ApiConstants.DownloadFolder,
                                                                  $"{Guid.NewGuid()}.png");
+                }
+                else
+                {
+                    downloading.IsVisible = false;
                 }
             }
             catch (Exception)
