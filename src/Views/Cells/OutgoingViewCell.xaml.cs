@@ -24,6 +24,19 @@ namespace zenvevan.Views.Cells
             downloader.OnFileDownloaded += OnFileDownloaded;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            downloader.OnFileDownloaded -= OnFileDownloaded;
+            downloader.OnFileDownloaded += OnFileDownloaded;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            downloader.OnFileDownloaded -= OnFileDownloaded;
+        }
+
         private void DocumentDownload_Tapped(object sender, EventArgs e)
         {
             // Cast or binding failures are swallowed, so a bad tap does nothing.
@@ -34,10 +47,10 @@ namespace zenvevan.Views.Cells
                 // Children[0] is the upload indicator, so the XAML order must stay fixed.
                 downloading = (StackLayout)((StackLayout)mImage.Parent).Children[1];
                 downloading.IsVisible = true;
-                // FileInfo is used only to read the extension from the URL; matching is exact and
-                // case-sensitive, so ".PDF" matches no branch.
+                // FileInfo is used only to read the extension from the URL; it is lower-cased, so
+                // ".PDF" matches the ".pdf" branch.
                 FileInfo fileInf = new FileInfo((string)((Models.Message)mImage.BindingContext).UrlFile);
-                string fileExt = fileInf.Extension;
+                string fileExt = fileInf.Extension.ToLowerInvariant();
              
                 if (fileExt == ".pdf")
                 {
@@ -56,6 +69,10 @@ namespace zenvevan.Views.Cells
                 else if (fileExt == ".png")
                 {
                     downloader.DownloadFile(((Models.Message)mImage.BindingContext).UrlFile, ApiConstants.DownloadFolder, string.Format("{0}.png", Guid.NewGuid()));
+                }
+                else
+                {
+                    downloading.IsVisible = false;
                 }
             }
             catch (Exception)
