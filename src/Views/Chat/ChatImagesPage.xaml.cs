@@ -116,7 +116,7 @@ namespace zenvevan.Views.Chat
             {
                 try
                 {
-                    string extension = urlDownload.Substring(urlDownload.Length - 4);
+                    string extension = System.IO.Path.GetExtension(new Uri(urlDownload).AbsolutePath);
 
 
                     // The GUID name keeps repeated downloads of one image from reusing a file
