@@ -7,9 +7,6 @@ namespace zenvevan.Views.CustomControls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReadMoreLabel : ContentView
     {
-        private bool _expanded;
-        private string _text;
-
         public static readonly BindableProperty ExpandedProperty =
             BindableProperty.Create("ReadMoreLabel",
                 typeof(bool),
@@ -41,13 +38,13 @@ namespace zenvevan.Views.CustomControls
 
         public bool Expanded
         {
-            get { return _expanded; }
+            get { return (bool)GetValue(ExpandedProperty); }
             set
             {
-                if (_expanded == value)
+                if (Expanded == value)
                     return;
 
-                _expanded = value;
+                SetValue(ExpandedProperty, value);
                 OnPropertyChanged(nameof(Expanded));
             }
         }
@@ -76,15 +73,15 @@ namespace zenvevan.Views.CustomControls
 
         public string Text
         {
-            get { return _text; }
+            get { return (string)GetValue(TextProperty); }
             set
             {
                 // Ordinal comparison, so texts that differ only in case count as a change and
                 // raise PropertyChanged.
-                if (string.Equals(this._text, value, StringComparison.Ordinal))
+                if (string.Equals(this.Text, value, StringComparison.Ordinal))
                     return;
 
-                _text = value;
+                SetValue(TextProperty, value);
                 OnPropertyChanged(nameof(Text));
             }
         }
