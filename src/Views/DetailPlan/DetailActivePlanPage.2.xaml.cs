@@ -96,13 +96,12 @@ namespace zenvevan.Views.DetailPlan
                 // hours and minutes from SelectedTime. For example, 2 with 14:30 gives 14:30:00 on
                 // that day.
                 var dateTime = new DateTime(Plan.SelectedDate.Year, Plan.SelectedDate.Month, Plan.SelectedDate.Day, SelectedTime.Hours, SelectedTime.Minutes, 0);
-                bool response = false;
-                // The loop sends tasks one at a time and keeps only the last result, so the
-                // success or error popup reflects the final call. When several tasks are selected,
-                // an earlier failure can be hidden.
+                bool response = true;
+                // The loop sends tasks one at a time and combines the results, so the success
+                // popup only shows when every call succeeded.
                 foreach (TaskViewModel task in TaskToShow.Where(t => t.IsSelected))
                 {
-                    response = await taskServices.ScheduleActivationTaskAsync(task.Id, dateTime);
+                    response &= await taskServices.ScheduleActivationTaskAsync(task.Id, dateTime);
                 
                 }
                 if (response)
@@ -149,10 +148,10 @@ namespace zenvevan.Views.DetailPlan
             if (TaskToShow.Where(t => t.IsSelected).Count() > 0)
             {
                 TaskServices taskServices = new TaskServices();
-                bool response = false;
+                bool response = true;
                 foreach (TaskViewModel task in TaskToShow.Where(t => t.IsSelected))
                 {
-                    response = await taskServices.ActivateTaskAsync(task.Id);
+                    response &= await taskServices.ActivateTaskAsync(task.Id);
                 }
                 // Unlike scheduling, the indicator is hidden before the result is checked, so it
                 // is already off on both outcomes.
