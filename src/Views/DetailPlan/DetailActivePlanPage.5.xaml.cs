@@ -83,7 +83,7 @@ namespace zenvevan.Views.DetailPlan
                 viewModel.TaskTapped = true;
                 // This call is not awaited, so the handler returns at once and any exception from
                 // the command is not seen here.
-                viewModel.TaskClickCommand.ExecuteAsync(null);
+                viewModel.TaskClickCommand.ExecuteAsync((sender as BindableObject)?.BindingContext);
             }
         }
 
