@@ -187,6 +187,7 @@ namespace zenvevan.Views.DetailPlan
                 // shown list. They apply only to active tasks (State != 1) and ignore any tag
                 // selection.
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1 && t.IsOverDue));
+                Action();
                 OverdueFilter = true;
                 selectedBoxViewOverdue.BackgroundColor = selectedColor;
             }
@@ -214,6 +215,7 @@ namespace zenvevan.Views.DetailPlan
                 // "Not started" is any active task whose state is neither 3 (in progress) nor 4
                 // (done), so states outside 1, 3 and 4 also land here.
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1).Where(t => t.State != 3).Where(t => t.State != 4));
+                Action();
                 NoStartedFilter = true;
                 this.selectedBoxViewTodo.BackgroundColor = selectedColor;
             }
@@ -237,6 +239,7 @@ namespace zenvevan.Views.DetailPlan
             if (!NeedAssitenceFilter)
             {
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1 && t.NeedAssitence));
+                Action();
                 NeedAssitenceFilter = true;
                 this.selectedBoxViewNeedAssistance.BackgroundColor = selectedColor;
             }
@@ -260,6 +263,7 @@ namespace zenvevan.Views.DetailPlan
             if (!InProgressFilter)
             {
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1).Where(t => t.State == 3));
+                Action();
                 InProgressFilter = true;
                 this.selectedBoxViewInProgress.BackgroundColor = selectedColor;
             }
@@ -282,6 +286,7 @@ namespace zenvevan.Views.DetailPlan
             if (!DoneFilter)
             {
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1).Where(t => t.State == 4));
+                Action();
                 DoneFilter = true;
                 this.selectedBoxViewDone.BackgroundColor = selectedColor;
             }
