@@ -231,6 +231,7 @@ namespace zenvevan.Views.DetailPlan
                 // Every status filter leaves out inactive tasks, so the filters only narrow the
                 // active-task list.
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && t.IsOverDue).ToList();
+                Action();
                 OverdueFilter = true;
                 selectedBoxViewOverdue.BackgroundColor = selectedColor;
             }
@@ -263,6 +264,7 @@ namespace zenvevan.Views.DetailPlan
                                                 t.State != (int)PlanTaskStatus.InProgress &&
                                                 t.State != (int)TaskState.Terminada
                                                 ).ToList();
+                Action();
                 NoStartedFilter = true;
                 selectedBoxViewTodo.BackgroundColor = selectedColor;
             }
@@ -288,6 +290,7 @@ namespace zenvevan.Views.DetailPlan
             if (!NeedAssitenceFilter)
             {
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && t.NeedAssitence).ToList();
+                Action();
                 NeedAssitenceFilter = true;
                 selectedBoxViewNeedAssistance.BackgroundColor = selectedColor;
             }
@@ -314,6 +317,7 @@ namespace zenvevan.Views.DetailPlan
             {
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive &&
                                                 t.State == (int)PlanTaskStatus.InProgress).ToList();
+                Action();
                 InProgressFilter = true;
                 selectedBoxViewInProgress.BackgroundColor = selectedColor;
             }
@@ -340,6 +344,7 @@ namespace zenvevan.Views.DetailPlan
             {
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && 
                                                 t.State == (int)TaskState.Terminada).ToList();
+                Action();
                 DoneFilter = true;
                 selectedBoxViewDone.BackgroundColor = selectedColor;
             }
