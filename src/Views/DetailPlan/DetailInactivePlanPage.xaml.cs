@@ -293,7 +293,11 @@ namespace zenvevan.Views.DetailPlan
             }
             catch (Exception)
             {
-
+                ShowIndicator(false);
+                btnOkActivePlan.IsEnabled = true;
+                btnCancelActivePlan.IsEnabled = true;
+                CloseModals();
+                await this.DisplayAlert(AppResources.MessageGenericTitle, AppResources.MessageGenericError, AppResources.MessageCloseButton);
             }
 
         }
