@@ -62,7 +62,7 @@ namespace zenvevan.Views.Notifications
 
         private async void UploadImage_Tapped(object sender, EventArgs e)
         {
-            if (CrossMedia.Current.IsTakePhotoSupported)
+            if (CrossMedia.Current.IsPickPhotoSupported)
             {
                 MediaFile file = await CrossMedia.Current.PickPhotoAsync();
 
@@ -75,7 +75,7 @@ namespace zenvevan.Views.Notifications
 
                     string imageName = image[imageLenght];
                     // The extension is taken as the last '.' onward, e.g. "photo.2.png" gives
-                    // ".png". With no '.', pos is -1 and the Substring call below throws.
+                    // ".png". With no '.', pos is -1 and the type is left empty.
                     int pos = imageName.LastIndexOf(".", StringComparison.Ordinal);
                     
                     Stream stream = file.GetStream();
@@ -92,7 +92,7 @@ namespace zenvevan.Views.Notifications
                         Base64FormattingOptions.InsertLineBreaks);
 
                     Notification.ImageName = imageName;
-                    Notification.ImageType = imageName.Substring(pos);
+                    Notification.ImageType = pos >= 0 ? imageName.Substring(pos) : string.Empty;
                     // The MIME type is set to "image/jpg" whatever extension the picked file has.
                     Notification.ImageMime = "image/jpg";
                     Notification.HasImageToUpload = true;
