@@ -98,7 +98,7 @@ namespace zenvevan.Views.Notifications
                 Content = CreateNotificationItem()
             };
             notificationOverlay.SetBinding(VisualElement.IsVisibleProperty, nameof(NotificationInboxViewModel.ShowAskForResponseOrShowNotification));
-            notificationOverlay.SetBinding(BindableObject.BindingContextProperty, nameof(NotificationInboxViewModel.SelectedNotificationHistoryViewModel));
+            notificationOverlay.Content.SetBinding(BindableObject.BindingContextProperty, nameof(NotificationInboxViewModel.SelectedNotificationHistoryViewModel));
 
             var contentGrid = new Grid
             {
