@@ -92,8 +92,11 @@ namespace zenvevan.Views.Partials
                 // for the next message.
                 chatTextInput.Focus();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                var chat = ((Application.Current.MainPage as MasterDetailPage)?.Detail as NavigationPage)?.CurrentPage as ChatPage;
+                chat?.ShowError(ex.Message);
+                chatTextInput.Focus();
             }
         }
 
@@ -123,10 +126,10 @@ namespace zenvevan.Views.Partials
                     // stays and only the error is shown.
                     chat.LoadFile(now, fileData.FileName);
                     string url;
-                    string extension = Path.GetExtension(fileName);
+                    string extension = Path.GetExtension(fileName)?.ToLowerInvariant();
                     
-                    // The comparison is case-sensitive: "photo.JPG" or "doc.PDF" falls through to
-                    // the unsupported-type error.
+                    // The extension is lower-cased first, so "photo.JPG" or "doc.PDF" are accepted
+                    // like their lower-case forms.
                     if (extension == ".pdf")
                     {
                         url = await chatServices.SendDocument(stream, fileName, ".pdf", "application/pdf",
