@@ -313,6 +313,8 @@ namespace zenvevan.Views.Plans
         private async void UpdateSearch(DateTime date, int idGroup = 0)
         {
             IsBusy = true;
+            try
+            {
 
             if (TypePlanDetail == TypePlanDetail.InactivePlan)
             {
@@ -327,7 +329,15 @@ namespace zenvevan.Views.Plans
             if (idGroup == 0)
                 UpdateGroups();
             logHistoryViewModel.HistoryToShow = logHistoryViewModel.History;
-            IsBusy = false;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>
