@@ -128,11 +128,10 @@ namespace zenvevan.Views.Tasks.Active
             // The day's range runs from midnight to 23:59:59 of the same date, so a date of 5 May
             // queries 5 May 00:00:00 through 5 May 23:59:59.
             logHistoryViewModel.History = await taskService.GetHistoryTaskById(idTask, date.Date, date.Date.AddHours(23).AddMinutes(59).AddSeconds(59), idGroup);
-            // Groups are rebuilt only for the unfiltered load or when the list is empty, so
-            // picking a group keeps the full choice list instead of shrinking it to that group's
-            // entries. Operator precedence makes the Count check apply even when idGroup is
-            // nonzero.
-            if ((idGroup == 0 && logHistoryViewModel.Groups == null) || logHistoryViewModel.Groups.Count == 0)
+            // Groups are rebuilt only for the unfiltered load or when the list is missing or
+            // empty, so picking a group keeps the full choice list instead of shrinking it to that
+            // group's entries.
+            if (idGroup == 0 || logHistoryViewModel.Groups == null || logHistoryViewModel.Groups.Count == 0)
             {
                 // Entries can share groups; grouping by Id and Name keeps one GroupViewModel per
                 // distinct group across all entries of the day.
