@@ -140,13 +140,15 @@ namespace zenvevan.Views.Tasks.CompletedPlan
         {
             activityIndicator.IsRunning = true;
 
+            try
+            {
             // The range covers the whole selected day, from D 00:00:00 to D 23:59:59, so only that
             // day's entries are fetched.
             logHistoryViewModel.History = await taskService.GetHistoryTaskById(idTask, date.Date, date.Date.AddHours(23).AddMinutes(59).AddSeconds(59), idGroup);
 
             // The group list is built only from an unfiltered load, so choosing a group does not
             // shrink the list of choices.
-            if ((idGroup == 0 && logHistoryViewModel.Groups == null) || logHistoryViewModel.Groups.Count == 0)
+            if (idGroup == 0 && logHistoryViewModel.SelectedGroup == null)
             {
                 // Groups are gathered from every entry and de-duplicated on the Id and Name pair,
                 // keeping one instance of each pair.
@@ -163,8 +165,15 @@ namespace zenvevan.Views.Tasks.CompletedPlan
             }
 
             logHistoryViewModel.HistoryToShow = logHistoryViewModel.History;
-
-            activityIndicator.IsRunning = false;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+            finally
+            {
+                activityIndicator.IsRunning = false;
+            }
         }
 
         void OnSearch_Tapped(object sender, EventArgs e)
