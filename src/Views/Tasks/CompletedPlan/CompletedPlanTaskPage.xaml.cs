@@ -146,8 +146,12 @@ namespace zenvevan.Views.Tasks.CompletedPlan
             Settings.IdTaskForDocs = IdTask;
 
             Settings.IsActiveTask = true;
-            // Throws if the page is tapped before a task has loaded, because activeTaskViewModel
+            // Does nothing if the page is tapped before a task has loaded, because activeTaskViewModel
             // is still null.
+            if (activeTaskViewModel == null)
+            {
+                return;
+            }
             await RootPage.Detail.Navigation.PushAsync(new TaskDocumentsPage() { Title = activeTaskViewModel.Name });
         }
         
@@ -161,7 +165,7 @@ namespace zenvevan.Views.Tasks.CompletedPlan
                 return;
             }
             // With no group list loaded, the tap does nothing.
-            if (activeTaskViewModel.GroupList == null)
+            if (activeTaskViewModel?.GroupList == null)
             {
                 return;
             }
@@ -175,7 +179,11 @@ namespace zenvevan.Views.Tasks.CompletedPlan
         {
             RootPage.IsPresented = false;
          
-            // GroupList must be non-null here; unlike ViewHistory_Tapped, there is no check first.
+            // With no task or group list loaded, the tap does nothing, as in ViewHistory_Tapped.
+            if (activeTaskViewModel?.GroupList == null)
+            {
+                return;
+            }
             HashSet<int> groupIdList = new HashSet<int>(activeTaskViewModel.GroupList.Select(g => g.Id));
 
             await RootPage.Detail.Navigation.PushAsync(new ViewUsersPage(activeTaskViewModel.AssignedUserList, TaskName));
