@@ -7,6 +7,7 @@ using zenvevan.Resources;
 using zenvevan.ViewModels;
 using zenvevan.Views.Base;
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -64,14 +65,13 @@ namespace zenvevan.Views.Tasks
             {
                 try
                 {
-                    // Assumes a four-character extension such as ".pdf": "report.pdf" gives
-                    // "report". A name shorter than 4 characters throws, and the catch shows the
-                    // generic error.
-                    string nameForSave = fileName.Substring(0, fileName.Length - 4);
+                    // Drops the extension, whatever its length: "report.pdf" gives "report".
+                    // A failure here is caught, and the catch shows the generic error.
+                    string nameForSave = Path.GetFileNameWithoutExtension(fileName);
 
                     // The extension comes from the URL, not the name, so the saved file keeps the
                     // server's extension even when the display name differs.
-                    string extention = urlDownload.Substring(urlDownload.Length - 4);
+                    string extention = Path.GetExtension(urlDownload);
 
                     // The timestamp keeps repeated downloads of one document from overwriting each
                     // other, e.g. "report - 20240105 93015123.pdf". The result arrives later
