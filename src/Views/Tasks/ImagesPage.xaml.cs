@@ -114,9 +114,9 @@ namespace zenvevan.Views.Tasks
 			{
 				try
 				{
-					// Takes the last four characters as the file extension, so ".../photo.jpg"
-					// gives ".jpg" and the saved name becomes a new GUID plus ".jpg".
-					string format = urlDownload.Substring(urlDownload.Length - 4);
+					// Takes the file extension from the URL, so ".../photo.jpg" gives ".jpg"
+					// and the saved name becomes a new GUID plus ".jpg".
+					string format = System.IO.Path.GetExtension(urlDownload);
 					downloader.DownloadFile(urlDownload, ApiConstants.DownloadFolder, Guid.NewGuid().ToString() + format);
 				}
 				catch
