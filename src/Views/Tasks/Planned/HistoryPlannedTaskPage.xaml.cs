@@ -171,10 +171,11 @@ namespace zenvevan.Views.Tasks.Planned
                         datePiker.MaximumDate = DateTime.Now;
                         break;
                 }
-                // A planned task first loads the plan's first day; any other task loads today,
-                // even though the picker is set to today in both cases.
+                // A planned task first loads the plan's first day and moves the picker there; any
+                // other task loads today.
                 if (IsPlannedTask)
                 {
+                    datePiker.Date = startTime.Date;
                     // Each day is queried from 00:00:00 to 23:59:59 of that date; group id 0 means
                     // no group filter.
                     logHistoryViewModel.History = await taskService.GetHistoryPlannedTaskById
