@@ -410,6 +410,7 @@ namespace zenvevan.Views.Tasks.Planned
                 if (await taskService.UpdatePlanedTaskLocationAsync(plannedTaskViewModel.Id, taskLocation))
                 {
                     MapTask.MapClicked -= OnMapClicked;
+                    isEditing = false;
 
                     lblNoLocation.IsVisible = false;
                     btnConfirmChange.IsVisible = false;
