@@ -31,6 +31,7 @@ namespace zenvevan.Views.UserProfile
         private Pin pin;
         private UserMainPage RootPage => Application.Current.MainPage as UserMainPage;
         private bool finishLoad;
+        private int timerVersion;
 
         private bool ChatEnabled
         {
@@ -87,24 +88,30 @@ namespace zenvevan.Views.UserProfile
                     await RootPage.Detail.Navigation.PopAsync();
                 }
 
-                // startedTask and doneTask are never reset, so once either is set every later
-                // popup close triggers a reload.
+                // startedTask and doneTask are cleared before the reload, so only the popup that
+                // follows a start or finish triggers one.
                 if (startedTask || doneTask)
+                {
+                    startedTask = false;
+                    doneTask = false;
                     await LoadTaskAsync();
+                }
             };
         }
         
         protected override async Task DoInitialize()
         {
+            var version = ++timerVersion;
             Settings.NotAuthorized = false;
             finishLoad = false;
             await LoadTaskAsync();
 
-            // The timer callback always returns true, so it keeps firing every second for as long
-            // as the app runs, even after the page is popped. Each DoInitialize call starts
-            // another one.
+            // The timer fires every second until the page disappears or a later DoInitialize
+            // call starts a newer one.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (version != timerVersion)
+                    return false;
                 // The first load may have failed and left no view model; keep the timer alive
                 // until one exists.
                 if (activeTaskViewModel == null)
@@ -114,6 +121,12 @@ namespace zenvevan.Views.UserProfile
                 lblActiveTimeLabel.Text = activeTaskViewModel.ActiveTimeLabel;
                 return true;
             });
+        }
+
+        protected override void OnDisappearing()
+        {
+            timerVersion++;
+            base.OnDisappearing();
         }
 
         private async Task LoadTaskAsync()
@@ -333,16 +346,19 @@ namespace zenvevan.Views.UserProfile
             SignalRService signalR = new SignalRService();
             var groupChatName = SignalRService.GetGroupChatName(idPlan, idTask);
             var date = DateTime.Now;
-            bool isActive;
+            bool isActive = false;
             // This toggles the request: if assistance is already needed it is cancelled, otherwise
-            // it is asked for. activeTaskViewModel.NeedAssistance is not updated here, so a second
-            // tap before a reload sends the same request again.
+            // it is asked for. activeTaskViewModel.NeedAssistance follows each request that
+            // succeeds, so a second tap sends the opposite one.
+            try
+            {
             if (activeTaskViewModel.NeedAssistance)
             {
                 isActive = await taskService.NotNeedAssitenceTaskAsync(idTask);
             
                 if (isActive)
                 {
+                    activeTaskViewModel.NeedAssistance = false;
                     lblNeedAssitence.Text = AppResources.chatTaskNoRequireAsistence;
                     // The realtime group broadcast is sent only after the chat message has been
                     // stored on the server.
@@ -357,10 +373,15 @@ namespace zenvevan.Views.UserProfile
             
                 if (isActive)
                 {
+                    activeTaskViewModel.NeedAssistance = true;
                     lblNeedAssitence.Text = AppResources.chatTaskRequireAssistence;
                     if (await chatServices.SendMessage(AppResources.chatTaskRequireAssistence ?? string.Empty, idTask, date))
                         await signalR.SendMessageGroupAsync(groupChatName, Settings.UserName, AppResources.chatTaskRequireAssistence ?? string.Empty, date);
                 }
+            }
+            }
+            catch (BaseServicesException)
+            {
             }
 
             frmNeedAssistence.IsEnabled = true;
