@@ -151,7 +151,7 @@ namespace zenvevan.Views.UserProfile
                 // The date is set before the bounds so the first search uses today.
                 datePiker.Date = DateTime.Now;
                 // StartTime must be set, because .Value throws on null. Any exception lands in the
-                // catch below, which leaves the indicator running and the page unbound.
+                // catch below, which stops the indicator and tells the user the load failed.
                 datePiker.MinimumDate = CurrentPlan.StartTime.Value;
                 // The plan state picks the last selectable day. State 1 allows up to tomorrow,
                 // state 2 the finish day and state 3 the cancel day. State 2 requires FinishTime
@@ -185,6 +185,9 @@ namespace zenvevan.Views.UserProfile
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex);
+                activityIndicator.IsRunning = false;
+                BindingContext = logHistoryViewModel;
+                await DisplayAlert(AppResources.MessageGenericTitle, AppResources.MessageGenericError, AppResources.MessageCloseButton);
             }
         }
 
