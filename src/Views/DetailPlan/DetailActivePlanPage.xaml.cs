@@ -288,6 +288,7 @@ namespace zenvevan.Views.DetailPlan
                 // Tasks not yet activated are excluded before the status test, matching the active
                 // view, which never lists them.
                 filteredTasks = TaskToShow.Where(t => t.State != Constants.Completed && t.IsOverDue == true).ToList();
+                Action();
                 OverdueFilter = true;
                 this.selectedBoxViewOverdue.BackgroundColor = selectedColor;
             }
@@ -317,6 +318,7 @@ namespace zenvevan.Views.DetailPlan
             {
                 filteredTasks = TaskToShow.Where(t => t.State != Constants.Completed && t.State != Constants.InProgress &&
                                                    t.State != 4).ToList();
+                Action();
                 NoStartedFilter = true;
                 this.selectedBoxViewTodo.BackgroundColor = selectedColor;
             }
@@ -341,6 +343,7 @@ namespace zenvevan.Views.DetailPlan
             {
                 filteredTasks = TaskToShow.Where(t => t.State != Constants.Completed && t.NeedAssitence == true)
                     .ToList();
+                Action();
                 NeedAssitenceFilter = true;
                 this.selectedBoxViewNeedAssistance.BackgroundColor = selectedColor;
             }
@@ -370,6 +373,7 @@ namespace zenvevan.Views.DetailPlan
                     .Where(t => t.State == Constants.InProgress)
                     .ToList();
 
+                Action();
                 InProgressFilter = true;
                 this.selectedBoxViewInProgress.BackgroundColor = selectedColor;
             }
@@ -400,6 +404,7 @@ namespace zenvevan.Views.DetailPlan
                     .Where(t => t.State == 4)
                     .ToList();
 
+                Action();
                 DoneFilter = true;
                 this.selectedBoxViewDone.BackgroundColor = selectedColor;
             }
