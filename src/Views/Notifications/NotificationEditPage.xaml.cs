@@ -96,7 +96,7 @@ namespace zenvevan.Views.Notifications
         /// </summary>
         async void UploadImage_Tapped(object sender, EventArgs e)
         {
-            if (Plugin.Media.CrossMedia.Current.IsTakePhotoSupported)
+            if (Plugin.Media.CrossMedia.Current.IsPickPhotoSupported)
             {
                 var mediaFile = await Plugin.Media.CrossMedia.Current.PickPhotoAsync(null);
 
@@ -109,8 +109,8 @@ namespace zenvevan.Views.Notifications
                     string namePhoto = pathValues[size];
                     var ruta = namePhoto;
                     // Extnsn is the index of the last dot; Substring(Extnsn) then yields the
-                    // extension with its dot, e.g. ".jpg". A name without a dot gives -1, and
-                    // Substring throws.
+                    // extension with its dot, e.g. ".jpg". A name without a dot gives -1, and the
+                    // type is left empty.
                     int Extnsn = ruta.LastIndexOf('.');
                     var imagestream = mediaFile.GetStream();
                     Byte[] bytes = new Byte[imagestream.Length];
@@ -120,7 +120,7 @@ namespace zenvevan.Views.Notifications
                     string base64Image = Convert.ToBase64String(bytes);
                     Notification.ImageToUpload = base64Image;
                     Notification.ImageName = namePhoto;
-                    Notification.ImageType = namePhoto.Substring(Extnsn);
+                    Notification.ImageType = Extnsn >= 0 ? namePhoto.Substring(Extnsn) : string.Empty;
                     Notification.ImageMime = "image/png";
                     Notification.HasImageToUpload = true;
                     mediaFile.Dispose();
