@@ -79,7 +79,7 @@ namespace zenvevan.Views
             if (securityServices.StatusNetwork)
             {
                 // A device without photo support does nothing and shows no message.
-                if (CrossMedia.Current.IsTakePhotoSupported)
+                if (CrossMedia.Current.IsPickPhotoSupported)
                 {
                     isComingFromPicture = true;
 
