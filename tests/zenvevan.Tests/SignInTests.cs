@@ -104,7 +104,7 @@ namespace zenvevan.Tests
             s.Type("Entry (Contraseña actual)", "user123");
             s.Type("Entry (Nueva contraseña)", "fresh1");
             s.Type("Entry (Repetir nueva contraseña)", "fresh2");
-            s.Tap("[CAMBIAR CONTRASEÑA]");
+            Assert.Contains("No se pudo cambiar la contraseña", s.Tap("[CAMBIAR CONTRASEÑA]"));
             s.Type("Entry (Contraseña actual)", "wrong");
             s.Type("Entry (Repetir nueva contraseña)", "fresh1");
             Assert.Contains("[CAMBIAR CONTRASEÑA]", s.Tap("[CAMBIAR CONTRASEÑA]"));
@@ -115,6 +115,10 @@ namespace zenvevan.Tests
             s.WaitFor("[menu]");
             Assert.Equal("fresh1", user.Password);
             Assert.False(user.MustChangePassword);
+
+            // The next start goes on from the new session, not to the change again.
+            s.Restart();
+            Assert.DoesNotContain("[CAMBIAR CONTRASEÑA]", s.WaitFor("[menu]"));
         }
 
         [Fact]
