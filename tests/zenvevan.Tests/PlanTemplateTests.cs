@@ -195,6 +195,8 @@ namespace zenvevan.Tests
             screen = Filter(s, "En progreso");
             Assert.Contains("Unlock doors", screen);
             Assert.DoesNotContain("Clean lobby", screen);
+            Assert.DoesNotContain("Unlock doors", Filter(s, "Sin iniciar"));
+            Filter(s, "En progreso");
 
             screen = Filter(s, "Terminada");
             Assert.Contains("Check alarms", screen);
