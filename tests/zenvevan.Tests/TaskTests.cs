@@ -389,6 +389,7 @@ namespace zenvevan.Tests
             Assert.DoesNotContain("Luis Lopez started", screen);
             s.Tap("[Día siguiente]");
             Eventually(() => s.Screen.Contains("List: (empty)"));
+            Assert.Contains("{Todos los grupos}", s.Screen);
             s.Tap("[Día anterior]");
             s.WaitFor("Luis Lopez started the task");
 
