@@ -60,11 +60,10 @@ namespace zenvevan.Views.Chat
                 // failures come back as FileSaved = false.
                 try
                 {
-                    // Assumes every name and URL ends in a four-character extension such as
-                    // ".pdf". Names shorter than four characters throw, and that exception lands
-                    // in the catch below.
-                    var onlyFileName = fileName.Substring(0, fileName.Length - 4);
-                    var ext = urlDownload.Substring(urlDownload.Length - 4);
+                    // The name drops its extension and the URL gives the saved file's, whatever
+                    // their length: "report.pdf" gives "report" and ".pdf".
+                    var onlyFileName = System.IO.Path.GetFileNameWithoutExtension(fileName);
+                    var ext = System.IO.Path.GetExtension(urlDownload);
                     // The timestamp keeps repeated downloads of one document from reusing a name.
                     // FFF drops trailing zeros, so 09:05:07.120 gives "90507" plus "12".
                     downloader.DownloadFile(urlDownload, ApiConstants.DownloadFolder, onlyFileName + " - " + DateTime.Now.ToString("yyyyMMdd HmmssFFF") + ext);

@@ -63,11 +63,10 @@ namespace zenvevan.Views.Documents
                 {
 
            
-                   // Assumes the file name and URL both end in a four-character extension such as
-                   // ".pdf"; a shorter string makes Substring throw, which the catch below reports
-                   // as a generic error.
-                   var fileNameSemExten = fileName.Substring(0, fileName.Length - 4);
-                   var fileExtension = urlDownload.Substring(urlDownload.Length - 4);
+                   // The name drops its extension and the URL gives the saved file's, whatever
+                   // their length: "report.pdf" gives "report" and ".pdf".
+                   var fileNameSemExten = System.IO.Path.GetFileNameWithoutExtension(fileName);
+                   var fileExtension = System.IO.Path.GetExtension(urlDownload);
                    // The timestamp suffix gives each download a distinct name, so saving the same
                    // document twice does not reuse one file name. The call only starts the
                    // download; the indicator keeps running until OnFileDownloaded fires.

@@ -117,11 +117,9 @@ namespace zenvevan.Views.Documents
             {
                 try
                 {
-                    // The extension is taken as the last four characters of the URL, so ".jpg" or
-                    // ".png" keep their dot; a ".jpeg" URL yields "jpeg" and a URL with a query
-                    // string yields its tail; a URL shorter than four characters throws and lands
-                    // in the catch below.
-                    string ext = urlDownload.Substring(urlDownload.Length - 4);
+                    // The extension is taken from the URL with its dot, so ".jpg", ".png" and
+                    // ".jpeg" all keep it.
+                    string ext = System.IO.Path.GetExtension(urlDownload);
                     // The file name is a new Guid plus the extension, so repeated downloads of the
                     // same picture never overwrite each other; success or failure arrives later
                     // through OnFileDownloaded, which also stops the activity indicator.
