@@ -1,410 +1,210 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zenvevan.Core.ApiServices;
 using zenvevan.Core.Helpers;
-using zenvevan.Core.Validations;
-using zenvevan.Models;
-using zenvevan.Models.Users;
 using zenvevan.Resources;
+using zenvevan.Models.Constants;
 using zenvevan.ViewModels.Base;
-using Xamarin.Forms;
 
 namespace zenvevan.ViewModels
 {
-    /// <summary>
-    /// Backs the notification form, used both to create a notification and to edit an existing one
-    /// through the "Create" and "Update" commands.
-    /// </summary>
-    public class NotificationCreateViewModel : ViewModelBase
+    public class NotificationViewModel : ViewModelBase
     {
+        #region Fields
 
-        private int idNotification;
-        private bool changeImage;
-        private ValidatableObject<string> title;
-        private ValidatableObject<string> message;
-        /// <summary>
-        /// Sent unchanged to the update call alongside IdNotification.
-        /// </summary>
-        public string Code;
-        private bool withResponse;
-        private bool hasImageToUpload;
-        private int documentImageId;
-        private string imageUrl;
-        /// <summary>
-        /// Holds the image data as a string; it becomes File.Data of the uploaded document.
-        /// </summary>
-        private string imageToUpload;
-        private string imageName;
-        private string imageMime;
-        private string imageType;
-        private bool succesful;
-        public int IdNotification
+        private int _id;
+        private string _title;
+        private string _code;
+        private string _message;
+        private List<string> _image;
+        private DateTime? _sendDate;
+        private DateTime _creationDate;
+        private bool _hasImage;
+        private bool _haveResponse;
+
+        #endregion
+
+        #region Properties
+
+        public int Id
         {
-            get { return idNotification; }
+            get => _id;
             set
             {
-                if (idNotification == value) return;
-                idNotification = value;
-                OnPropertyChanged(nameof(IdNotification));
+                if (_id == value)
+                {
+                    return;
+                }
+
+                _id = value;
+                OnPropertyChanged(nameof(Id));
             }
         }
 
-        public bool ChangeImage
+        public string Title
         {
-            get { return changeImage; }
+            get => _title;
             set
             {
-                if (changeImage == value) return;
-                changeImage = value;
-                OnPropertyChanged(nameof(ChangeImage));
-            }
-        }
-        public ValidatableObject<string> Title
-        {
-            get { return title; }
-            set
-            {
-                if (Equals(title, value)) return;
-                title = value;
+                if (String.Equals(_title, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+
+                _title = value;
                 OnPropertyChanged(nameof(Title));
-                RaisePropertyChanged(() => Title);
             }
         }
 
-        public ValidatableObject<string> Message
+        public string Code
         {
-            get { return message; }
+            get => _code;
             set
             {
-                if (Equals(message, value)) return;
-                message = value;
+                if (String.Equals(_code, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+
+                _code = value;
+                OnPropertyChanged(nameof(Code));
+            }
+        }
+
+        public string Message
+        {
+            get => _message;
+            set
+            {
+                if (String.Equals(_message, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+
+                _message = value;
                 OnPropertyChanged(nameof(Message));
-                RaisePropertyChanged(() => Message);
             }
         }
 
-        public bool WithResponse
+        public List<string> Image
         {
-            get { return withResponse; }
+            get => _image;
             set
             {
-                if (withResponse == value) return;
-                withResponse = value;
-                OnPropertyChanged(nameof(WithResponse));
-                RaisePropertyChanged(() => WithResponse);
-            }
-        }
+                // Reference comparison only: adding items to the same list raises nothing, so
+                // assign a new list to refresh bindings.
+                if (Equals(_image, value))
+                {
+                    return;
+                }
 
-        public bool HasImageToUpload
-        {
-            get { return hasImageToUpload; }
-            set
-            {
-                if (hasImageToUpload == value) return;
-                hasImageToUpload = value;
-                OnPropertyChanged(nameof(HasImageToUpload));
-                RaisePropertyChanged(() => HasImageToUpload);
-            }
-        }
-
-        public int DocumentImageId
-        {
-            get { return documentImageId; }
-            set
-            {
-                if (documentImageId == value) return;
-                documentImageId = value;
-                OnPropertyChanged(nameof(DocumentImageId));
+                _image = value;
+                // ImageUrl is derived from Image, so it is raised too; without it a bound image
+                // view keeps showing the old first entry.
+                OnPropertyChanged(nameof(ImageUrl));
+                OnPropertyChanged(nameof(Image));
             }
         }
 
         public string ImageUrl
         {
-            get { return imageUrl; }
-            set
+            get
             {
-                if (string.Equals(imageUrl, value)) return;
-                imageUrl = value;
-                OnPropertyChanged(nameof(ImageUrl));
-            }
-        }
-
-        public string ImageToUpload
-        {
-            get { return imageToUpload; }
-            set
-            {
-                if (string.Equals(imageToUpload, value)) return;
-                imageToUpload = value;
-                OnPropertyChanged(nameof(ImageToUpload));
-            }
-        }
-
-        public string ImageName
-        {
-            get { return imageName; }
-            set
-            {
-                if (string.Equals(imageName, value)) return;
-                imageName = value;
-                OnPropertyChanged(nameof(ImageName));
-            }
-        }
-
-        public string ImageMime
-        {
-            get { return imageMime; }
-            set
-            {
-                if (string.Equals(imageMime, value)) return;
-                imageMime = value;
-                OnPropertyChanged(nameof(ImageMime));
-            }
-        }
-
-        public string ImageType
-        {
-            get { return imageType; }
-            set
-            {
-                if (string.Equals(imageType, value)) return;
-                imageType = value;
-                OnPropertyChanged(nameof(ImageType));
-            }
-        }
-
-        public bool Succesful
-        {
-            get { return succesful; }
-            set
-            {
-                if (succesful == value) return;
-                succesful = value;
-                OnPropertyChanged(nameof(Succesful));
-                RaisePropertyChanged(() => Succesful);
-            }
-        }
-
-        public NotificationCreateViewModel()
-        {
-
-            Title = new ValidatableObject<string>();
-            Message = new ValidatableObject<string>();
-            // The fields are reassigned after the properties, so the validation rules attach to
-            // these later instances, and Title and Message now return them. No change notification
-            // is raised for this swap.
-            title = new ValidatableObject<string>();
-            message = new ValidatableObject<string>();
-            Succesful = false;
-            AddValidation();
-            // The Commands keys are the names the views use to bind; adding the same key twice
-            // would throw.
-            Commands.Add("Create", new Command(this.CreateCommand));
-            Commands.Add("Update", new Command(this.EditCommand));
-        }
-
-
-        /// <summary>
-        /// Forces a notification for HasImageToUpload even when its value is unchanged, since the
-        /// setter suppresses changes to an equal value.
-        /// </summary>
-        public void RefreshProperties()
-        {
-            OnPropertyChanged(nameof(HasImageToUpload));
-        }
-        /// <summary>
-        /// Being async void, any exception thrown after the await is not returned to the command's
-        /// caller.
-        /// </summary>
-        private async void CreateCommand()
-        {
-            if (Validate())
-            {
-                NotifyServices notifyServices = new NotifyServices();
-
-                List<Document> documents = new List<Document>();
-
-                // An image document is attached only when one was picked; otherwise an empty list
-                // is sent.
-                if (HasImageToUpload)
+                // Throws if Image is set to null; the constructor starts it as an empty list, and
+                // an empty list yields an empty string instead of a URL.
+                if (Image.Count > 0)
                 {
-                    // Id 0 marks the file as new. The creation date is the device's local time.
-                    documents.Add(new Document { Name = ImageName, CreationDate = DateTime.Now, File = new Models.File { Id = 0, MimeType = ImageMime, Extension = ImageType, Data = ImageToUpload } });
+                    return Image.First();
                 }
 
-                bool isOk = await notifyServices.SaveNotificationAsync(Title.Value, Message.Value, WithResponse, documents);
-                // The culture is applied before reading the result texts so they match the user's
-                // language.
-                AppResources.Culture = Settings.CultureInfo;
-                if (isOk)
-                {
-                    // Succesful stays true once set, so a later failed save still leaves it true.
-                    Succesful = true;
-                    ErrMessage = AppResources.MessageNotificationCreatedOk;
-                }
-                else
-                {
-                    ErrMessage = AppResources.MessageGenericError;
-                }
+                return string.Empty;
             }
         }
 
-        /// <summary>
-        /// Like create, but it targets IdNotification and Code, and sends a document only when a
-        /// new image was picked.
-        /// </summary>
-        private async void EditCommand()
+        public DateTime? SendDate
         {
-            if (Validate())
-            {
-                NotifyServices notifyServices = new NotifyServices();
-
-                List<Document> documents = new List<Document>();
-
-                if (HasImageToUpload)
-                {
-                    documents.Add(new Document { Name = ImageName, CreationDate = DateTime.Now, File = new Models.File { Id = 0, MimeType = ImageMime, Extension = ImageType, Data = ImageToUpload } });
-                }
-
-                bool isOk = await notifyServices.UpdateNotificationAsync(IdNotification, Code, Title.Value, Message.Value, WithResponse, documents);
-                AppResources.Culture = Settings.CultureInfo;
-                if (isOk)
-                {
-                    Succesful = true;
-                    ErrMessage = AppResources.MessageNotificationUpdatedOk;
-                }
-                else
-                {
-                    ErrMessage = AppResources.MessageGenericError;
-                }
-            }
-        }
-
-        private bool Validate()
-        {
-            // The && stops at the first failure, so an empty message is not flagged until the
-            // title passes.
-            bool isValid = (title.Validate() && message.Validate());
-
-            return isValid;
-        }
-
-        private void AddValidation()
-        {
-            AppResources.Culture = Settings.CultureInfo;
-            title.Validations.Add(new IsNotNullOrEmptyRule<string> { ValidationMessage = AppResources.RequireTitle });
-            message.Validations.Add(new IsNotNullOrEmptyRule<string> { ValidationMessage = AppResources.RequireMessage });
-
-        }
-    }
-
-
-    /// <summary>
-    /// Lists sent notifications with a case-insensitive title filter over the loaded Notifications.
-    /// </summary>
-    public class NotificationHistoryListViewModel : ViewModelBase
-    {
-        private bool showData;
-        private string filter;
-        private bool isRefreshing;
-        private List<NotificationHistoryViewModel> notifications;
-        private List<NotificationHistoryViewModel> notificationsToShow;
-
-        public bool ShowData
-        {
-            get { return showData; }
+            get => _sendDate;
             set
             {
-                if (showData == value) return;
-                showData = value;
-                OnPropertyChanged(nameof(ShowData));
-                RaisePropertyChanged(() => ShowData);
+                if (Equals(_sendDate, value))
+                {
+                    return;
+                }
+
+                _sendDate = value;
+                // SendDateStr has no setter of its own, so it is raised here whenever the date
+                // changes.
+                OnPropertyChanged(nameof(SendDateStr));
+                OnPropertyChanged(nameof(SendDate));
             }
         }
-        public string Filter
+
+        public DateTime CreationDate
+        {
+            get => _creationDate;
+            set
+            {
+                if (DateTime.Equals(_creationDate, value))
+                {
+                    return;
+                }
+
+                _creationDate = value;
+                OnPropertyChanged(nameof(CreationDate));
+            }
+        }
+
+        public bool HasImage
+        {
+            get => _hasImage;
+            set
+            {
+                if (_hasImage == value)
+                {
+                    return;
+                }
+
+                _hasImage = value;
+                OnPropertyChanged(nameof(HasImage));
+            }
+        }
+
+        public bool HasResponse
+        {
+            get => _haveResponse;
+            set
+            {
+                if (_haveResponse == value)
+                {
+                    return;
+                }
+
+                _haveResponse = value;
+                OnPropertyChanged(nameof(HasResponse));
+            }
+        }
+
+        public string SendDateStr
         {
             get
             {
-                return filter;
-            }
-            set
-            {
-                if (string.Equals(filter, value)) return;
-                filter = value;
-                OnPropertyChanged(nameof(Filter));
-                // The filter is applied before the Filter change notification, so the shown list
-                // is already current.
-                Search();
-                RaisePropertyChanged(() => Filter);
+                // Sets the shared resource culture on every read so the label follows the current
+                // setting; this affects every later AppResources lookup, not just this one.
+                AppResources.Culture = Settings.CultureInfo;
+                // With no SendDate the result is the label followed by a space and nothing else.
+                return $"{AppResources.lblSentOn} {SendDate?.ToString(ApiConstants.ShortDateString)}";
             }
         }
 
-        public bool IsRefreshing
-        {
-            get { return isRefreshing; }
-            set
-            {
-                if (isRefreshing == value) return;
-                isRefreshing = value;
-                OnPropertyChanged(nameof(IsRefreshing));
-                RaisePropertyChanged(() => IsRefreshing);
-            }
-        }
-        public List<NotificationHistoryViewModel> Notifications
-        {
-            get { return notifications; }
-            set
-            {
-                if (Equals(notifications, value)) return;
-                notifications = value;
-                OnPropertyChanged(nameof(Notifications));
-                RaisePropertyChanged(() => Notifications);
-            }
-        }
-        public List<NotificationHistoryViewModel> NotificationsToShow
-        {
-            get { return notificationsToShow; }
-            set
-            {
-                if (Equals(notificationsToShow, value)) return;
-                notificationsToShow = value;
-                OnPropertyChanged(nameof(NotificationsToShow));
-                RaisePropertyChanged(() => NotificationsToShow);
-            }
-        }
-
-        public System.Windows.Input.ICommand SearchCommand { get; }
-        public NotificationHistoryListViewModel()
-        {
-            Notifications = new List<NotificationHistoryViewModel>();
-            NotificationsToShow = new List<NotificationHistoryViewModel>();
-            SearchCommand = new Command(() => Search());
-            Commands.Add("Refresh", new Command(this.RefreshCommand));
-            // Set on the field during construction, so no change notification is raised for this
-            // initial value.
-            showData = true;
-        }
-
-        private void Search()
-        {
-            IsRefreshing = true;
-
-            // An empty or null filter shows the full list object itself. Otherwise titles are
-            // matched by lowercase substring; a null Title throws.
-            NotificationsToShow = string.IsNullOrEmpty(Filter) ? Notifications : Notifications.Where(p => p.Title
-                    .ToLowerInvariant().Contains(Filter.ToLowerInvariant())).ToList();
-
-            IsRefreshing = false;
-        }
+        #endregion
 
 
         /// <summary>
-        /// Resets the view to the full list but leaves the filter text in place.
+        /// Image must be non-null before ImageUrl is read by a binding.
         /// </summary>
-        private void RefreshCommand()
+        public NotificationViewModel()
         {
-            NotificationsToShow = Notifications;
+            Image = new List<string>();
         }
     }
 }

@@ -8,10 +8,10 @@ using XFExpandableListView.Cells;
 namespace zenvevan.Views.ManageTaskUsers
 {
     /// <summary>
-    /// The template classes that InitializeComponent in ManageUsersPage.2.xaml.cs uses. Their
+    /// The template classes that InitializeComponent in ManageUsersPage.Layout.cs uses. Their
     /// content comes from the sibling fragments: the user rows from the SelectableCell of
-    /// ManageUsersPage.xaml (remove) and ManageUsersPage.2.xaml (add), the group header from
-    /// ManageUsersPage.3.xaml, the unassigned group header from kg, the group rows from
+    /// ManageUsersPage.xaml (remove) and ManageUsersPage.AddUsersList.xaml (add), the group header from
+    /// ManageUsersPage.ExpandableGroups.xaml, the unassigned group header from kg, the group rows from
     /// CreateUserGroupTemplate and the footers from LoadDataTemplate.
     /// </summary>
     public partial class ManageUsersPage
