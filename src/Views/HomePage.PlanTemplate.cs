@@ -6,7 +6,7 @@ namespace zenvevan.Views
 {
     public partial class HomePage : global::zenvevan.Views.Base.BaseContentPage
     {
-        private sealed partial class bt
+        private sealed partial class PlanCardTemplate
         {
             internal HomePage root;
 

@@ -28,7 +28,7 @@ namespace zenvevan.Views
         public HomePage()
         {
             InitializeComponent();
-            ListPlans.ItemTemplate = new DataTemplate(new bt { root = this }.LoadDataTemplate);
+            ListPlans.ItemTemplate = new DataTemplate(new PlanCardTemplate { root = this }.LoadDataTemplate);
 
             // Forces the base page to run its initialize step again whenever the page appears, so
             // the list is reloaded.

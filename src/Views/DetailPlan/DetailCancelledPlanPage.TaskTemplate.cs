@@ -10,7 +10,7 @@ namespace zenvevan.Views.DetailPlan
 
     public partial class DetailCancelledPlanPage : BaseContentPage
     {
-        private sealed partial class mk
+        private sealed partial class TaskCardTemplate
         {
             internal DetailCancelledPlanPage root;
             internal object[] parentValues;
@@ -257,7 +257,7 @@ namespace zenvevan.Views.DetailPlan
                 // The nested user template gets this template's elements, innermost first,
                 // prepended to the chain inherited from the enclosing template, so its lookup
                 // walks outward in the same order the visual tree nests.
-                var userTemplateLoader = new ml
+                var userTemplateLoader = new UserPhotoTemplate
                 {
                     parentValues = new object[]
                     {
@@ -358,7 +358,7 @@ namespace zenvevan.Views.DetailPlan
             }
         }
 
-        private sealed partial class ml
+        private sealed partial class UserPhotoTemplate
         {
             internal DetailCancelledPlanPage root;
             internal object[] parentValues;

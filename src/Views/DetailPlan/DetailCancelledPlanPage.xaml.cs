@@ -73,7 +73,7 @@ namespace zenvevan.Views.DetailPlan
         {
             InitializeComponent();
             BindableLayout.SetItemTemplate(slyTags, CreateTagTemplate());
-            lvwTasks.ItemTemplate = new DataTemplate(new mk { root = this, parentValues = new object[] { lvwTasks, this } }.LoadDataTemplate);
+            lvwTasks.ItemTemplate = new DataTemplate(new TaskCardTemplate { root = this, parentValues = new object[] { lvwTasks, this } }.LoadDataTemplate);
             NavigationPage.SetBackButtonTitle(this, "");
             // Reinitialising on every appearance reloads the plan after returning from a pushed
             // page. Taken together, the filter flags, highlights and tag selection show a freshly

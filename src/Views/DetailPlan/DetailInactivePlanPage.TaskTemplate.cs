@@ -8,7 +8,7 @@ namespace zenvevan.Views.DetailPlan
 {
 	public partial class DetailInactivePlanPage : BaseContentPage
 	{
-		private sealed partial class ns
+		private sealed partial class TaskCardTemplate
 		{
 			internal DetailInactivePlanPage root;
 			internal object[] parentValues;
@@ -113,7 +113,7 @@ namespace zenvevan.Views.DetailPlan
 				assignedUsersLayout.Orientation = StackOrientation.Horizontal;
 				// The nested user template shares parentValues and root, so its resource lookups
 				// and handlers reach the same page.
-				var userTemplateLoader = new nt();
+				var userTemplateLoader = new UserPhotoTemplate();
 				userTemplateLoader.parentValues = parentValues;
 				userTemplateLoader.root = root;
 				BindableLayout.SetItemTemplate(assignedUsersLayout, new DataTemplate(userTemplateLoader.LoadDataTemplate));
@@ -187,7 +187,7 @@ namespace zenvevan.Views.DetailPlan
 			}
 		}
 
-		private sealed partial class nt
+		private sealed partial class UserPhotoTemplate
 		{
 			internal DetailInactivePlanPage root;
 			internal object[] parentValues;

@@ -72,7 +72,7 @@ namespace zenvevan.Views.DetailPlan
         {
             InitializeComponent();
             BindableLayout.SetItemTemplate(slyTags, CreateTagTemplate());
-            lvwTasks.ItemTemplate = new DataTemplate(new ns { root = this, parentValues = new object[] { lvwTasks, this } }.LoadDataTemplate);
+            lvwTasks.ItemTemplate = new DataTemplate(new TaskCardTemplate { root = this, parentValues = new object[] { lvwTasks, this } }.LoadDataTemplate);
             NavigationPage.SetBackButtonTitle(this, "");
             ForceRefreshOnAppearing = true;
             // The application resources must define p_LightGray as a Color, or this cast fails.

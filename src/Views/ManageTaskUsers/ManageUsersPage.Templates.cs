@@ -11,7 +11,7 @@ namespace zenvevan.Views.ManageTaskUsers
     /// The template classes that InitializeComponent in ManageUsersPage.Layout.cs uses. Their
     /// content comes from the sibling fragments: the user rows from the SelectableCell of
     /// ManageUsersPage.xaml (remove) and ManageUsersPage.AddUsersList.xaml (add), the group header from
-    /// ManageUsersPage.ExpandableGroups.xaml, the unassigned group header from kg, the group rows from
+    /// ManageUsersPage.ExpandableGroups.xaml, the unassigned group header from UnassignedGroupHeaderView, the group rows from
     /// CreateUserGroupTemplate and the footers from LoadDataTemplate.
     /// </summary>
     public partial class ManageUsersPage
@@ -127,7 +127,7 @@ namespace zenvevan.Views.ManageTaskUsers
             internal object[] parentValues;
             internal ManageUsersPage root;
 
-            internal object LoadDataTemplate() => new kg { parentValues = parentValues }.LoadDataTemplate();
+            internal object LoadDataTemplate() => new UnassignedGroupHeaderView { parentValues = parentValues }.LoadDataTemplate();
         }
 
         private sealed class GroupFooterTemplate

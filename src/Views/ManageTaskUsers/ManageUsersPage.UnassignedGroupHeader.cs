@@ -9,7 +9,7 @@ namespace zenvevan.Views.ManageTaskUsers
 {
     public partial class ManageUsersPage
     {
-        private sealed partial class kg
+        private sealed partial class UnassignedGroupHeaderView
         {
             internal object[] parentValues;
 

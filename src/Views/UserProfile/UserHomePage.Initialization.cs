@@ -17,7 +17,7 @@ namespace zenvevan.Views.UserProfile
         {
             InitializeComponent();
             lvwPlans.GroupHeaderTemplate = CreatePlanGroupTemplate();
-            lvwPlans.ItemTemplate = new DataTemplate(new ex { root = this }.LoadDataTemplate);
+            lvwPlans.ItemTemplate = new DataTemplate(new TaskCardTemplate { root = this }.LoadDataTemplate);
             lvwPlans.GroupFooterTemplate = GroupFooterTemplate;
         }
 

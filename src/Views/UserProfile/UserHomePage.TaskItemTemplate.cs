@@ -8,7 +8,7 @@ namespace zenvevan.Views.UserProfile
 {
 	public partial class UserHomePage : zenvevan.Views.Base.BaseContentPage
 	{
-		private sealed partial class ex
+		private sealed partial class TaskCardTemplate
 		{
 			internal UserHomePage root;
 
@@ -165,7 +165,7 @@ namespace zenvevan.Views.UserProfile
 					Orientation = StackOrientation.Horizontal
 				};
 				assignedUsersLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("AssignedUsersForUsers"));
-				var assignedUserTemplate = new ey();
+				var assignedUserTemplate = new AssignedUserPhotoTemplate();
 				// The nested template needs the same root so its own resource and reference
 				// lookups resolve against this page.
 				assignedUserTemplate.root = root;
@@ -251,7 +251,7 @@ namespace zenvevan.Views.UserProfile
 			}
 		}
 
-		private sealed partial class ey
+		private sealed partial class AssignedUserPhotoTemplate
 		{
 			internal UserHomePage root;
 
