@@ -127,7 +127,7 @@ namespace zenvevan.Core.ApiServices
                     // requested range.
                     resultMin.AddRange(result.FindAll(notification => notification.Date.ToUniversalTime() >= dateFrom && notification.Date.ToUniversalTime() <= dateTo));
                 }
-                var sd = resultMin.Select(l => new LogNotificationViewModel
+                var history = resultMin.Select(l => new LogNotificationViewModel
                 {
                     Id = l.Id,
                     Date = l.Date,
@@ -137,7 +137,7 @@ namespace zenvevan.Core.ApiServices
                     Detail = l.Message,
                     ReadDate = l.ReadDate
                 }).OrderByDescending(l => l.StringReadDate).ToList();
-                return sd;
+                return history;
             }
             catch
             {

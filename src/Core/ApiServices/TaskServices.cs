@@ -614,19 +614,19 @@ namespace zenvevan.Core.ApiServices
                 // without an offset. For example, 10:00 local at UTC-5 is sent as 15:00.
                 var dateFrom = from.ToUniversalTime();
                 var dateTo = to.ToUniversalTime();
-                var jsonD = string.Empty;
+                var historyPath = string.Empty;
                 // GroupId is added to the query only for positive ids. The default 0 means the
                 // history is not filtered by group.
                 if (groupId > 0)
-                    jsonD = $"tasks/{id}/history?dateFrom={dateFrom:s}&dateTo={dateTo:s}&GroupId={groupId}";
+                    historyPath = $"tasks/{id}/history?dateFrom={dateFrom:s}&dateTo={dateTo:s}&GroupId={groupId}";
                 else
-                    jsonD = $"tasks/{id}/history?dateFrom={dateFrom:s}&dateTo={dateTo:s}";
+                    historyPath = $"tasks/{id}/history?dateFrom={dateFrom:s}&dateTo={dateTo:s}";
                 var logList = new List<LogViewModel>();
                 string jsonListLog = string.Empty;
                 if (RequestCurrentNetworkState())
                 {
                     SetToken();
-                    var response = await Client.GetAsync(GetUrlApi(jsonD));
+                    var response = await Client.GetAsync(GetUrlApi(historyPath));
                     ChechSession(response.StatusCode);
                     if (response.StatusCode == HttpStatusCode.InternalServerError)
                     {

@@ -92,20 +92,20 @@ namespace zenvevan.Views.Cells
 
             try
             {
-                var imgSource = (FFImageLoading.Forms.CachedImage)sender;
+                var tappedImage = (FFImageLoading.Forms.CachedImage)sender;
 
                 
-                downloading =(StackLayout)((StackLayout)imgSource.Parent).Children[1];
+                downloading =(StackLayout)((StackLayout)tappedImage.Parent).Children[1];
 
                 downloading.IsVisible = true;
 
                 // The string UrlFile binding is converted to a UriImageSource for absolute URLs.
                 // Any other source type throws here, and the tap does nothing.
-                UriImageSource ims = (UriImageSource)imgSource.Source;
+                UriImageSource imageSource = (UriImageSource)tappedImage.Source;
 
                 // The file gets a random GUID name and always a .jpg extension, whatever the
                 // source format.
-                downloader.DownloadFile(ims.Uri.AbsoluteUri,
+                downloader.DownloadFile(imageSource.Uri.AbsoluteUri,
                                                                  ApiConstants.DownloadFolder,
                                                                  $"{Guid.NewGuid()}.jpg");
             }

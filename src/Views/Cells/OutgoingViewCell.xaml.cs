@@ -42,33 +42,33 @@ namespace zenvevan.Views.Cells
             // Cast or binding failures are swallowed, so a bad tap does nothing.
             try
             {
-                Label mImage = (Label)sender;
+                Label tappedLabel = (Label)sender;
                 // Children[1] is the second inner StackLayout, the hidden activity indicator;
                 // Children[0] is the upload indicator, so the XAML order must stay fixed.
-                downloading = (StackLayout)((StackLayout)mImage.Parent).Children[1];
+                downloading = (StackLayout)((StackLayout)tappedLabel.Parent).Children[1];
                 downloading.IsVisible = true;
                 // FileInfo is used only to read the extension from the URL; it is lower-cased, so
                 // ".PDF" matches the ".pdf" branch.
-                FileInfo fileInf = new FileInfo((string)((Models.Message)mImage.BindingContext).UrlFile);
+                FileInfo fileInf = new FileInfo((string)((Models.Message)tappedLabel.BindingContext).UrlFile);
                 string fileExt = fileInf.Extension.ToLowerInvariant();
              
                 if (fileExt == ".pdf")
                 {
                     // A fresh GUID name means repeated downloads of one file never overwrite each
                     // other.
-                    downloader.DownloadFile(((Models.Message)mImage.BindingContext).UrlFile, ApiConstants.DownloadFolder, string.Format("{0}.pdf", Guid.NewGuid()));
+                    downloader.DownloadFile(((Models.Message)tappedLabel.BindingContext).UrlFile, ApiConstants.DownloadFolder, string.Format("{0}.pdf", Guid.NewGuid()));
                 }
                 else if (fileExt == ".jpg")
                 {
-                    downloader.DownloadFile(((Models.Message)mImage.BindingContext).UrlFile, ApiConstants.DownloadFolder, string.Format("{0}.jpg", Guid.NewGuid()));
+                    downloader.DownloadFile(((Models.Message)tappedLabel.BindingContext).UrlFile, ApiConstants.DownloadFolder, string.Format("{0}.jpg", Guid.NewGuid()));
                 }
                 else if (fileExt == ".jpeg")
                 {
-                    downloader.DownloadFile(((Models.Message)mImage.BindingContext).UrlFile, ApiConstants.DownloadFolder, string.Format("{0}.jpeg", Guid.NewGuid()));
+                    downloader.DownloadFile(((Models.Message)tappedLabel.BindingContext).UrlFile, ApiConstants.DownloadFolder, string.Format("{0}.jpeg", Guid.NewGuid()));
                 }
                 else if (fileExt == ".png")
                 {
-                    downloader.DownloadFile(((Models.Message)mImage.BindingContext).UrlFile, ApiConstants.DownloadFolder, string.Format("{0}.png", Guid.NewGuid()));
+                    downloader.DownloadFile(((Models.Message)tappedLabel.BindingContext).UrlFile, ApiConstants.DownloadFolder, string.Format("{0}.png", Guid.NewGuid()));
                 }
                 else
                 {
@@ -85,14 +85,14 @@ namespace zenvevan.Views.Cells
         {
             try
             {
-                CachedImage mImage = (CachedImage)sender;
-                 downloading = (StackLayout)((StackLayout)mImage.Parent).Children[1];
+                CachedImage tappedImage = (CachedImage)sender;
+                 downloading = (StackLayout)((StackLayout)tappedImage.Parent).Children[1];
                 downloading.IsVisible = true;
                 // The bound UrlFile string becomes a UriImageSource; any other source type throws
                 // and is swallowed below.
-                var url = (UriImageSource)mImage.Source as UriImageSource;
+                var imageSource = (UriImageSource)tappedImage.Source;
                 // Always saved with a .jpg extension, whatever the image's actual format.
-                downloader.DownloadFile(url.Uri.AbsoluteUri, ApiConstants.DownloadFolder, string.Format("{0}.jpg", Guid.NewGuid()));
+                downloader.DownloadFile(imageSource.Uri.AbsoluteUri, ApiConstants.DownloadFolder, string.Format("{0}.jpg", Guid.NewGuid()));
             }
             catch (Exception)
             {

@@ -41,9 +41,9 @@ namespace zenvevan.Views.Chat
         private async Task LoadDocs()
         {
             activityIndicator.IsRunning = true;
-            ChatServices websrv = new ChatServices();
+            ChatServices chatServices = new ChatServices();
 
-            List<DocumentViewModel> docs = await websrv.GetDocumentsByChatTask(Core.Helpers.Settings.IdTaskForChat);
+            List<DocumentViewModel> docs = await chatServices.GetDocumentsByChatTask(Core.Helpers.Settings.IdTaskForChat);
             listDocs.ItemsSource = docs;
             activityIndicator.IsRunning = false;
         }

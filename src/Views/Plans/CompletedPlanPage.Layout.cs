@@ -321,17 +321,17 @@ namespace zenvevan.Views.Plans
             grdFooterTabs.VerticalOptions = LayoutOptions.EndAndExpand;
 
 
-            ColumnDefinition cdForCabl0 = new ColumnDefinition();
-            cdForCabl0.Width = new GridLengthTypeConverter().ConvertFromInvariantString("*") as GridLength? ?? new GridLength();
-            grdFooterTabs.ColumnDefinitions.Add(cdForCabl0);
+            ColumnDefinition footerTabColumn0 = new ColumnDefinition();
+            footerTabColumn0.Width = new GridLengthTypeConverter().ConvertFromInvariantString("*") as GridLength? ?? new GridLength();
+            grdFooterTabs.ColumnDefinitions.Add(footerTabColumn0);
 
-            ColumnDefinition cdForCabl1 = new ColumnDefinition();
-            cdForCabl1.Width = new GridLengthTypeConverter().ConvertFromInvariantString("*") as GridLength? ?? new GridLength();
-            grdFooterTabs.ColumnDefinitions.Add(cdForCabl1);
+            ColumnDefinition footerTabColumn1 = new ColumnDefinition();
+            footerTabColumn1.Width = new GridLengthTypeConverter().ConvertFromInvariantString("*") as GridLength? ?? new GridLength();
+            grdFooterTabs.ColumnDefinitions.Add(footerTabColumn1);
 
-            ColumnDefinition cdForCabl2 = new ColumnDefinition();
-            cdForCabl2.Width = new GridLengthTypeConverter().ConvertFromInvariantString("*") as GridLength? ?? new GridLength();
-            grdFooterTabs.ColumnDefinitions.Add(cdForCabl2);
+            ColumnDefinition footerTabColumn2 = new ColumnDefinition();
+            footerTabColumn2.Width = new GridLengthTypeConverter().ConvertFromInvariantString("*") as GridLength? ?? new GridLength();
+            grdFooterTabs.ColumnDefinitions.Add(footerTabColumn2);
 
             var gridGestureView = new TapGestureRecognizer();
             gridGestureView.NumberOfTapsRequired = 1;

@@ -124,9 +124,9 @@ namespace zenvevan.Views.Plans
             // Each load builds a fresh view model and rebinds the page, so any search text or
             // narrowed date range from before is dropped.
             plansViewModel = new ActivePlansViewModel();
-            PlanServices ps = new PlanServices();
+            PlanServices planServices = new PlanServices();
 
-            plansViewModel.Plan = await ps.GetCompletedPlansAsync();
+            plansViewModel.Plan = await planServices.GetCompletedPlansAsync();
             // The picker range is the span of finish times in the loaded plans. With no plans both
             // ends fall back to now, giving a one-day range.
             if (plansViewModel.Plan.Count > 0)

@@ -14,19 +14,19 @@ namespace zenvevan.Core.ApiServices.Base
         public new async Task<HttpResponseMessage> GetAsync(string requestUri)
         {
             var sw = Stopwatch.StartNew();
-            var r = await base.GetAsync(requestUri);
+            var response = await base.GetAsync(requestUri);
             sw.Stop();
 
-            return r;
+            return response;
         }
 
         public new async Task<HttpResponseMessage> PostAsync(string requestUri, HttpContent httpContent)
         {
             var sw = Stopwatch.StartNew();
-            var r = await base.PostAsync(requestUri, httpContent);
+            var response = await base.PostAsync(requestUri, httpContent);
             sw.Stop();
 
-            return r;
+            return response;
         }
     }
 }
