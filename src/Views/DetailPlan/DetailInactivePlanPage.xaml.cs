@@ -328,9 +328,9 @@ namespace zenvevan.Views.DetailPlan
         {
             ShowIndicator(true);
 
-            var sl = (StackLayout)sender;
-            var taskId = ((TaskBaseViewModel)sl.BindingContext).Id;
-            var taskName = ((TaskBaseViewModel)sl.BindingContext).Name;
+            var taskLayout = (StackLayout)sender;
+            var taskId = ((TaskBaseViewModel)taskLayout.BindingContext).Id;
+            var taskName = ((TaskBaseViewModel)taskLayout.BindingContext).Name;
             // The side menu is closed so the pushed page is visible.
             RootPage.IsPresented = false;
             // RootPage is null unless the application main page is a MainPage, and navigation then

@@ -12,7 +12,7 @@ namespace zenvevan.Views.ManageTaskUsers
         /// </summary>
         private object LoadDataTemplate()
         {
-            var ewView = new ExpandableGroupView();
+            var groupView = new ExpandableGroupView();
             //pancakeView
             var pancakeView = new PancakeView
             {
@@ -22,8 +22,8 @@ namespace zenvevan.Views.ManageTaskUsers
                 HeightRequest = 15
             };
             // CornerRadius order is top-left, top-right, bottom-left, bottom-right.
-            ewView.Content = pancakeView;
-            return ewView;
+            groupView.Content = pancakeView;
+            return groupView;
         }
     }
 }

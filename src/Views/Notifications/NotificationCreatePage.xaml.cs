@@ -70,10 +70,10 @@ namespace zenvevan.Views.Notifications
                 {
                     // The file name is whatever follows the last '/'. A path with no '/' yields a
                     // single element, so the whole path is used as the name.
-                    string[] image = file.Path.Split('/');
-                    int imageLenght = image.Length - 1;
+                    string[] pathParts = file.Path.Split('/');
+                    int lastIndex = pathParts.Length - 1;
 
-                    string imageName = image[imageLenght];
+                    string imageName = pathParts[lastIndex];
                     // The extension is taken as the last '.' onward, e.g. "photo.2.png" gives
                     // ".png". With no '.', pos is -1 and the type is left empty.
                     int pos = imageName.LastIndexOf(".", StringComparison.Ordinal);

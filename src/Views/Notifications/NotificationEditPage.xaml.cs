@@ -105,13 +105,12 @@ namespace zenvevan.Views.Notifications
                     // The file name is the text after the last '/', e.g. "/a/b/photo.jpg" gives
                     // "photo.jpg".
                     string[] pathValues = mediaFile.Path.Split('/');
-                    int size = pathValues.Length - 1;
-                    string namePhoto = pathValues[size];
-                    var ruta = namePhoto;
-                    // Extnsn is the index of the last dot; Substring(Extnsn) then yields the
+                    int lastIndex = pathValues.Length - 1;
+                    string namePhoto = pathValues[lastIndex];
+                    // dotIndex is the index of the last dot; Substring(dotIndex) then yields the
                     // extension with its dot, e.g. ".jpg". A name without a dot gives -1, and the
                     // type is left empty.
-                    int Extnsn = ruta.LastIndexOf('.');
+                    int dotIndex = namePhoto.LastIndexOf('.');
                     var imagestream = mediaFile.GetStream();
                     Byte[] bytes = new Byte[imagestream.Length];
                     // The whole stream is read in one call into a buffer sized to its length; the
@@ -120,7 +119,7 @@ namespace zenvevan.Views.Notifications
                     string base64Image = Convert.ToBase64String(bytes);
                     Notification.ImageToUpload = base64Image;
                     Notification.ImageName = namePhoto;
-                    Notification.ImageType = Extnsn >= 0 ? namePhoto.Substring(Extnsn) : string.Empty;
+                    Notification.ImageType = dotIndex >= 0 ? namePhoto.Substring(dotIndex) : string.Empty;
                     Notification.ImageMime = "image/png";
                     Notification.HasImageToUpload = true;
                     mediaFile.Dispose();

@@ -189,10 +189,10 @@ namespace zenvevan.Views.Notifications
                 return;
 
             loadDone = false;
-            DateTime d = datePiker.Date.AddDays(-1);
-            datePiker.Date = d;
+            DateTime previousDay = datePiker.Date.AddDays(-1);
+            datePiker.Date = previousDay;
             ResetFilters();
-            await UpdateSearch(d);
+            await UpdateSearch(previousDay);
             loadDone = true;
         }
 
@@ -211,10 +211,10 @@ namespace zenvevan.Views.Notifications
                 return;
 
             loadDone = false;
-            DateTime d = datePiker.Date.AddDays(1);
-            datePiker.Date = d;
+            DateTime nextDay = datePiker.Date.AddDays(1);
+            datePiker.Date = nextDay;
             ResetFilters();
-            await UpdateSearch(d);
+            await UpdateSearch(nextDay);
             loadDone = true;
         }
 

@@ -150,8 +150,8 @@ namespace zenvevan.Views.Notifications
                 allNotifications = NotificationList.Notifications;
 
                 //Get List of Groups
-                var gr = await this.clientServices.GetGroupsByClient();
-                NotificationList.Groups = gr.Select(x => new CustomGroupViewModel()
+                var clientGroups = await this.clientServices.GetGroupsByClient();
+                NotificationList.Groups = clientGroups.Select(x => new CustomGroupViewModel()
                 {
                     GroupName = x.Name,
                     Id = x.Id,

@@ -239,9 +239,9 @@ namespace zenvevan.Views.Notifications
                 users = notificationList.GroupsUsers.Where(g => g.IdUser > 0).Where(g => g.IsSelected).Select(g => g.IdUser).ToList();
             }
 
-            var sc = await notifyServices.SendNotificationAsync(Code, sendTo, sendMethod, users, groups);
+            var sent = await notifyServices.SendNotificationAsync(Code, sendTo, sendMethod, users, groups);
             popupSendNotify.IsVisible = false;
-            if (sc)
+            if (sent)
             {
                 lblMessageSentNotification.Text = AppResources.MessageNotificationSentOk;
             }

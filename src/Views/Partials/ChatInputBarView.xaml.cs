@@ -206,7 +206,7 @@ namespace zenvevan.Views.Partials
                     return;
                 }
 
-                var fs = file.GetStream();
+                var stream = file.GetStream();
                 var fileName = Path.GetFileName(file.Path);
                 var extension = Path.GetExtension(file.Path);
 
@@ -216,7 +216,7 @@ namespace zenvevan.Views.Partials
                 chat.LoadFile(now, fileName);
                 // Every gallery pick is sent as "image/jpg" whatever its actual extension, e.g. a
                 // ".png" path still gets that MIME type.
-                var url = await chatServices.SendDocument(fs, fileName, extension, "image/jpg",Settings.IdTaskForChat, now);
+                var url = await chatServices.SendDocument(stream, fileName, extension, "image/jpg",Settings.IdTaskForChat, now);
 
                 // The media file is released after the upload and before the chat is updated.
                 file.Dispose();
