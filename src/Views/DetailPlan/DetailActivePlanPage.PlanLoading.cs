@@ -23,7 +23,7 @@ namespace zenvevan.Views.DetailPlan
             try
             {
                 this.ShowIndicator(true);
-                this.Action();
+                this.ClearStatusFilterFlags();
 
                 var response = await planServices.GetActivePlanByIdAsync(id);
 

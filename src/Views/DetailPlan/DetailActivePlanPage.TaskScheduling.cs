@@ -224,7 +224,7 @@ namespace zenvevan.Views.DetailPlan
                 MissingReason = false;
             }
         }
-        void Action()
+        void ClearStatusFilterFlags()
         {
             OverdueFilter = false;
             NoStartedFilter = false;

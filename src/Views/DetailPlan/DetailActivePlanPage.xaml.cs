@@ -288,14 +288,14 @@ namespace zenvevan.Views.DetailPlan
                 // Tasks not yet activated are excluded before the status test, matching the active
                 // view, which never lists them.
                 filteredTasks = TaskToShow.Where(t => t.State != Constants.Completed && t.IsOverDue == true).ToList();
-                Action();
+                ClearStatusFilterFlags();
                 OverdueFilter = true;
                 this.selectedBoxViewOverdue.BackgroundColor = selectedColor;
             }
             else
             {
                 filteredTasks = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = filteredTasks;
@@ -318,14 +318,14 @@ namespace zenvevan.Views.DetailPlan
             {
                 filteredTasks = TaskToShow.Where(t => t.State != Constants.Completed && t.State != Constants.InProgress &&
                                                    t.State != 4).ToList();
-                Action();
+                ClearStatusFilterFlags();
                 NoStartedFilter = true;
                 this.selectedBoxViewTodo.BackgroundColor = selectedColor;
             }
             else
             {
                 filteredTasks = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = filteredTasks;
@@ -343,14 +343,14 @@ namespace zenvevan.Views.DetailPlan
             {
                 filteredTasks = TaskToShow.Where(t => t.State != Constants.Completed && t.NeedAssitence == true)
                     .ToList();
-                Action();
+                ClearStatusFilterFlags();
                 NeedAssitenceFilter = true;
                 this.selectedBoxViewNeedAssistance.BackgroundColor = selectedColor;
             }
             else
             {
                 filteredTasks = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = filteredTasks;
@@ -373,14 +373,14 @@ namespace zenvevan.Views.DetailPlan
                     .Where(t => t.State == Constants.InProgress)
                     .ToList();
 
-                Action();
+                ClearStatusFilterFlags();
                 InProgressFilter = true;
                 this.selectedBoxViewInProgress.BackgroundColor = selectedColor;
             }
             else
             {
                 filteredTasks = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = filteredTasks;
@@ -404,14 +404,14 @@ namespace zenvevan.Views.DetailPlan
                     .Where(t => t.State == 4)
                     .ToList();
 
-                Action();
+                ClearStatusFilterFlags();
                 DoneFilter = true;
                 this.selectedBoxViewDone.BackgroundColor = selectedColor;
             }
             else
             {
                 filteredTasks = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = filteredTasks;

@@ -180,21 +180,21 @@ namespace zenvevan.Views.DetailPlan
 
             List<TaskViewModel> taskFilter;
             // Tapping the active filter again clears it. Every tap first clears all highlights,
-            // and since Action resets every flag, only one status filter is ever on at a time.
+            // and since ClearStatusFilterFlags resets every flag, only one status filter is ever on at a time.
             if (!OverdueFilter)
             {
                 // Status filters always start from the full TaskToShow, not from the currently
                 // shown list. They apply only to active tasks (State != 1) and ignore any tag
                 // selection.
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1 && t.IsOverDue));
-                Action();
+                ClearStatusFilterFlags();
                 OverdueFilter = true;
                 selectedBoxViewOverdue.BackgroundColor = selectedColor;
             }
             else
             {
                 taskFilter = this.GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
             Plan.TasksToShow = taskFilter;
             GetTagList();
@@ -215,14 +215,14 @@ namespace zenvevan.Views.DetailPlan
                 // "Not started" is any active task whose state is neither 3 (in progress) nor 4
                 // (done), so states outside 1, 3 and 4 also land here.
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1).Where(t => t.State != 3).Where(t => t.State != 4));
-                Action();
+                ClearStatusFilterFlags();
                 NoStartedFilter = true;
                 this.selectedBoxViewTodo.BackgroundColor = selectedColor;
             }
             else
             {
                 taskFilter = this.GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
             Plan.TasksToShow = taskFilter;
             GetTagList();
@@ -239,14 +239,14 @@ namespace zenvevan.Views.DetailPlan
             if (!NeedAssitenceFilter)
             {
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1 && t.NeedAssitence));
-                Action();
+                ClearStatusFilterFlags();
                 NeedAssitenceFilter = true;
                 this.selectedBoxViewNeedAssistance.BackgroundColor = selectedColor;
             }
             else
             {
                 taskFilter = this.GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
             Plan.TasksToShow = taskFilter;
             GetTagList();
@@ -263,14 +263,14 @@ namespace zenvevan.Views.DetailPlan
             if (!InProgressFilter)
             {
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1).Where(t => t.State == 3));
-                Action();
+                ClearStatusFilterFlags();
                 InProgressFilter = true;
                 this.selectedBoxViewInProgress.BackgroundColor = selectedColor;
             }
             else
             {
                 taskFilter = this.GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
             Plan.TasksToShow = taskFilter;
             GetTagList();
@@ -286,14 +286,14 @@ namespace zenvevan.Views.DetailPlan
             if (!DoneFilter)
             {
                 taskFilter = new List<TaskViewModel>(TaskToShow.Where(t => t.State != 1).Where(t => t.State == 4));
-                Action();
+                ClearStatusFilterFlags();
                 DoneFilter = true;
                 this.selectedBoxViewDone.BackgroundColor = selectedColor;
             }
             else
             {
                 taskFilter = this.GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
             Plan.TasksToShow = taskFilter;
             GetTagList();
@@ -391,7 +391,7 @@ namespace zenvevan.Views.DetailPlan
         /// Clears every status filter flag. Together with ResetAllFilters it returns the status bar
         /// to the unfiltered state.
         /// </summary>
-        private void Action()
+        private void ClearStatusFilterFlags()
         {
             OverdueFilter = false;
             NoStartedFilter = false;

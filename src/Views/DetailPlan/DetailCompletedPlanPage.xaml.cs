@@ -231,7 +231,7 @@ namespace zenvevan.Views.DetailPlan
                 // Every status filter leaves out inactive tasks, so the filters only narrow the
                 // active-task list.
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && t.IsOverDue).ToList();
-                Action();
+                ClearStatusFilterFlags();
                 OverdueFilter = true;
                 selectedBoxViewOverdue.BackgroundColor = selectedColor;
             }
@@ -240,7 +240,7 @@ namespace zenvevan.Views.DetailPlan
                 // A second tap on the same filter clears all filter flags and goes back to the
                 // full active-task list.
                 Filter = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = Filter;
@@ -264,14 +264,14 @@ namespace zenvevan.Views.DetailPlan
                                                 t.State != (int)PlanTaskStatus.InProgress &&
                                                 t.State != (int)TaskState.Terminada
                                                 ).ToList();
-                Action();
+                ClearStatusFilterFlags();
                 NoStartedFilter = true;
                 selectedBoxViewTodo.BackgroundColor = selectedColor;
             }
             else
             {
                 Filter = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = Filter;
@@ -290,14 +290,14 @@ namespace zenvevan.Views.DetailPlan
             if (!NeedAssitenceFilter)
             {
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && t.NeedAssitence).ToList();
-                Action();
+                ClearStatusFilterFlags();
                 NeedAssitenceFilter = true;
                 selectedBoxViewNeedAssistance.BackgroundColor = selectedColor;
             }
             else
             {
                 Filter = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = Filter;
@@ -317,14 +317,14 @@ namespace zenvevan.Views.DetailPlan
             {
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive &&
                                                 t.State == (int)PlanTaskStatus.InProgress).ToList();
-                Action();
+                ClearStatusFilterFlags();
                 InProgressFilter = true;
                 selectedBoxViewInProgress.BackgroundColor = selectedColor;
             }
             else
             {
                 Filter = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = Filter;
@@ -344,14 +344,14 @@ namespace zenvevan.Views.DetailPlan
             {
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && 
                                                 t.State == (int)TaskState.Terminada).ToList();
-                Action();
+                ClearStatusFilterFlags();
                 DoneFilter = true;
                 selectedBoxViewDone.BackgroundColor = selectedColor;
             }
             else
             {
                 Filter = GetTaskViewModels();
-                Action();
+                ClearStatusFilterFlags();
             }
 
             Plan.TasksToShow = Filter;
@@ -462,7 +462,7 @@ namespace zenvevan.Views.DetailPlan
         /// Clears every filter toggle, so the next tap on any status filter applies that filter
         /// again.
         /// </summary>
-        private void Action()
+        private void ClearStatusFilterFlags()
         {
             OverdueFilter = false;
             NoStartedFilter = false;
