@@ -106,7 +106,7 @@ namespace zenvevan.ViewModels
             get
             {
                 var actTime = "00:00:00";
-                if (State == (int)TaskState.Started)
+                if (State == TaskState.Started)
                 {
                     // No planned duration: show elapsed time, frozen at EndTime when it is set,
                     // otherwise live against DateTime.Now.
@@ -165,7 +165,7 @@ namespace zenvevan.ViewModels
                         }
                     }
                 }
-                else if (State == (int)TaskState.OnHold)
+                else if (State == TaskState.OnHold)
                 {
                     if (CompletionTime > 0)
                     {
@@ -174,14 +174,14 @@ namespace zenvevan.ViewModels
                         actTime = new TimeSpan(0, CompletionTime.Value, 0).ToCustomHourMinutes();
                     }
                 }
-                else if (State == (int)TaskState.Finished)
+                else if (State == TaskState.Finished)
                 {
                     if (StartTime != null && EndTime != null)
                     {
                         actTime = (EndTime.Value.Subtract(StartTime.Value)).ToCustomHourMinutes();
                     }
                 }
-                else if (State == (int)TaskState.Cancelled)
+                else if (State == TaskState.Cancelled)
                 {
                     if (CompletionTime > 0)
                     {
@@ -202,7 +202,7 @@ namespace zenvevan.ViewModels
             get
             {
                 var actTime = "00:00:00";
-                if (State == (int)TaskState.Started)
+                if (State == TaskState.Started)
                 {
                     if (CompletionTime == 0)
                     {
@@ -233,7 +233,7 @@ namespace zenvevan.ViewModels
                         }
                     }
                 }
-                else if (State == (int)TaskState.OnHold)
+                else if (State == TaskState.OnHold)
                 {
                     if (CompletionTime > 0)
                     {
@@ -244,7 +244,7 @@ namespace zenvevan.ViewModels
                                       Math.Abs(completionTime.Seconds).ToString().PadLeft(2, '0');
                     }
                 }
-                else if (State == (int)TaskState.Finished)
+                else if (State == TaskState.Finished)
                 {
                     if (StartTime != null && EndTime != null)
                     {
@@ -255,7 +255,7 @@ namespace zenvevan.ViewModels
                                       Math.Abs(execTime.Seconds).ToString().PadLeft(2, '0');
                     }
                 }
-                else if (State == (int)TaskState.Cancelled)
+                else if (State == TaskState.Cancelled)
                 {
                     if (CompletionTime > 0)
                     {
@@ -280,7 +280,7 @@ namespace zenvevan.ViewModels
             get
             {
                 var time = string.Empty;
-                if (State == (int)TaskState.Started)
+                if (State == TaskState.Started)
                 {
                     if (CompletionTime == 0)
                     {
@@ -315,14 +315,14 @@ namespace zenvevan.ViewModels
                         }
                     }
                 }
-                else if (State == (int)TaskState.OnHold)
+                else if (State == TaskState.OnHold)
                 {
                     if (CompletionTime > 0)
                     {
                         time = zenvevan.Resources.AppResources.lblToComplete;
                     }
                 }
-                else if (State == (int)TaskState.Finished)
+                else if (State == TaskState.Finished)
                 {
                     if (this.StartTime != null && this.EndTime != null)
                     {
@@ -340,7 +340,7 @@ namespace zenvevan.ViewModels
                         }
                     }
                 }
-                else if (State == (int)TaskState.Cancelled)
+                else if (State == TaskState.Cancelled)
                 {
                     if (CompletionTime > 0)
                     {
@@ -361,7 +361,7 @@ namespace zenvevan.ViewModels
         {
             get
             {
-                if (State == (int)TaskState.Started)
+                if (State == TaskState.Started)
                 {
                     if (CompletionTime != null && CompletionTime.Value > 0)
                     {
@@ -404,7 +404,7 @@ namespace zenvevan.ViewModels
                 var resultCompl75 = CompletionTime * 60 * 0.75;
 
 
-                if (State == (int)TaskState.Started)
+                if (State == TaskState.Started)
                 {
                     // Until TaskCompleted is set, a started task always reads as in progress,
                     // whatever the plan.
@@ -444,19 +444,19 @@ namespace zenvevan.ViewModels
                         }
                     }
                 }
-                else if (State == (int)TaskState.OnHold)
+                else if (State == TaskState.OnHold)
                 {
                     if (CompletionTime > 0)
                     {
                         labelText = zenvevan.Resources.AppResources.lblToComplete;
                     }
                 }
-                else if (State == (int)TaskState.Finished)
+                else if (State == TaskState.Finished)
                 {
                     labelText = zenvevan.Resources.AppResources.lblCompleted;
 
                 }
-                else if (State == (int)TaskState.Cancelled)
+                else if (State == TaskState.Cancelled)
                 {
                     if (CompletionTime > 0)
                     {

@@ -21,22 +21,22 @@ namespace zenvevan.ViewModels
             {
                 var time = string.Empty;
 
-                if (State == (int)TaskState.Started)
+                if (State == TaskState.Started)
                 {
                     time = zenvevan.Resources.AppResources.lblInProgress;
                 }
-                else if (State == (int)TaskState.OnHold)
+                else if (State == TaskState.OnHold)
                 {
                     if (CompletionTime > 0)
                     {
                         time = zenvevan.Resources.AppResources.lblToComplete;
                     }
                 }
-                else if (State == (int)TaskState.Finished)
+                else if (State == TaskState.Finished)
                 {
                     time = zenvevan.Resources.AppResources.lblCompleted;
                 }
-                else if (State == (int)TaskState.Cancelled)
+                else if (State == TaskState.Cancelled)
                 {
                     if (CompletionTime > 0)
                     {

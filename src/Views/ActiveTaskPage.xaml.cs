@@ -461,7 +461,7 @@ namespace zenvevan.Views
 
                 // Chat is enabled only when the numeric task state is 2 or 3. Every other state
                 // disables it.
-                ChatEnabled = ((int)activeTaskViewModel.State == 2) || ((int)activeTaskViewModel.State == 3);
+                ChatEnabled = (activeTaskViewModel.State == 2) || (activeTaskViewModel.State == 3);
 
                 // The binding context is replaced on every load, so bindings always point at the
                 // latest view model instance.

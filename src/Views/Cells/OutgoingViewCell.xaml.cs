@@ -49,7 +49,7 @@ namespace zenvevan.Views.Cells
                 downloading.IsVisible = true;
                 // FileInfo is used only to read the extension from the URL; it is lower-cased, so
                 // ".PDF" matches the ".pdf" branch.
-                FileInfo fileInf = new FileInfo((string)((Models.Message)tappedLabel.BindingContext).UrlFile);
+                FileInfo fileInf = new FileInfo(((Models.Message)tappedLabel.BindingContext).UrlFile);
                 string fileExt = fileInf.Extension.ToLowerInvariant();
              
                 if (fileExt == ".pdf")

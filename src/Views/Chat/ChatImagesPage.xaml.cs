@@ -64,7 +64,7 @@ namespace zenvevan.Views.Chat
             // Thumbnails get their source from a URL string, which Forms turns into a
             // UriImageSource for absolute URLs. Any other source makes this cast throw.
             var pathFile = ((UriImageSource)imvViewer.Source).Uri;
-            urlDownload = pathFile.AbsoluteUri.ToString();
+            urlDownload = pathFile.AbsoluteUri;
 
             popupLoadingView.IsVisible = true;
         }

@@ -262,7 +262,7 @@ namespace zenvevan.Views.DetailPlan
                 // states not named here also land in this list.
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive &&
                                                 t.State != (int)PlanTaskStatus.InProgress &&
-                                                t.State != (int)TaskState.Terminada
+                                                t.State != TaskState.Terminada
                                                 ).ToList();
                 ClearStatusFilterFlags();
                 NoStartedFilter = true;
@@ -343,7 +343,7 @@ namespace zenvevan.Views.DetailPlan
             if (!DoneFilter)
             {
                 Filter = TaskToShow.Where(t => t.State != (int)PlanTaskStatus.Inactive && 
-                                                t.State == (int)TaskState.Terminada).ToList();
+                                                t.State == TaskState.Terminada).ToList();
                 ClearStatusFilterFlags();
                 DoneFilter = true;
                 selectedBoxViewDone.BackgroundColor = selectedColor;
