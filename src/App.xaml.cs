@@ -103,9 +103,9 @@ namespace zenvevan
                 {
                     // Roles other than 4 and 3 get no page change, but the flag is already
                     // cleared.
-                    if (Settings.RoleId == 4)
+                    if (Settings.RoleId == (int)Models.Constants.Roles.Admin)
                         Application.Current.MainPage = new MainPage(null);
-                    else if (Settings.RoleId == 3)
+                    else if (Settings.RoleId == (int)Models.Constants.Roles.User)
                         Application.Current.MainPage = new UserMainPage(null);
                 });
             }

@@ -135,10 +135,10 @@ namespace zenvevan.ViewModels
                         // the login page inside a NavigationPage.
                         switch (Settings.RoleId)
                         {
-                            case 3:
+                            case (int)Models.Constants.Roles.User:
                                 Application.Current.MainPage = new UserMainPage(null);
                                 break;
-                            case 4:
+                            case (int)Models.Constants.Roles.Admin:
                                 Application.Current.MainPage = new MainPage(null);
                                 break;
                             default:

@@ -375,11 +375,11 @@ namespace zenvevan.ViewModels
                             // Only roles 4 and 3 have a side menu refreshed here, each with its
                             // own page type. Other roles get the success message without a menu
                             // refresh.
-                            if (RoleId.Value == 4)
+                            if (RoleId.Value == (int)Models.Constants.Roles.Admin)
                             {
                                 ((MenuPage) masterPage.Master).LoadProfile();
                             }
-                            else if (RoleId.Value == 3)
+                            else if (RoleId.Value == (int)Models.Constants.Roles.User)
                             {
                                 ((UserMenuPage) masterPage.Master).LoadProfile();
                             }

@@ -130,11 +130,11 @@ namespace zenvevan.ViewModels
                             // returns to the login page. Action is passed on in every case.
                             switch (Settings.RoleId)
                             {
-                                case 3:
+                                case (int)Roles.User:
                                     App.Current.MainPage = new Views.UserProfile.UserMainPage(Action);
                                     break;
 
-                                case 4:
+                                case (int)Roles.Admin:
                                     App.Current.MainPage = new Views.MainPage(Action);
                                     break;
 

@@ -323,7 +323,7 @@ namespace zenvevan.ViewModels
 
             // Role 3 may only open tasks, through the assigned-user page; a plan-only notification
             // does nothing for it.
-            if (Settings.RoleId == 3)
+            if (Settings.RoleId == (int)Models.Constants.Roles.User)
             {
                 if (notificationHistoryViewModel.Task != null)
                     await GoToUserTask(notificationHistoryViewModel);

@@ -12,7 +12,7 @@ namespace zenvevan.Core.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is int roleId && roleId == 4 ? AppResources.roleSupervisor : AppResources.roleUser;
+            return value is int roleId && roleId == (int)Models.Constants.Roles.Admin ? AppResources.roleSupervisor : AppResources.roleUser;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -158,13 +158,13 @@ namespace zenvevan.Views.UserProfile
                 // to be set and state 3 requires CancelTime, because .Value throws on null.
                 switch (CurrentPlan.State)
                 {
-                    case 1:
+                    case (int)Models.PlanStatus.Active:
                         datePiker.MaximumDate = DateTime.Now.Date.AddDays(1);
                         break;
-                    case 2:
+                    case (int)Models.PlanStatus.Completed:
                         datePiker.MaximumDate = CurrentPlan.FinishTime.Value.Date;
                         break;
-                    case 3:
+                    case (int)Models.PlanStatus.Cancelled:
                         datePiker.MaximumDate = CurrentPlan.CancelTime.Value.Date;
                         break;
                     default:

@@ -63,14 +63,14 @@ namespace zenvevan.Views.Tasks.CompletedPlan
 
                 switch (CurrentPlan.State)
                 {
-                    case 1:
+                    case (int)Models.PlanStatus.Active:
                         // In state 1, the picker allows dates up to tomorrow.
                         datePiker.MaximumDate = DateTime.Now.Date.AddDays(1);
                         break;
-                    case 2:
+                    case (int)Models.PlanStatus.Completed:
                         datePiker.MaximumDate = CurrentPlan.FinishTime.Value.Date;
                         break;
-                    case 3:
+                    case (int)Models.PlanStatus.Cancelled:
                         datePiker.MaximumDate = CurrentPlan.CancelTime.Value.Date;
                         break;
                     default:

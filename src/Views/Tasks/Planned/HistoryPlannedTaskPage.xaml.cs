@@ -154,17 +154,17 @@ namespace zenvevan.Views.Tasks.Planned
                 switch (CurrentPlan.State)
                 {
                     //active
-                    case 1:
+                    case (int)Models.PlanStatus.Active:
                         // An active plan may be browsed up to tomorrow, e.g. on 10 May the last
                         // selectable day is 11 May.
                         datePiker.MaximumDate = DateTime.Now.Date.AddDays(1);
                         break;
                     //completed
-                    case 2:
+                    case (int)Models.PlanStatus.Completed:
                         datePiker.MaximumDate = CurrentPlan.FinishTime.Value.Date;
                         break;
                     //cancelled
-                    case 3:
+                    case (int)Models.PlanStatus.Cancelled:
                         datePiker.MaximumDate = CurrentPlan.CancelTime.Value.Date;
                         break;
                     default:
