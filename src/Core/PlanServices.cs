@@ -720,7 +720,6 @@ namespace zenvevan.Core
         {
             try
             {
-                List<GroupViewModel> histList = new List<GroupViewModel>();
                 var jsonListLog = string.Empty;
                 if (RequestCurrentNetworkState())
                 {

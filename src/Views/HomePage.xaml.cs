@@ -94,8 +94,7 @@ namespace zenvevan.Views
 
                 if (SwitchActivate.IsToggled)
                 {
-                    var _activePlan = (Models.Plans)SwitchActivate.BindingContext;
-                    IdPlan = _activePlan.Id;
+                    IdPlan = ((Models.Plans)SwitchActivate.BindingContext).Id;
 
                     btnOkActivePlan.IsEnabled = true;
                     btnCancelActivePlan.IsEnabled = true;

@@ -21,8 +21,7 @@ namespace zenvevan.Views.CustomControls
                        var addressControl = bindable as PopupDescription;
                        if (addressControl != null)
                        {
-                           var _value = (string)newValue;
-                           addressControl.LabelTitle.Text = _value;
+                           addressControl.LabelTitle.Text = (string)newValue;
                        }
                    }
                });
@@ -38,8 +37,7 @@ namespace zenvevan.Views.CustomControls
                               var addressControl = bindable as PopupDescription;
                               if (addressControl != null)
                               {
-                                  var _value = (string)newValue;
-                                  addressControl.LabelDescription.Text = _value;
+                                  addressControl.LabelDescription.Text = (string)newValue;
                               }
                           }
                       });

@@ -32,8 +32,7 @@ namespace zenvevan.Views.DetailPlan
             {
                 ShowIndicator(true);
                 planServices = new PlanServices();
-                var _completedPlan = await planServices.GetActivePlanByIdAsync(id);
-                Plan = _completedPlan;
+                Plan = await planServices.GetActivePlanByIdAsync(id);
 
                 // Plan must be non-null from here on; a null result throws and lands in the
                 // generic catch.

@@ -136,8 +136,7 @@ namespace zenvevan.Views.Notifications
         {
             var stackLayout = (StackLayout)sender;
             var notification = (NotificationViewModel)stackLayout.BindingContext;
-            var referencia = notification.Code;
-            await RootPage.Detail.Navigation.PushAsync(new NotificationEditPage(referencia), true);
+            await RootPage.Detail.Navigation.PushAsync(new NotificationEditPage(notification.Code), true);
         }
 
         private void OnCancel_Clicked(object sender, EventArgs e)
