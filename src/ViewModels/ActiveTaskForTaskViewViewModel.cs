@@ -19,7 +19,7 @@ namespace zenvevan.ViewModels
             get
             {
                 var timeLabel = string.Empty;
-                if (State == 3)
+                if (State == Models.TaskState.Started)
                 {
                     if (CompletionTime == 0)
                     {
@@ -50,18 +50,18 @@ namespace zenvevan.ViewModels
                         }
                     }
                 }
-                else if (State == 2)
+                else if (State == Models.TaskState.OnHold)
                 {
                     if (CompletionTime > 0)
                     {
                         timeLabel = AppResources.lblToComplete;
                     }
                 }
-                else if (State == 4)
+                else if (State == Models.TaskState.Finished)
                 {
                     timeLabel = AppResources.lblCompleted;
                 }
-                else if (State == 1)
+                else if (State == Models.TaskState.Cancelled)
                 {
                     if (CompletionTime > 0)
                     {

@@ -317,7 +317,7 @@ namespace zenvevan.Views.DetailPlan
             if (!NoStartedFilter)
             {
                 filteredTasks = TaskToShow.Where(t => t.State != Constants.Completed && t.State != Constants.InProgress &&
-                                                   t.State != 4).ToList();
+                                                   t.State != TaskState.Terminada).ToList();
                 ClearStatusFilterFlags();
                 NoStartedFilter = true;
                 this.selectedBoxViewTodo.BackgroundColor = selectedColor;
@@ -401,7 +401,7 @@ namespace zenvevan.Views.DetailPlan
             {
                 filteredTasks = TaskToShow
                     .Where(t => t.State != Constants.Completed)
-                    .Where(t => t.State == 4)
+                    .Where(t => t.State == TaskState.Terminada)
                     .ToList();
 
                 ClearStatusFilterFlags();
