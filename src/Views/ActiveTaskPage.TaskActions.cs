@@ -163,56 +163,56 @@ namespace zenvevan.Views
 
             try
             {
-            if (activeTaskViewModel.NeedAssistance)
-            {
-                // NeedAssistance is changed only after the request succeeds.
-                result = await taskService.NotNeedAssitenceTaskAsync(IdTask);
-
-                if (result)
+                if (activeTaskViewModel.NeedAssistance)
                 {
-                    activeTaskViewModel.NeedAssistance = false;
-                    lblNeedAssitence.Text = AppResources.chatTaskNoRequireAsistence;
+                    // NeedAssistance is changed only after the request succeeds.
+                    result = await taskService.NotNeedAssitenceTaskAsync(IdTask);
 
-                    var responseChat = await serviceChat.SendMessage(
-                        AppResources.chatTaskNoRequireAsistence ?? string.Empty,
-                        IdTask);
-
-                    // If the chat message fails, the live broadcast is skipped, but the status
-                    // change has already been saved and the success popup still shows.
-                    if (responseChat)
+                    if (result)
                     {
-                        await signalR.SendMessageGroupAsync(
-                            groupChatName,
-                            Settings.UserName,
+                        activeTaskViewModel.NeedAssistance = false;
+                        lblNeedAssitence.Text = AppResources.chatTaskNoRequireAsistence;
+
+                        var responseChat = await serviceChat.SendMessage(
                             AppResources.chatTaskNoRequireAsistence ?? string.Empty,
-                            dateNow);
+                            IdTask);
+
+                        // If the chat message fails, the live broadcast is skipped, but the status
+                        // change has already been saved and the success popup still shows.
+                        if (responseChat)
+                        {
+                            await signalR.SendMessageGroupAsync(
+                                groupChatName,
+                                Settings.UserName,
+                                AppResources.chatTaskNoRequireAsistence ?? string.Empty,
+                                dateNow);
+                        }
                     }
                 }
-            }
-            else
-            {
-                result = await taskService.NeedAssitenceTaskAsync(IdTask);
-
-                if (result)
+                else
                 {
-                    activeTaskViewModel.NeedAssistance = true;
-                    lblNeedAssitence.Text = AppResources.chatTaskRequireAssistence;
+                    result = await taskService.NeedAssitenceTaskAsync(IdTask);
 
-                    var responseChat = await serviceChat.SendMessage(
-                        AppResources.chatTaskRequireAssistence ?? string.Empty,
-                        IdTask,
-                        dateNow);
-
-                    if (responseChat)
+                    if (result)
                     {
-                        await signalR.SendMessageGroupAsync(
-                            groupChatName,
-                            Settings.UserName,
+                        activeTaskViewModel.NeedAssistance = true;
+                        lblNeedAssitence.Text = AppResources.chatTaskRequireAssistence;
+
+                        var responseChat = await serviceChat.SendMessage(
                             AppResources.chatTaskRequireAssistence ?? string.Empty,
+                            IdTask,
                             dateNow);
+
+                        if (responseChat)
+                        {
+                            await signalR.SendMessageGroupAsync(
+                                groupChatName,
+                                Settings.UserName,
+                                AppResources.chatTaskRequireAssistence ?? string.Empty,
+                                dateNow);
+                        }
                     }
                 }
-            }
             }
             catch (BaseServicesException)
             {

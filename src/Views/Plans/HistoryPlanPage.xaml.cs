@@ -315,20 +315,19 @@ namespace zenvevan.Views.Plans
             IsBusy = true;
             try
             {
-
-            if (TypePlanDetail == TypePlanDetail.InactivePlan)
-            {
-                logHistoryViewModel.History = await PlanServiceRequester.GetHistoryPlanById(IdPlan, date, date.Date.AddHours(23).AddMinutes(59).AddSeconds(59), idGroup);
-            }
-            else
-            {
-                logHistoryViewModel.History = await PlanServiceRequester.GetHistoryActivatedPlanById(IdPlan, date, date.Date.AddHours(23).AddMinutes(59).AddSeconds(59), idGroup);
-            }
-            // The group list is rebuilt only for an unfiltered load, so choosing a group keeps the
-            // full list of choices that came from the whole day.
-            if (idGroup == 0)
-                UpdateGroups();
-            logHistoryViewModel.HistoryToShow = logHistoryViewModel.History;
+                if (TypePlanDetail == TypePlanDetail.InactivePlan)
+                {
+                    logHistoryViewModel.History = await PlanServiceRequester.GetHistoryPlanById(IdPlan, date, date.Date.AddHours(23).AddMinutes(59).AddSeconds(59), idGroup);
+                }
+                else
+                {
+                    logHistoryViewModel.History = await PlanServiceRequester.GetHistoryActivatedPlanById(IdPlan, date, date.Date.AddHours(23).AddMinutes(59).AddSeconds(59), idGroup);
+                }
+                // The group list is rebuilt only for an unfiltered load, so choosing a group keeps the
+                // full list of choices that came from the whole day.
+                if (idGroup == 0)
+                    UpdateGroups();
+                logHistoryViewModel.HistoryToShow = logHistoryViewModel.History;
             }
             catch (Exception ex)
             {

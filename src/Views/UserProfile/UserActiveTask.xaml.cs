@@ -352,33 +352,33 @@ namespace zenvevan.Views.UserProfile
             // succeeds, so a second tap sends the opposite one.
             try
             {
-            if (activeTaskViewModel.NeedAssistance)
-            {
-                isActive = await taskService.NotNeedAssitenceTaskAsync(idTask);
-            
-                if (isActive)
+                if (activeTaskViewModel.NeedAssistance)
                 {
-                    activeTaskViewModel.NeedAssistance = false;
-                    lblNeedAssitence.Text = AppResources.chatTaskNoRequireAsistence;
-                    // The realtime group broadcast is sent only after the chat message has been
-                    // stored on the server.
-                    if (await chatServices.SendMessage(AppResources.chatTaskNoRequireAsistence ?? string.Empty, idTask, date))
-                        await signalR.SendMessageGroupAsync(groupChatName, Settings.UserName, AppResources.chatTaskNoRequireAsistence ?? string.Empty, date);
-                }
+                    isActive = await taskService.NotNeedAssitenceTaskAsync(idTask);
+            
+                    if (isActive)
+                    {
+                        activeTaskViewModel.NeedAssistance = false;
+                        lblNeedAssitence.Text = AppResources.chatTaskNoRequireAsistence;
+                        // The realtime group broadcast is sent only after the chat message has been
+                        // stored on the server.
+                        if (await chatServices.SendMessage(AppResources.chatTaskNoRequireAsistence ?? string.Empty, idTask, date))
+                            await signalR.SendMessageGroupAsync(groupChatName, Settings.UserName, AppResources.chatTaskNoRequireAsistence ?? string.Empty, date);
+                    }
                 
-            }
-            else
-            {
-                isActive = await taskService.NeedAssitenceTaskAsync(idTask);
-            
-                if (isActive)
-                {
-                    activeTaskViewModel.NeedAssistance = true;
-                    lblNeedAssitence.Text = AppResources.chatTaskRequireAssistence;
-                    if (await chatServices.SendMessage(AppResources.chatTaskRequireAssistence ?? string.Empty, idTask, date))
-                        await signalR.SendMessageGroupAsync(groupChatName, Settings.UserName, AppResources.chatTaskRequireAssistence ?? string.Empty, date);
                 }
-            }
+                else
+                {
+                    isActive = await taskService.NeedAssitenceTaskAsync(idTask);
+            
+                    if (isActive)
+                    {
+                        activeTaskViewModel.NeedAssistance = true;
+                        lblNeedAssitence.Text = AppResources.chatTaskRequireAssistence;
+                        if (await chatServices.SendMessage(AppResources.chatTaskRequireAssistence ?? string.Empty, idTask, date))
+                            await signalR.SendMessageGroupAsync(groupChatName, Settings.UserName, AppResources.chatTaskRequireAssistence ?? string.Empty, date);
+                    }
+                }
             }
             catch (BaseServicesException)
             {

@@ -142,29 +142,29 @@ namespace zenvevan.Views.Tasks.CompletedPlan
 
             try
             {
-            // The range covers the whole selected day, from D 00:00:00 to D 23:59:59, so only that
-            // day's entries are fetched.
-            logHistoryViewModel.History = await taskService.GetHistoryTaskById(idTask, date.Date, date.Date.AddHours(23).AddMinutes(59).AddSeconds(59), idGroup);
+                // The range covers the whole selected day, from D 00:00:00 to D 23:59:59, so only that
+                // day's entries are fetched.
+                logHistoryViewModel.History = await taskService.GetHistoryTaskById(idTask, date.Date, date.Date.AddHours(23).AddMinutes(59).AddSeconds(59), idGroup);
 
-            // The group list is built only from an unfiltered load, so choosing a group does not
-            // shrink the list of choices.
-            if (idGroup == 0 && logHistoryViewModel.SelectedGroup == null)
-            {
-                // Groups are gathered from every entry and de-duplicated on the Id and Name pair,
-                // keeping one instance of each pair.
-                var Groups = logHistoryViewModel.History.SelectMany(x => x.GroupList).GroupBy(x => new { x.Id, x.Name }).Select(x => x.FirstOrDefault()).Select(g => new GroupViewModel { Id = g.Id, GroupName = g.Name, IsSelected = false }).ToList();
+                // The group list is built only from an unfiltered load, so choosing a group does not
+                // shrink the list of choices.
+                if (idGroup == 0 && logHistoryViewModel.SelectedGroup == null)
+                {
+                    // Groups are gathered from every entry and de-duplicated on the Id and Name pair,
+                    // keeping one instance of each pair.
+                    var Groups = logHistoryViewModel.History.SelectMany(x => x.GroupList).GroupBy(x => new { x.Id, x.Name }).Select(x => x.FirstOrDefault()).Select(g => new GroupViewModel { Id = g.Id, GroupName = g.Name, IsSelected = false }).ToList();
 
-                Groups.Add(new GroupViewModel { Id = 0, GroupName = zenvevan.Resources.AppResources.lblAllGroups });
+                    Groups.Add(new GroupViewModel { Id = 0, GroupName = zenvevan.Resources.AppResources.lblAllGroups });
 
-                // Sorting by Id puts the Id 0 "all groups" entry ahead of any group with a
-                // positive Id.
-                Groups = Groups.OrderBy(g => g.Id).ToList();
+                    // Sorting by Id puts the Id 0 "all groups" entry ahead of any group with a
+                    // positive Id.
+                    Groups = Groups.OrderBy(g => g.Id).ToList();
 
-                logHistoryViewModel.Groups = Groups;
+                    logHistoryViewModel.Groups = Groups;
 
-            }
+                }
 
-            logHistoryViewModel.HistoryToShow = logHistoryViewModel.History;
+                logHistoryViewModel.HistoryToShow = logHistoryViewModel.History;
             }
             catch (Exception ex)
             {
