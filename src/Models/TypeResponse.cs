@@ -3,7 +3,7 @@ namespace zenvevan.Models
     public enum TypeResponse
     {
         /// <summary>
-        /// Numbers run 1 to 28 without gaps; add new members at the end with the next number so
+        /// Numbers run 1 to 32 without gaps; add new members at the end with the next number so
         /// existing values keep their meaning.
         /// </summary>
         ActivatedPlan = 1,
@@ -34,5 +34,9 @@ namespace zenvevan.Models
         GetImagesByIdTask = 26,
         GetNotificationHistoryByCodeAsync = 27,
         GetSentNotificationsAsync = 28,
+        NotificationHistorysAsync = 29,
+        GetHistoryTaskById = 30,
+        GetHistoryPlannedTaskById = 31,
+        GetPlannedTaskById = 32,
     }
 }

@@ -195,6 +195,16 @@ namespace zenvevan.Tests
             s.Tap("Luis Lopez needs assistance");
             var screen = s.WaitFor("Unlock the main and side doors");
             Assert.Contains("Editar (tap)", screen);
+
+            // Offline, the inbox shows the day it loaded, not the templates loaded after it.
+            s.Do("back");
+            s.Do("menu");
+            s.Tap("Administrar notificaciones");
+            s.WaitFor("Safety meeting");
+            s.Do("offline");
+            s.Do("menu");
+            s.Tap("Notificaciones");
+            s.WaitFor("Luis Lopez needs assistance");
         }
     }
 }

@@ -404,25 +404,43 @@ namespace zenvevan.Tests
         {
             using var s = new Session();
             s.Activate(21);
+            lock (s.Store) TaskOf(s, "Unlock doors").Docs.Add(44);
             s.SignIn(Session.User1, "user123");
             s.WaitFor("Unlock doors");
             s.Tap("Unlock doors");
             s.WaitFor("Main entrance");
+            s.Tap("Documentos");
+            s.WaitFor("meeting.png");
+            s.Do("back");
             s.Tap("Historial (tap)");
             Assert.Contains("Opening routine", s.WaitFor("Sara Soler activated the task Unlock doors"));
             s.Tap("Tarea (tap)");
             s.WaitFor("Main entrance");
+
+            // Offline, the task's images are still those it loaded, though its history loaded after them.
+            s.Do("offline");
+            s.Tap("Documentos");
+            s.WaitFor("meeting.png");
         }
 
         [Fact]
         public void SupervisorReadsAPlannedTasksHistory()
         {
             using var s = new Session();
-            lock (s.Store) s.Store.SetDescription(s.Store.PlannedTask(36), s.Store.User(1), "Count everyone twice");
+            lock (s.Store) { s.Store.SetDescription(s.Store.PlannedTask(36), s.Store.User(1), "Count everyone twice"); s.Store.PlannedTask(36).Docs.Add(44); }
             OpenPlannedTask(s);
+            s.Tap("Documentos");
+            s.WaitFor("meeting.png");
+            s.Do("back");
             s.Tap("Historial (tap)");
             var screen = s.WaitFor("Sara Soler changed the description of the task Count staff");
             Assert.Contains("Fire drill", screen);
+
+            // Offline, the task's images are still those it loaded, though its history loaded after them.
+            s.Do("back");
+            s.Do("offline");
+            s.Tap("Documentos");
+            s.WaitFor("meeting.png");
         }
 
         [Fact]

@@ -441,17 +441,16 @@ namespace zenvevan.Core.ApiServices
                     throw new System.Exception();
                 }
                 jsonListNotifications = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                // Only today's results are cached, and they share the GetNotificationsAsync slot
-                // with the client notification list. Offline therefore returns whatever that slot
-                // last held, for any requested date.
+                // Only today's results are cached. Offline therefore returns the last day cached, for
+                // any requested date.
                 if (notificationsDate.Date.Equals(DateTime.Today))
                 {
-                    await App.Database.SaveJsonResponseAsync(jsonListNotifications, TypeResponse.GetNotificationsAsync).ConfigureAwait(false);
+                    await App.Database.SaveJsonResponseAsync(jsonListNotifications, TypeResponse.NotificationHistorysAsync).ConfigureAwait(false);
                 }
             }
             else
             {
-                JsonResponsesTable response = await App.Database.GetResponseAsync(TypeResponse.GetNotificationsAsync).ConfigureAwait(false);
+                JsonResponsesTable response = await App.Database.GetResponseAsync(TypeResponse.NotificationHistorysAsync).ConfigureAwait(false);
                 jsonListNotifications = response.JsonResponse;
             }
             List<NotificationHistory> result = JsonConvert.DeserializeObject<List<NotificationHistory>>(jsonListNotifications, jsonSerializerSettings);

@@ -346,17 +346,13 @@ namespace zenvevan.Core.ApiServices
                     var response = await Client.GetAsync(GetUrlApi($"plannedtasks/{id}/"));
                     ChechSession(response.StatusCode);
                     jsonTask = await response.Content.ReadAsStringAsync();
-                    // Planned task JSON is saved under type 0 and the plain id, the same key that
-                    // active task lookups use. A planned task and an active task sharing an id
-                    // overwrite each other's cached copy.
-                    await App.Database.SaveJsonResponseTaskAsync(jsonTask, 0, id);
+                    await App.Database.SaveJsonResponsesTaskByPlanAsync(jsonTask, 0, id, TypeResponse.GetPlannedTaskById);
                 }
                 else
                 {
-                    // Offline reads come from the shared type 0 cache, so the JSON may belong to
-                    // an active task with the same id. If nothing was ever cached, resp may be
-                    // null and the outer catch returns an empty view model.
-                    var resp = await App.Database.GetResponseByIdTaskAsync(id, 0);
+                    // If nothing was ever cached, resp may be null and the outer catch returns an
+                    // empty view model.
+                    var resp = await App.Database.GetResponseByIdTaskIdPlanAsync(id, 0, TypeResponse.GetPlannedTaskById);
                     jsonTask = resp.JsonResponse;
                 }
                 fullTask = JsonConvert.DeserializeObject<TaskModel>(jsonTask, jsonSerializerSettings);
@@ -452,13 +448,12 @@ namespace zenvevan.Core.ApiServices
                     var response = await Client.GetAsync(GetUrlApi($"plannedtasks/{id}/"));
                     ChechSession(response.StatusCode);
                     jsonTask = await response.Content.ReadAsStringAsync();
-                    // This writes the same type 0 cache entry as GetPlannedTaskById and the active
-                    // task getters for the same id.
-                    await App.Database.SaveJsonResponseTaskAsync(jsonTask, 0, id);
+                    // This writes the same cache entry as GetPlannedTaskById for the same id.
+                    await App.Database.SaveJsonResponsesTaskByPlanAsync(jsonTask, 0, id, TypeResponse.GetPlannedTaskById);
                 }
                 else
                 {
-                    var resp = await App.Database.GetResponseByIdTaskAsync(id, 0);
+                    var resp = await App.Database.GetResponseByIdTaskIdPlanAsync(id, 0, TypeResponse.GetPlannedTaskById);
                     jsonTask = resp.JsonResponse;
                 }
                 fullTask = JsonConvert.DeserializeObject<TaskModel>(jsonTask, jsonSerializerSettings);
@@ -635,16 +630,11 @@ namespace zenvevan.Core.ApiServices
                         throw new Exception();
                     }
                     jsonListLog = await response.Content.ReadAsStringAsync();
-                    // History is cached under the same response type as the image list for this
-                    // task id, so loading history and loading images for one task overwrite each
-                    // other's offline copy.
-                    await App.Database.SaveJsonResponsesTaskByPlanAsync(jsonListLog, 0, id, TypeResponse.GetImagesByIdTask);
+                    await App.Database.SaveJsonResponsesTaskByPlanAsync(jsonListLog, 0, id, TypeResponse.GetHistoryTaskById);
                 }
                 else
                 {
-                    // The offline read takes whatever was cached last under the image response
-                    // type for this id, which may be an image response rather than a history list.
-                    var resp = await App.Database.GetResponseByIdTaskIdPlanAsync(id, 0, TypeResponse.GetImagesByIdTask);
+                    var resp = await App.Database.GetResponseByIdTaskIdPlanAsync(id, 0, TypeResponse.GetHistoryTaskById);
                     jsonListLog = resp.JsonResponse;
                 }
 
@@ -710,13 +700,11 @@ namespace zenvevan.Core.ApiServices
                         throw new Exception();
                     }
                     jsonListLog = await response.Content.ReadAsStringAsync();
-                    // Planned task history shares the image response type with active task history
-                    // and images, so all of them compete for the same cached row for an id.
-                    await App.Database.SaveJsonResponsesTaskByPlanAsync(jsonListLog, 0, id, TypeResponse.GetImagesByIdTask);
+                    await App.Database.SaveJsonResponsesTaskByPlanAsync(jsonListLog, 0, id, TypeResponse.GetHistoryPlannedTaskById);
                 }
                 else
                 {
-                    var resp = await App.Database.GetResponseByIdTaskIdPlanAsync(id, 0, TypeResponse.GetImagesByIdTask);
+                    var resp = await App.Database.GetResponseByIdTaskIdPlanAsync(id, 0, TypeResponse.GetHistoryPlannedTaskById);
                     jsonListLog = resp.JsonResponse;
                 }
 
