@@ -181,12 +181,12 @@ namespace zenvevan.Core
                     var response = await Client.GetAsync(GetUrlApi($"plans/{idPlan}/"));
                     ChechSession(response.StatusCode);
                     jsonUserToken = await response.Content.ReadAsStringAsync();
-                    await App.Database.SaveJsonResponsePlanAsync(jsonUserToken, idPlan);
+                    await App.Database.SaveJsonResponseHistoryByPlanAsync(jsonUserToken, idPlan, TypeResponse.InactivePlanDetail);
 
                 }
                 else
                 {
-                    jsonUserToken = (await App.Database.GetResponsePlanByIdAsync(idPlan)).JsonResponse;
+                    jsonUserToken = (await App.Database.GetResponseHistoryByPlanAsync(idPlan, TypeResponse.InactivePlanDetail)).JsonResponse;
                 }
                 var result = JsonConvert.DeserializeObject<Models.Business.Plan>(jsonUserToken, jsonSerializerSettings);
 
@@ -686,14 +686,11 @@ namespace zenvevan.Core
                     var response = await Client.GetAsync(GetUrlApi(restString)).ConfigureAwait(false);
                     ChechSession(response.StatusCode);
                     jsonListLog = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                    // This history is cached under the same response type as the activated-plan
-                    // history, keyed by id. An activated plan and a template plan with the same id
-                    // therefore overwrite each other's cached history.
-                    await App.Database.SaveJsonResponseHistoryByPlanAsync(jsonListLog, id, TypeResponse.GetHistoryActivatedPlanById).ConfigureAwait(false);
+                    await App.Database.SaveJsonResponseHistoryByPlanAsync(jsonListLog, id, TypeResponse.GetHistoryPlanById).ConfigureAwait(false);
                 }
                 else
                 {
-                    var res = await App.Database.GetResponseHistoryByPlanAsync(id, TypeResponse.GetHistoryActivatedPlanById).ConfigureAwait(false);
+                    var res = await App.Database.GetResponseHistoryByPlanAsync(id, TypeResponse.GetHistoryPlanById).ConfigureAwait(false);
                     jsonListLog = res.JsonResponse;
                 }
                 var result = JsonConvert.DeserializeObject<List<LogModel>>(jsonListLog, jsonSerializerSettings);
@@ -934,8 +931,6 @@ namespace zenvevan.Core
                     var response = await Client.GetAsync(GetUrlApi($"plans/activated/{idPlan}/"));
                     ChechSession(response.StatusCode);
                     jsonPlan = await response.Content.ReadAsStringAsync();
-                    // The plan detail is cached by id in the same slot that InactivePlanDetail
-                    // uses, so offline reads return whichever payload was saved last for that id.
                     await App.Database.SaveJsonResponsePlanAsync(jsonPlan, idPlan);
                 }
                 else

@@ -61,7 +61,7 @@ namespace zenvevan.Data
         }
 
         /// <summary>
-        /// One row per plan id, for template and activated plans alike.
+        /// One row per activated plan id.
         /// </summary>
         public Task SaveJsonResponsePlanAsync(string json, int idPlan)
         {
