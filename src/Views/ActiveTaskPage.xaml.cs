@@ -46,6 +46,7 @@ namespace zenvevan.Views
         private TaskServices taskService;
         private ActiveTaskForTaskViewViewModel activeTaskViewModel;
         private Pin pin;
+        private int timerVersion;
         #endregion
 
         #region Constructor
@@ -95,17 +96,20 @@ namespace zenvevan.Views
         #region Events
         protected override async Task DoInitialize()
         {
+            var version = ++timerVersion;
             await LoadTaskAsync();
-            // The task is polled every second for the whole life of the page, because the callback
-            // always returns true. Data is reloaded only when the task is in progress and its
-            // displayed running time changes.
+            // The task is polled every second until the page disappears or a later DoInitialize
+            // call starts a newer timer. Data is reloaded only when the task is in progress, its
+            // displayed running time changes and its location is not being edited.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (version != timerVersion)
+                    return false;
                 if (activeTaskViewModel != null && (PlanTaskStatus)activeTaskViewModel.State == PlanTaskStatus.InProgress)
                 {
                     string previousTime = activeTaskViewModel.ActiveTimeLabel;
                     activeTaskViewModel.ActiveTimeUpdate();
-                    if (previousTime != activeTaskViewModel.ActiveTimeLabel) // Refresh active task data when active time changes
+                    if (previousTime != activeTaskViewModel.ActiveTimeLabel && !isEditing) // Refresh active task data when active time changes
                     {
                         // LoadTaskAsync changes controls, so the reload is sent back to the main
                         // thread instead of running on the worker task.
@@ -120,6 +124,12 @@ namespace zenvevan.Views
 
                 return true; // True = Repeat again, False = Stop the timer
             });
+        }
+
+        protected override void OnDisappearing()
+        {
+            timerVersion++;
+            base.OnDisappearing();
         }
 
 
