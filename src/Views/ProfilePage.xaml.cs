@@ -83,10 +83,19 @@ namespace zenvevan.Views
                 {
                     isComingFromPicture = true;
 
-                    var file = await CrossMedia.Current.PickPhotoAsync();
+                    Plugin.Media.Abstractions.MediaFile file = null;
+                    try
+                    {
+                        file = await CrossMedia.Current.PickPhotoAsync();
+                    }
+                    catch (Exception)
+                    {
+                        // A refused permission or a failing picker is taken as a cancelled pick.
+                    }
 
-                    // The flag is cleared once the picker returns, even when the user cancels, so
-                    // only the reappearance caused by the picker skips the reload.
+                    // The flag is cleared once the picker returns, even when the user cancels or
+                    // the picker fails, so only the reappearance caused by the picker skips the
+                    // reload.
                     isComingFromPicture = false;
 
                     if (file != null)

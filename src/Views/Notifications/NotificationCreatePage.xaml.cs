@@ -64,7 +64,15 @@ namespace zenvevan.Views.Notifications
         {
             if (CrossMedia.Current.IsPickPhotoSupported)
             {
-                MediaFile file = await CrossMedia.Current.PickPhotoAsync();
+                MediaFile file = null;
+                try
+                {
+                    file = await CrossMedia.Current.PickPhotoAsync();
+                }
+                catch (Exception)
+                {
+                    // A refused permission or a failing picker is taken as a cancelled pick.
+                }
 
                 if (file != null)
                 {

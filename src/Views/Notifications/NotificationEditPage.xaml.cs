@@ -98,7 +98,15 @@ namespace zenvevan.Views.Notifications
         {
             if (Plugin.Media.CrossMedia.Current.IsPickPhotoSupported)
             {
-                var mediaFile = await Plugin.Media.CrossMedia.Current.PickPhotoAsync(null);
+                Plugin.Media.Abstractions.MediaFile mediaFile = null;
+                try
+                {
+                    mediaFile = await Plugin.Media.CrossMedia.Current.PickPhotoAsync(null);
+                }
+                catch (Exception)
+                {
+                    // A refused permission or a failing picker is taken as a cancelled pick.
+                }
 
                 if (mediaFile is object)
                 {
