@@ -110,7 +110,7 @@ namespace zenvevan.Views.DetailPlan
             this.planId = planId;
             planServices = new PlanServices();
             Plan = new PlanViewModel();
-            // Both tab buttons stay disabled until a load fails; the active tab is shown as
+            // Both tab buttons stay disabled until the plan loads; the active tab is shown as
             // selected from the start.
             btnActiveTask.IsEnabled = false;
             btnInactiveTask.IsEnabled = false;
