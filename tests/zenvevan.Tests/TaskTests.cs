@@ -435,9 +435,16 @@ namespace zenvevan.Tests
             s.Tap("Historial (tap)");
             var screen = s.WaitFor("Sara Soler changed the description of the task Count staff");
             Assert.Contains("Fire drill", screen);
+            s.Do("back");
+
+            // A template that is gone meanwhile shows the error and leaves its history.
+            lock (s.Store) s.Store.Plans.Remove(s.Store.Plan(22));
+            s.Tap("Historial (tap)");
+            s.WaitFor("Ocurrió un error");
+            s.Do("answer Cerrar");
+            s.WaitFor("Meeting point");
 
             // Offline, the task's images are still those it loaded, though its history loaded after them.
-            s.Do("back");
             s.Do("offline");
             s.Tap("Documentos");
             s.WaitFor("meeting.png");

@@ -203,8 +203,10 @@ namespace zenvevan.Views.Tasks.Planned
             catch (Exception ex)
             {
                 // Any failure, including a plan with no StartTime or no finish/cancel time, leaves
-                // the page partly set up, and the error is only written to the console.
+                // nothing to browse, so the error is shown and the page is left.
                 Console.WriteLine(ex);
+                await DisplayAlert(AppResources.MessageGenericTitle, AppResources.MessageGenericError, AppResources.MessageCloseButton);
+                await Navigation.PopAsync();
             }
         }
 
